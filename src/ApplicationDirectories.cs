@@ -107,7 +107,7 @@ public partial class ApplicationDirectories : IApplicationDirectories, ILicenseS
 
             CustomAssetEditorLauncherExe = Path.Combine(AppContext.BaseDirectory, "Eltador.CustomAssetEditor.exe");
         }
-        else if (OperatingSystem.IsMacOS())
+        else if (OperatingSystem.IsMacOS() || OperatingSystem.IsLinux())
         {
             string homeDirectory = GetFolderPath(Environment.SpecialFolder.UserProfile);
             string libraryDir = Path.Combine(homeDirectory, "Library");

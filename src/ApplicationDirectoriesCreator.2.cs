@@ -21,6 +21,31 @@ public class ApplicationDirectoriesCreator
     private readonly IWarningsProvider _warningsProvider;
     private readonly ILogger _logger;
 
+    /// <summary>
+    /// Runs once at container build (the registration auto-activates it). On Windows a Documents
+    /// folder that can't be used only raises the documents warning; elsewhere it stops the start.
+    /// </summary>
+    public ApplicationDirectoriesCreator(IApplicationDirectories applicationDirectories,
+        IFileSystemProvider fileSystemProvider, IWarningsProvider warningsProvider, ILogger logger)
+    {
+        _applicationDirectories = applicationDirectories;
+        _fileSystemProvider = fileSystemProvider;
+        _warningsProvider = warningsProvider;
+        _logger = logger;
+
+        try
+        {
+            CreateDirectories();
+        }
+        catch (DocumentsDirectoryAccessException exception) when (OperatingSystem.IsWindows())
+        {
+            _logger.LogException(exception, "Documents folder is not usable.", LogLevel.Warning);
+            _warningsProvider.ShowDocumentsWarning = true;
+        }
+
+        DeleteLegacyAssetsCache();
+    }
+
     public void CreateDirectories()
     {
         _logger.LogInformation("Application Directories Creator Started");

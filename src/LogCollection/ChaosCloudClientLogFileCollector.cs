@@ -56,7 +56,7 @@ public class ChaosCloudClientLogFileCollector : ChaosAppLogFileCollector
     private static readonly string LogDir =
         OperatingSystem.IsWindows()
             ? WindowsLogDir
-            : OperatingSystem.IsMacOS()
+            : OperatingSystem.IsMacOS() || OperatingSystem.IsLinux()
                 ? MacLogDir
                 : throw new PlatformNotSupportedException();
 

@@ -40,7 +40,7 @@ public class ChaosCosmosBrowserLogFileCollector : ChaosAppLogFileCollector
     private static readonly string LogDir =
         OperatingSystem.IsWindows()
             ? WindowsLogDir
-            : OperatingSystem.IsMacOS()
+            : OperatingSystem.IsMacOS() || OperatingSystem.IsLinux()
                 ? MacLogDir
                 : throw new PlatformNotSupportedException();
 
@@ -54,7 +54,7 @@ public class ChaosCosmosBrowserLogFileCollector : ChaosAppLogFileCollector
     private static string LegacyLogFile =>
         OperatingSystem.IsWindows()
             ? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonProgramFiles), "Chaos", "Cosmos", "cb.log")
-            : OperatingSystem.IsMacOS()
+            : OperatingSystem.IsMacOS() || OperatingSystem.IsLinux()
                 ? Path.Combine("/Library", "Chaos", "Cosmos", "cb.log")
                 : throw new PlatformNotSupportedException();
 

@@ -53,7 +53,7 @@ public class ChaosNotificationManagerLogFileCollector : ChaosAppLogFileCollector
     private static readonly string LogDir =
         OperatingSystem.IsWindows()
             ? WindowsLogDir
-            : OperatingSystem.IsMacOS()
+            : OperatingSystem.IsMacOS() || OperatingSystem.IsLinux()
                 ? MacLogDir
                 : throw new PlatformNotSupportedException();
 
@@ -70,7 +70,7 @@ public class ChaosNotificationManagerLogFileCollector : ChaosAppLogFileCollector
     private static readonly string ServiceRegistrationLogDir =
         OperatingSystem.IsWindows()
             ? WindowsServiceRegistrationLogDir
-            : OperatingSystem.IsMacOS()
+            : OperatingSystem.IsMacOS() || OperatingSystem.IsLinux()
                 ? MacServiceRegistrationLogDir
                 : throw new PlatformNotSupportedException();
 

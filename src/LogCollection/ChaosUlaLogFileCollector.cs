@@ -40,7 +40,7 @@ public class ChaosUlaLogFileCollector : ChaosAppLogFileCollector
         // collector is built.
         _logDir = OperatingSystem.IsWindows()
             ? WindowsLogDir
-            : OperatingSystem.IsMacOS()
+            : OperatingSystem.IsMacOS() || OperatingSystem.IsLinux()
                 ? MacLogDir
                 : throw new PlatformNotSupportedException();
 

@@ -1,0 +1,11 @@
+// Stand-in for the maker's core library: the product version and build date of the program.
+namespace Eltador.Core.Versioning;
+
+public interface IVersionReader
+{
+    DateTime BuildTime { get; }
+    Version ProductVersion { get; }
+    string ReadBuildDate();
+    string ReadProductVersion();
+    string ReadTechnicalVersion();
+}

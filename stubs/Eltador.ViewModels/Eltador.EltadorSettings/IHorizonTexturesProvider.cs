@@ -1,0 +1,7 @@
+// Stand-in for the maker's settings library: the horizon textures a user can pick.
+namespace Eltador.EltadorSettings;
+
+public interface IHorizonTexturesProvider
+{
+    IEnumerable<IHorizonTexture> GetAvailableTextures();
+}

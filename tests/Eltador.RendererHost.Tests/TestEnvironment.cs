@@ -1,0 +1,22 @@
+using System.Runtime.CompilerServices;
+
+namespace Eltador.RendererHost.Tests;
+
+/// <summary>
+/// Points HOME at a fresh folder before any test runs, so the program's per-user folders
+/// (ApplicationDirectories, the log collectors' folders) are made under it, not in the real home.
+/// </summary>
+internal static class TestEnvironment
+{
+    public static string Home { get; private set; } = "";
+
+    [ModuleInitializer]
+    internal static void Initialize()
+    {
+        Home = Directory.CreateTempSubdirectory("eltador-home-").FullName;
+        Environment.SetEnvironmentVariable("HOME", Home);
+        Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", Path.Combine(Home, "Documents"));
+    }
+
+    public static string NewTempDirectory() => Directory.CreateTempSubdirectory("eltador-test-").FullName;
+}
