@@ -4,7 +4,6 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Eltador.License;
 using Eltador.License.Dto;
-using Eltador.Localization.Ui;
 using Eltador.Renderer;
 using Eltador.RendererApi;
 using Eltador.Support;
@@ -25,6 +24,7 @@ namespace Eltador.RendererHost
         private bool _isFeaturePanoramaAvailable;
         private bool _isFeatureWebStandaloneAvailable;
         private bool _isFeatureStartEltadorAvailable;
+        private bool _isTrial;
         private readonly Eltador.License.IEltadorLicense _license;
 
         public LicenseLogic(IEltadorInstance eltadorInstance, Eltador.License.IEltadorLicense license)
@@ -87,6 +87,12 @@ namespace Eltador.RendererHost
             get => _isFeatureStartEltadorAvailable;
             private set => SetProperty(ref _isFeatureStartEltadorAvailable, value);
         }
+
+        public bool IsTrial
+        {
+            get => _isTrial;
+            private set => SetProperty(ref _isTrial, value);
+        }
         
         /// <summary>
         /// Until license initialization has completed, every flag is forced to false, so the UI
@@ -99,7 +105,7 @@ namespace Eltador.RendererHost
 
             if (task.Status != TaskStatus.RanToCompletion)
             {
-                IsBuyEltadorButtonVisible =IsFeatureExeExportAvailable= IsFeatureScreenshotAvailable = IsFeatureVideoAvailable = IsFeaturePanoramaAvailable = IsFeatureWebStandaloneAvailable = IsFeatureStartEltadorAvailable = false;
+                IsBuyEltadorButtonVisible =IsFeatureExeExportAvailable= IsFeatureScreenshotAvailable = IsFeatureVideoAvailable = IsFeaturePanoramaAvailable = IsFeatureWebStandaloneAvailable = IsFeatureStartEltadorAvailable = IsTrial = false;
                 // Re-runs once initialization succeeds; a faulted or cancelled task leaves all
                 // flags false. The continuation may run off the UI thread.
                 task.ContinueWith(t => Update(), TaskContinuationOptions.OnlyOnRanToCompletion);
@@ -113,6 +119,7 @@ namespace Eltador.RendererHost
             IsFeaturePanoramaAvailable = _license.IsPanoramaAvailable();
             IsFeatureWebStandaloneAvailable = _license.IsFeatureWebStandaloneAvailable();
             IsFeatureStartEltadorAvailable = _license.IsStartEltadorAvailable();
+            IsTrial = _license.Type() == LicenseType.Trial;
         }
 
         private void SendToEltador()

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Avalonia.Threading;
-using Eltador.Diagnostics;
 
 namespace Eltador.RendererHost;
 

@@ -13,12 +13,10 @@ using Eltador.Screenshot;
 using Eltador.SceneModel;
 using Eltador.Time;
 using Eltador.ViewModels;
-using Eltador.ViewModels.Assets;
 using SkiaSharp;
-using static Eltador.RendererApi.EltadorAPI;
+using Eltador.RendererApi.EltadorAPI;
 using System.IO;
 using System.Text.Json;
-using ExrLayeredImages;
 using Eltador.IO;
 
 namespace Eltador.RendererHost.AIEnhancer

@@ -22,7 +22,7 @@ public interface IApplicationModeState : INotifyPropertyChanged, IPromptSave
 	/// Returns false when the switch did not happen, so callers must not assume the new state.
 	/// </summary>
 	Task<bool> TrySetEnabledAsync(bool enabled);
-	IEnumerable<(UserControl view, RendererWindowHostPanelOrientation orientation)> CreatePanels(ILifetimeScope modeLifetimeScope);
+	IEnumerable<(UserControl panel, RendererWindowHostPanelOrientation orientation)> CreatePanels(ILifetimeScope modeLifetimeScope);
 	IEnumerable<FloatingOverlayWindow> CreateOverlays(ILifetimeScope modeLifetimeScope, IRendererWindow renderer);
 
 	bool TryHandleInput(Avalonia.Input.PhysicalKey key);

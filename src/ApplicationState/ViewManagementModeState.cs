@@ -50,7 +50,7 @@ public sealed class ViewManagementModeState : BaseApplicationModeState
         && !_viewExportManager.IsExportInProgress;
 
     /// <inheritdoc/>
-    protected override IEnumerable<(UserControl panel, RendererWindowHostPanelOrientation orientation)> CreateModeSpecificPanels(ILifetimeScope modeLifetimeScope)
+    protected override IEnumerable<(UserControl Panel, RendererWindowHostPanelOrientation Orientation)> CreateModeSpecificPanels(ILifetimeScope modeLifetimeScope)
     {
         // This mode contributes a single panel, docked on the left.
         yield return (modeLifetimeScope.Resolve<ViewManagementPanel>(), RendererWindowHostPanelOrientation.Left);

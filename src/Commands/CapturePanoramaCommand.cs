@@ -16,7 +16,7 @@ using Eltador.ViewModels.Renderer;
 using Eltador.ViewModels.WorldTransfer;
 using Eltador.ViewModels;
 using System.IO;
-using static Eltador.RendererApi.EltadorAPI;
+using Eltador.RendererApi.EltadorAPI;
 using BasicTypes = Eltador.BasicTypes;
 
 namespace Eltador.RendererHost.Commands;

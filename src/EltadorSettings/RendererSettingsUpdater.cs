@@ -15,7 +15,6 @@ using Eltador.Settings;
 using Eltador.ViewModels;
 using Eltador.ViewModels.Auralization;
 using Eltador.ViewModels.Renderer;
-using Eltador.ViewModels.Renderer.Mini;
 using Environment = System.Environment;
 using Path = System.IO.Path;
 

@@ -1,13 +1,11 @@
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
-using Eltador.Cad.Abstractions.Properties;
 using Eltador.Cad.Views;
 using Eltador.EltadorSettings;
 using Eltador.EltadorSettings.Setting.Observable;
 using Eltador.RendererApi;
 using Eltador.RendererApi.EltadorAPI;
 using Eltador.ViewModels.Renderer;
-using Eltador.ViewModels.Renderer.Observables;
 using Eltador.ViewModels.ViewManagement;
 using GlmSharp;
 using ICameraAggregationContext = Eltador.Settings.ICameraAggregationContext;

@@ -1,7 +1,6 @@
 using Eltador.EltadorSettings;
 using Eltador.FileSystem;
 using Eltador.Logging;
-using Eltador.RendererHost.ViewModels.Services;
 using System.Collections.Concurrent;
 
 namespace Eltador.RendererHost.RendererState;

@@ -1,7 +1,7 @@
 using System.ComponentModel;
 using Eltador.RendererApi;
 using Eltador.ViewModels.Renderer;
-using static Eltador.RendererApi.EltadorAPI;
+using Eltador.RendererApi.EltadorAPI;
 
 namespace Eltador.RendererHost.RendererState;
 

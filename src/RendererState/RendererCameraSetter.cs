@@ -5,7 +5,7 @@ using Eltador.RendererApi;
 using Eltador.Settings;
 using Eltador.ViewModels;
 using Eltador.ViewModels.Renderer;
-using static Eltador.RendererApi.EltadorAPI;
+using Eltador.RendererApi.EltadorAPI;
 
 namespace Eltador.RendererHost.RendererState;
 

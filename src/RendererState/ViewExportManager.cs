@@ -11,7 +11,6 @@ using Eltador.RendererApi.EltadorAPI;
 using Eltador.Settings;
 using Eltador.ViewModels;
 using Eltador.ViewModels.AutoQaPerformance;
-using Eltador.ViewModels.EltadorViews;
 using Eltador.ViewModels.LightManagement;
 using Eltador.ViewModels.Renderer;
 using Eltador.ViewModels.ViewManagement;
@@ -154,7 +153,7 @@ public class ViewExportManager(
 						if (!hasSunPosition)
 						{
 							var setSunPosition = await view.GetSunPositionAsync();
-							sunSettingsUpdater.SendSunAndLocation(SunPositionConverter.ToSunAndLocationSettings(setSunPosition), skipAdvancedTime: true);
+							sunSettingsUpdater.SendSunAndLocation(SunPositionConverter.ToSunAndLocationSettings(setSunPosition), ignoreLiveUpdateState: true);
 						}
 
 						_ = SetFullCameraAsync(camera);
@@ -172,7 +171,7 @@ public class ViewExportManager(
 					// Time setting will always be picked up, regardless of when received.
 					if (hasSunPosition)
 					{
-						sunSettingsUpdater.SendTimeData(ViewSunPositionConverter.ToTimeData(sunPosition), skipAdvancedTime: true);
+						sunSettingsUpdater.SendTimeData(ViewSunPositionConverter.ToTimeData(sunPosition), ignoreLiveUpdateState: true);
 					}
 
 					// Apply the view's linked visual or lighting preset, if it has one.

@@ -1,0 +1,8 @@
+// Stand-in for the maker's localization: visual settings texts (English).
+namespace Eltador.Localization;
+
+public static class VisualSettings
+{
+    public static string VisualSettings_Title => "Visual settings";
+    public static string VisualSettings_Capture_Name => "Capture";
+}

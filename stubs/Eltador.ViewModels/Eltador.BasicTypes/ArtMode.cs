@@ -1,0 +1,10 @@
+// Stand-in for the maker's basic types: the artistic rendering styles.
+namespace Eltador.BasicTypes;
+
+public enum ArtMode
+{
+    None,
+    Sketch,
+    Watercolor,
+    PaperModel,
+}

@@ -1,0 +1,4 @@
+// Stand-in for the maker's settings library: the screenshot size choice.
+namespace Eltador.EltadorSettings.Setting;
+
+public class ScreenshotResolution() : SettingBase<EltadorSettings.ScreenshotResolution>(EltadorSettings.ScreenshotResolution.AsPresented);

@@ -1,0 +1,11 @@
+// Stand-in for the maker's settings library: one setting, its value seen as object.
+using System.ComponentModel;
+
+namespace Eltador.EltadorSettings;
+
+public interface ISingleValueObject : INotifyPropertyChanged
+{
+    object? ObjectValue { get; set; }
+
+    bool HasExplicitValue { get; }
+}

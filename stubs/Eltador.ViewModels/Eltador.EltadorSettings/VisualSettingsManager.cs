@@ -1,0 +1,32 @@
+// Stand-in for the maker's settings library: named visual presets. Activating a preset copies its
+// stored values into the current settings; a preset not stored yet is made from them.
+namespace Eltador.EltadorSettings;
+
+public class VisualSettingsManager(ISettingsDataProvider settingsDataProvider)
+{
+    private readonly Dictionary<string, SettingsData> _presets = new();
+
+    public string? ActivePresetName { get; private set; }
+
+    public Task SetActivePresetByNameAsync(string presetName)
+    {
+        var settings = settingsDataProvider.CurrentSettingsData;
+        if (_presets.TryGetValue(presetName, out var preset))
+        {
+            foreach (var (type, stored) in preset.Settings)
+            {
+                if (stored.HasExplicitValue)
+                {
+                    settings.GetSettingByType(type).ObjectValue = stored.ObjectValue;
+                }
+            }
+        }
+        else
+        {
+            _presets[presetName] = settings.GetSettingsProjection(SettingsGroups.Visual).SettingsData;
+        }
+
+        ActivePresetName = presetName;
+        return Task.CompletedTask;
+    }
+}

@@ -1,0 +1,7 @@
+// Stand-in for the maker's feature-flag library: switches for features being rolled out.
+namespace Eltador.FeatureFlags;
+
+public interface IFeatureFlagProvider
+{
+    IFeatureFlag NewWindowEmbedding { get; }
+}

@@ -1,0 +1,7 @@
+// Stand-in for the maker's time library: the clock.
+namespace Eltador.Time;
+
+public interface IDateTimeProvider
+{
+    DateTime UtcNow { get; }
+}

@@ -1,0 +1,6 @@
+// Stand-in for the maker's click-tracking library: what a rendered image was like.
+using SkiaSharp;
+
+namespace Eltador.ViewModels.ClickTracking;
+
+public record RenderingImageData(string Extension, long FileSize, SKSizeI ImageSize, int RenderQuality, bool Layered);

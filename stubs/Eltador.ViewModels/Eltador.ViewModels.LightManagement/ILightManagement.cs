@@ -1,0 +1,8 @@
+// Stand-in for the maker's light-management library: light presets.
+namespace Eltador.ViewModels.LightManagement;
+
+public interface ILightManagement
+{
+    void ApplyPreset(Guid presetId);
+    void ApplyDefaults();
+}

@@ -1,0 +1,13 @@
+// Stand-in for the maker's view-model library: the sun parts a host sun position sets.
+using Eltador.RendererApi;
+using Eltador.RendererApi.EltadorAPI;
+
+namespace Eltador.ViewModels.Renderer;
+
+public class SunAndLocationSettings
+{
+    public TimeData? FullTimeData { get; init; }
+    public ProjectLocation? Location { get; init; }
+    public ExplicitSunPosition? ExplicitSun { get; init; }
+    public DateTime? DateTime { get; init; }
+}

@@ -1,0 +1,12 @@
+// Stand-in for the CAD link library: facts about the host program.
+using Eltador.Cad;
+
+namespace Eltador;
+
+public interface ICadEnvironment
+{
+    HostCad HostCad { get; }
+
+    /// <summary>Whether each view can carry its own geometry (re-export on every view switch).</summary>
+    bool IsPerViewGeometrySupported();
+}

@@ -1,0 +1,52 @@
+// Stand-in for the maker's UI theme: builds and shows message boxes.
+using Avalonia.Controls;
+using Avalonia.Layout;
+using Eltador.ViewModels;
+
+namespace Eltador.AvaloniaTheme;
+
+public static class MessageBox
+{
+    public static DialogWindow Create(Window? owner, string title, object? content,
+        Action<MessageBoxFooterBuilder> footerFactory, Control? leftContent = null)
+    {
+        var window = new DialogWindow();
+        SetWindowContent(window, title, content, footerFactory, leftContent);
+        return window;
+    }
+
+    public static void SetWindowContent(DialogWindow window, string title, object? content,
+        Action<MessageBoxFooterBuilder> footerFactory, Control? leftContent = null)
+    {
+        var footer = new MessageBoxFooterBuilder();
+        footerFactory(footer);
+        var body = new DockPanel { Margin = new(16), MinWidth = 320 };
+        var buttons = footer.Build(window);
+        DockPanel.SetDock(buttons, Dock.Bottom);
+        body.Children.Add(buttons);
+        if (leftContent is not null)
+        {
+            DockPanel.SetDock(leftContent, Dock.Left);
+            body.Children.Add(leftContent);
+        }
+
+        body.Children.Add(content as Control ?? new TextBlock { Text = content?.ToString(), TextWrapping = Avalonia.Media.TextWrapping.Wrap, Margin = new(0, 0, 0, 16) });
+        window.Title = title;
+        window.Content = body;
+    }
+
+    public static Task<DialogResult?> ShowAsync(Window? owner, string title, object? content,
+        Action<MessageBoxFooterBuilder>? footer = null)
+    {
+        var window = Create(owner, title, content, footer ?? (b => b.WithOkButton()));
+        if (owner is not null)
+        {
+            return window.ShowDialog<DialogResult?>(owner);
+        }
+
+        var closed = new TaskCompletionSource<DialogResult?>();
+        window.Closed += (_, _) => closed.TrySetResult(DialogResult.Close);
+        window.Show();
+        return closed.Task;
+    }
+}

@@ -1,0 +1,32 @@
+// Stand-in for the maker's UI theme: the buttons of a message box; each closes it with its result.
+using Avalonia.Controls;
+using Avalonia.Layout;
+using Eltador.ViewModels;
+
+namespace Eltador.AvaloniaTheme;
+
+public class MessageBoxFooterBuilder
+{
+    private readonly List<(string Text, DialogResult Result)> _buttons = [];
+
+    public MessageBoxFooterBuilder WithOkButton() => WithButton("OK", DialogResult.Ok);
+
+    public MessageBoxFooterBuilder WithButton(string text, DialogResult result)
+    {
+        _buttons.Add((text, result));
+        return this;
+    }
+
+    internal Control Build(Window window)
+    {
+        var panel = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right, Spacing = 8 };
+        foreach (var (text, result) in _buttons)
+        {
+            var button = new Button { Content = text };
+            button.Click += (_, _) => window.Close(result);
+            panel.Children.Add(button);
+        }
+
+        return panel;
+    }
+}
