@@ -144,13 +144,23 @@ namespace Eltador.RendererHost
                 throw new InvalidOperationException($"Eltador instance #{prevManager.Id} is already running.");
             }
 
-            Dispatcher.UIThread.VerifyAccess();
+            try
+            {
+                Dispatcher.UIThread.VerifyAccess();
 
-            await manager.StartAsync(
-                    featureFlagProvider, apiInstance,
-                    windowHandle, windowRect, initParams,
-                    onClose, onRendererError, windowCallbacks, cancellationToken)
-                .ConfigureAwait(false);
+                await manager.StartAsync(
+                        featureFlagProvider, apiInstance,
+                        windowHandle, windowRect, initParams,
+                        onClose, onRendererError, windowCallbacks, cancellationToken)
+                    .ConfigureAwait(false);
+            }
+            catch
+            {
+                // A start that fails before the renderer runs frees the slot for the next start.
+                Interlocked.CompareExchange(ref _currentManager, null, manager);
+                throw;
+            }
+
             return manager;
         }
 
@@ -361,7 +371,16 @@ namespace Eltador.RendererHost
                         tcs.TrySetResult();
                     }
                 };
-                Verify(Eltador_SetRendererProcessingStateCallback(_eltador, onRequestIdle));
+                try
+                {
+                    Verify(Eltador_SetRendererProcessingStateCallback(_eltador, onRequestIdle));
+                }
+                catch
+                {
+                    // No callback will complete this wait, so later waiters must not share it.
+                    Interlocked.CompareExchange(ref _idleTask, null, tcs);
+                    throw;
+                }
 
                 // The field keeps the registered delegate referenced while native code may call
                 // it.

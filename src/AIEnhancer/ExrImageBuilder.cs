@@ -139,7 +139,8 @@ public class ExrImageBuilder
             redValues[pixelIndex] = NormalizeValue(skColor.Red, isLinear);
             greenValues[pixelIndex] = NormalizeValue(skColor.Green, isLinear);
             blueValues[pixelIndex] = NormalizeValue(skColor.Blue, isLinear);
-            alphaValues[pixelIndex] = NormalizeValue(skColor.Alpha, isLinear);
+            // Alpha is coverage, never gamma-encoded, so it is always taken as linear.
+            alphaValues[pixelIndex] = NormalizeValue(skColor.Alpha, true);
         }
 
         // Channels go to the most recently added part, so AddPart must be called first; with no

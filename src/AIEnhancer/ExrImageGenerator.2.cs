@@ -62,10 +62,9 @@ namespace Eltador.RendererHost.AIEnhancer
             // Registers the whole EXR folder for later deletion, so every file returned from here
             // is temporary and callers must copy it to keep it.
             _deletionQueue.AddDirectoryDeletion(_exrTempDirectory);
-            // The name has second resolution and uses a 12-hour clock ("hh"), so two captures in
-            // the same second, or twelve hours apart at the same clock time, map to the same file;
+            // The name has second resolution, so two captures in the same second map to the same file;
             // CombineImagesAsync deletes an existing target before writing.
-            string exrFileName = Path.Combine(_exrTempDirectory, $"Eltador_{_dateTimeProvider.UtcNow.ToLocalTime():yyyy-MM-dd-hh-mm-ss}.exr");
+            string exrFileName = Path.Combine(_exrTempDirectory, $"Eltador_{_dateTimeProvider.UtcNow.ToLocalTime():yyyy-MM-dd-HH-mm-ss}.exr");
 
             string progressTitle = Eltador.Localization.AIEnhancer.Rendering_Progress_Title;
 

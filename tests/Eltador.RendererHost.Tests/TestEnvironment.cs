@@ -20,3 +20,19 @@ internal static class TestEnvironment
 
     public static string NewTempDirectory() => Directory.CreateTempSubdirectory("eltador-test-").FullName;
 }
+
+/// <summary>
+/// Waits for something the renderer reports from its own thread.
+/// </summary>
+internal static class Eventually
+{
+    public static async Task TrueAsync(Func<bool> condition, string what)
+    {
+        var deadline = DateTime.UtcNow.AddSeconds(10);
+        while (!condition())
+        {
+            Assert.True(DateTime.UtcNow < deadline, $"Timed out waiting for: {what}");
+            await Task.Delay(10);
+        }
+    }
+}

@@ -64,7 +64,7 @@ public class EltadorInstance : IEltadorInstance, IDisposable
 
     /// <summary>
     /// Makes this instance drive the running renderer <paramref name="eltador"/>: it adds its own
-    /// close and error handlers to the given ones, is running from now on and raises EltadorStarted.
+    /// close and error handlers to the given ones, is running from now on and raises EltadorStarted from the renderer's thread.
     /// </summary>
     public void AttachToExistingInstance(
         nint eltador,
@@ -100,12 +100,17 @@ public class EltadorInstance : IEltadorInstance, IDisposable
         Log(RendererLogLevel.Info,
             $"Attached to renderer 0x{eltador:X} (rpc {startupParameters?.EnableRpc}, standalone {startupParameters?.Standalone}," +
             $" working directory set {startupParameters?.SetWorkingDirectory}, {startupParameters?.PreInitCommands?.Count ?? 0} pre-init command(s))");
-        Raise(EltadorStarted, _startedWeakHandlers);
+        // Like the native renderer, the stand-in reports its start from its own thread.
+        Task.Run(() =>
+        {
+            Raise(EltadorStarted, _startedWeakHandlers);
 
-        // The stand-in lights in software, so ray-traced lighting is always available.
-        var available = new RayTracedLightingStatusChangeEventArgs(RayTracedLightingStatusChange.Available);
-        OnRayTracedSunShadowsStatusChanged?.Invoke(this, available);
-        OnRayTracedArtificialLightsStatusChanged?.Invoke(this, available);
+            // The stand-in lights in software, so ray-traced lighting is always available.
+            var available = new RayTracedLightingStatusChangeEventArgs(RayTracedLightingStatusChange.Available);
+            OnRayTracedSunShadowsStatusChanged?.Invoke(this, available);
+            OnRayTracedArtificialLightsStatusChanged?.Invoke(this, available);
+            Log(RendererLogLevel.Info, "Renderer started");
+        });
     }
 
     /// <summary>

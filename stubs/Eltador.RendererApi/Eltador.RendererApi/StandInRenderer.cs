@@ -197,7 +197,7 @@ internal sealed partial class StandInRenderer :
             _settings[name] = value;
         }
 
-        Log(RendererLogLevel.Debug, $"{name} = {value}");
+        Log(RendererLogLevel.Info, $"{name} = {value}");
         if (string.Equals(name, nameof(SetRendererValue.sp_fly), StringComparison.OrdinalIgnoreCase))
         {
             SetMovementMode(value == "1" ? MovementMode.Orbit : MovementMode.Fly);

@@ -5,7 +5,7 @@ public class BloomIntensity() : SettingBase<float>(50f), IRendererConsoleSetting
 {
     public string RendererVariable => "r_bloomIntensity";
 
-    public float RendererValue => Value * 0.01f;
+    public float RendererValue => Value / 100f;
 
     object? IRendererConsoleSetting.RendererValue => RendererValue;
 }

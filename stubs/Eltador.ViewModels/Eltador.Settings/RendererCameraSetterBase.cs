@@ -1,6 +1,6 @@
 // Stand-in for the maker's renderer-settings library: sends cameras to the renderer's camera API.
-// While an aggregation context is open, moves are queued in it and sent, in order, by its
-// UpdateCameraAsync. An orthographic camera is refused when the subclass forbids it.
+// While an aggregation context is open, moves are queued in it (their result is None) and sent, in
+// order, by its UpdateCameraAsync. An orthographic camera is refused when the subclass forbids it.
 using Eltador.RendererApi;
 using Eltador.RendererApi.EltadorAPI;
 
@@ -25,7 +25,8 @@ public abstract class RendererCameraSetterBase : IRendererCameraSetterBase
         {
             if (_openContexts.TryPeek(out var context))
             {
-                return context.Add(camera, transitionFlags);
+                context.Add(camera, transitionFlags);
+                return Task.FromResult(SetCameraResult.None);
             }
         }
 
@@ -58,16 +59,12 @@ public abstract class RendererCameraSetterBase : IRendererCameraSetterBase
     private sealed class CameraAggregationContext(RendererCameraSetterBase owner, IEltadorInstance eltador) : ICameraAggregationContext
     {
         private readonly List<(CameraParams Camera, CameraTransitionFlags Flags)> _moves = [];
-        private readonly TaskCompletionSource<SetCameraResult> _result = new(TaskCreationOptions.RunContinuationsAsynchronously);
-
-        public Task<SetCameraResult> Add(CameraParams camera, CameraTransitionFlags flags)
+        public void Add(CameraParams camera, CameraTransitionFlags flags)
         {
             lock (_moves)
             {
                 _moves.Add((camera, flags));
             }
-
-            return _result.Task;
         }
 
         public Task<SetCameraResult> UpdateCameraAsync()
@@ -86,8 +83,7 @@ public abstract class RendererCameraSetterBase : IRendererCameraSetterBase
                 result = Send(eltador, camera, flags);
             }
 
-            _result.TrySetResult(result);
-            return _result.Task;
+            return Task.FromResult(result);
         }
 
         public void Dispose() => Close();

@@ -3,6 +3,7 @@ namespace Eltador.Settings;
 
 public enum SetCameraResult
 {
+    /// <summary>Not sent yet: queued in an aggregation context.</summary>
     None,
     Reached,
     NotPossible,

@@ -1,0 +1,13 @@
+// Stand-in for the maker's feature-flag library: a flag is on when the environment variable
+// ELTADOR_FEATURE_<NAME> is set to 1 or true.
+namespace Eltador.FeatureFlags;
+
+public class FeatureFlagProvider : IFeatureFlagProvider
+{
+    public IFeatureFlag NewWindowEmbedding { get; } = new EnvironmentFlag("NEWWINDOWEMBEDDING");
+
+    private sealed class EnvironmentFlag(string name) : IFeatureFlag
+    {
+        public bool IsEnabled => Environment.GetEnvironmentVariable("ELTADOR_FEATURE_" + name) is "1" or "true";
+    }
+}
