@@ -1,7 +1,4 @@
 // Stand-in for the maker's click-tracking library: one tracked user action.
 namespace Eltador.ViewModels.ClickTracking;
 
-public interface IUserAction
-{
-    string Name { get; }
-}
+public interface IUserAction;

@@ -1,7 +1,4 @@
 // Stand-in for the maker's click-tracking library: an image was rendered.
 namespace Eltador.ViewModels.ClickTracking;
 
-public record SingleRenderingExportUserAction(RenderingImageData ImageData) : IUserAction
-{
-    public string Name => "SingleRenderingExport";
-}
+public record SingleRenderingExportUserAction(RenderingImageData ImageData) : IUserAction;

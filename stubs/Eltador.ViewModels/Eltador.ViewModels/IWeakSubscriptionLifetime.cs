@@ -1,9 +1,8 @@
-// Stand-in for the maker's view-model library: a lifetime that subscriptions can be tied to.
+// Stand-in for the maker's view-model library: a lifetime that weak subscriptions can be tied to;
+// when it terminates, the subscriptions owned by it end.
 namespace Eltador.ViewModels;
 
 public interface IWeakSubscriptionLifetime
 {
-    bool IsDisposed { get; }
-
-    event EventHandler? Disposed;
+    event EventHandler? Terminated;
 }

@@ -1,21 +1,14 @@
-// Stand-in for the maker's view-model library: a lifetime that ends when disposed.
+// Stand-in for the maker's view-model library: a lifetime that terminates when disposed.
 namespace Eltador.ViewModels;
 
 public sealed class WeakSubscriptionLifetime : IWeakSubscriptionLifetime, IDisposable
 {
-    public bool IsDisposed { get; private set; }
-
-    public event EventHandler? Disposed;
+    public event EventHandler? Terminated;
 
     public void Dispose()
     {
-        if (IsDisposed)
-        {
-            return;
-        }
-
-        IsDisposed = true;
-        Disposed?.Invoke(this, EventArgs.Empty);
-        Disposed = null;
+        var terminated = Terminated;
+        Terminated = null;
+        terminated?.Invoke(this, EventArgs.Empty);
     }
 }

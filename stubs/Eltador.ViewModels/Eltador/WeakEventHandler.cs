@@ -1,7 +1,8 @@
 // Stand-in for the maker's core library: event handlers that do not keep their owner alive. The
 // owner holds the handler; the event source holds only a weak reference to it and unsubscribes
-// once the owner is gone.
+// once the owner is gone, or, for an owner that is a subscription lifetime, once it terminates.
 using System.Runtime.CompilerServices;
+using Eltador.ViewModels;
 
 namespace Eltador;
 
@@ -16,6 +17,7 @@ public static class WeakEventHandler
     {
         var weakHandler = Keep(handler, owner);
         EventHandler<TArgs>? proxy = null;
+        EndWith(owner, handler, () => unsubscribe(proxy!));
         proxy = (sender, args) =>
         {
             if (weakHandler.TryGetTarget(out var target))
@@ -34,6 +36,7 @@ public static class WeakEventHandler
     {
         var weakHandler = Keep(handler, owner);
         EventHandler? proxy = null;
+        EndWith(owner, handler, () => unsubscribe(proxy!));
         proxy = (sender, args) =>
         {
             if (weakHandler.TryGetTarget(out var target))
@@ -57,6 +60,25 @@ public static class WeakEventHandler
         }
 
         return new WeakReference<Delegate>(handler);
+    }
+
+    private static void EndWith(object owner, Delegate handler, Action unsubscribe)
+    {
+        if (owner is IWeakSubscriptionLifetime lifetime)
+        {
+            lifetime.Terminated += (_, _) =>
+            {
+                if (Handlers.TryGetValue(owner, out var list))
+                {
+                    lock (list)
+                    {
+                        list.Remove(handler);
+                    }
+                }
+
+                Unsubscribe(unsubscribe);
+            };
+        }
     }
 
     private static void Unsubscribe(Action unsubscribe)

@@ -47,7 +47,11 @@ public class ApplicationStateTests
         Assert.True(await state.TryEnterGuiModeAsync(GuiMode.Collaboration));
         Assert.True(SelectionModeEnabled(session));
 
+        var seenByCollaboration = 0;
+        state.GuiModeChanged += WeakEventHandler.Build<GuiModeChangedEventArgs>((_, _) => seenByCollaboration++,
+            state.CurrentModeSubscriptionLifetime, h => state.GuiModeChanged -= h);
         Assert.True(await state.TryEnterGuiModeAsync(GuiMode.VideoEditor));
+        Assert.Equal(0, seenByCollaboration);
         Assert.False(SelectionModeEnabled(session));
         Assert.Equal(GuiMode.VideoEditor, state.CurrentMode.GuiMode);
         var panels = state.CurrentMode.CreatePanels(container).ToList();
