@@ -17,10 +17,9 @@ public class ApplicationStateTests
 
     private async Task<(RendererSession Session, IContainer Container, IGuiApplicationState State)> StartAsync()
     {
-        var session = new RendererSession();
-        var container = RendererContainer.Build(session, _cad, new TestDirectories(TestEnvironment.NewTempDirectory()));
+        var (session, container) = await RendererContainer.StartAsync(_cad, new TestDirectories(TestEnvironment.NewTempDirectory()),
+            beforeStart: c => c.Resolve<IGuiApplicationState>());
         var state = container.Resolve<IGuiApplicationState>();
-        await session.StartRendererAsync();
         container.Resolve<IViewportContextProvider>().Context = new ViewportContext(_house, null);
         Dispatcher.UIThread.RunJobs();
         return (session, container, state);

@@ -33,6 +33,20 @@ namespace Eltador.RendererHost.Tests.Renderer;
 /// </summary>
 internal static class RendererContainer
 {
+    /// <summary>
+    /// Builds the container, makes the services that must see the renderer's start, then starts it.
+    /// </summary>
+    public static async Task<(RendererSession Session, IContainer Container)> StartAsync(TestCad cad, TestDirectories directories,
+        Action<ContainerBuilder>? configure = null, Action<IContainer>? beforeStart = null)
+    {
+        var session = new RendererSession();
+        var container = Build(session, cad, directories, configure);
+        container.Resolve<IRendererSettingsUpdater>();
+        beforeStart?.Invoke(container);
+        await session.StartRendererAsync();
+        return (session, container);
+    }
+
     public static IContainer Build(RendererSession session, TestCad cad, TestDirectories directories,
         Action<ContainerBuilder>? configure = null)
     {

@@ -26,11 +26,9 @@ public class RendererJobsTests
     private readonly TestDirectories _directories = new(TestEnvironment.NewTempDirectory());
     private readonly TestCad _cad = new();
 
-    private async Task<(RendererSession Session, IContainer Container)> StartAsync(bool screenshotsAllowed = true,
-        Action<IContainer>? beforeStart = null, Action<ContainerBuilder>? configure = null)
-    {
-        var session = new RendererSession();
-        var container = RendererContainer.Build(session, _cad, _directories, builder =>
+    private Task<(RendererSession Session, IContainer Container)> StartAsync(bool screenshotsAllowed = true,
+        Action<IContainer>? beforeStart = null, Action<ContainerBuilder>? configure = null) =>
+        RendererContainer.StartAsync(_cad, _directories, builder =>
         {
             builder.Register<Func<IStorageProvider>>(_ => () => throw new InvalidOperationException("No window to ask in."));
             if (screenshotsAllowed)
@@ -39,12 +37,7 @@ public class RendererJobsTests
             }
 
             configure?.Invoke(builder);
-        });
-        container.Resolve<Eltador.Settings.IRendererSettingsUpdater>();
-        beforeStart?.Invoke(container);
-        await session.StartRendererAsync();
-        return (session, container);
-    }
+        }, beforeStart);
 
     [AvaloniaFact]
     public async Task ViewSwitch_MovesCameraAndSun_AndAppliesTheLinkedPresets()

@@ -21,14 +21,7 @@ public class RendererStateTests
     private readonly TestDirectories _directories = new(TestEnvironment.NewTempDirectory());
     private readonly TestCad _cad = new();
 
-    private async Task<(RendererSession Session, IContainer Container)> StartAsync()
-    {
-        var session = new RendererSession();
-        var container = RendererContainer.Build(session, _cad, _directories);
-        container.Resolve<IRendererSettingsUpdater>();
-        await session.StartRendererAsync();
-        return (session, container);
-    }
+    private Task<(RendererSession Session, IContainer Container)> StartAsync() => RendererContainer.StartAsync(_cad, _directories);
 
     private static CameraParams RendererCamera(RendererSession session)
     {
