@@ -105,7 +105,7 @@ public class ScreenshotExecutor : IScreenshotExecutor
 
         if (!_licenseLogic.IsFeatureScreenshotAvailable)
         {
-            throw new EltadorLicenseInvalidException(Commands.TakeScreenshot_Title);
+            throw new EltadorLicenseInvalidException(Localization.Commands.TakeScreenshot_Title);
         }
     }
 
@@ -237,8 +237,8 @@ public class ScreenshotExecutor : IScreenshotExecutor
                     var folderCollection = await Dispatcher.UIThread.InvokeAsync(async () =>
                     {
                         await MessageBox.ShowAsync(window,
-                            Commands.TakeScreenshot_Title,
-                            string.Format(Commands.RenderImage_DefaultFolderMissing_Body,
+                            Localization.Commands.TakeScreenshot_Title,
+                            string.Format(Localization.Commands.RenderImage_DefaultFolderMissing_Body,
                                 VisualSettings.VisualSettings_Title,
                                 VisualSettings.VisualSettings_Capture_Name),
                             footer: b => b.WithOkButton());
@@ -246,7 +246,7 @@ public class ScreenshotExecutor : IScreenshotExecutor
                         var storageProvider = _storageProviderFactory();
                         var folderOptions = new FolderPickerOpenOptions
                         {
-                            Title =  Commands.ImageRendering_OutputDir_Title,
+                            Title =  Localization.Commands.ImageRendering_OutputDir_Title,
                             SuggestedStartLocation = await storageProvider.TryGetFolderFromPathAsync(_lastTargetDirectory),
                             AllowMultiple = false
                         };
@@ -277,7 +277,7 @@ public class ScreenshotExecutor : IScreenshotExecutor
 
                 var saveOptions = new FilePickerSaveOptions()
                 {
-                    Title = Commands.TakeScreenshot_Save_Title,
+                    Title = Localization.Commands.TakeScreenshot_Save_Title,
                     SuggestedStartLocation = await storageProvider.TryGetFolderFromPathAsync(targetDirectory),
                     SuggestedFileName = fileNameDefault + "." + extension,
                     DefaultExtension = extension,

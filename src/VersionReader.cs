@@ -5,7 +5,6 @@
 using System;
 using System.Diagnostics;
 using System.Reflection;
-using Eltador.Core.Versioning;
 using Version = System.Version;
 
 namespace Eltador.RendererHost;

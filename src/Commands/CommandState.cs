@@ -10,10 +10,7 @@ using Eltador.Renderer;
 using Eltador.RendererApi;
 using Eltador.SceneModel;
 using Eltador.SiteContext;
-using Eltador.UserSettings;
 using Eltador.ViewModels;
-using Eltador.ViewModels.Presets;
-using Eltador.ViewModels.Remote;
 using Eltador.ViewModels.Renderer;
 using Eltador.ViewModels.UploadsMigration;
 

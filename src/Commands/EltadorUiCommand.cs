@@ -25,7 +25,7 @@ namespace Eltador.RendererHost.Commands;
 
 using Commands = Eltador.Localization.Commands;
 
-public abstract class EltadorUiCommand : ObservableObject, IEltadorUiCommand
+public abstract class EltadorUiCommand : ObservableObject, IEltadorUiCommand, IEltadorUiCommandErrorHandler
 {
     protected const double DefaultMessageWidth = 350;
     protected readonly Visual _owner;

@@ -11,6 +11,7 @@ using Eltador.ViewModels;
 namespace Eltador.RendererHost.Commands;
 
 using Commands = Eltador.Localization.Commands;
+using SiteContext = Eltador.Localization.SiteContext;
 
 /// <summary>
 /// Converts a GUI status to localisation values, the Strings located in <see cref="Commands"/>.
@@ -23,7 +24,7 @@ public static class GuiModeTextConverter
     /// <param name="mode">GUI status</param>
     /// <returns>Corresponding localisation string.</returns>
     /// <exception cref="NotImplementedException">Thrown when the mode has no localisation string.</exception>
-    public static string ConvertToLocalizedText(GuiMode mode)
+    public static string ConvertToLocalizedText(this GuiMode mode)
     {
         // For an unmapped mode, the null from GetLocalizedText becomes a NotImplementedException.
         return GetLocalizedText(mode) ?? throw new NotImplementedException();

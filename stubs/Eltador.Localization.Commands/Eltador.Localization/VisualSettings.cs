@@ -5,4 +5,5 @@ public static class VisualSettings
 {
     public static string VisualSettings_Title => "Visual settings";
     public static string VisualSettings_Capture_Name => "Capture";
+    public static string Rendering_PaperModel_Customization_Title => "Rendering paper model customization";
 }

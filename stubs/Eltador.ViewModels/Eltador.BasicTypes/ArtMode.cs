@@ -4,6 +4,7 @@ namespace Eltador.BasicTypes;
 public enum ArtMode
 {
     None,
+    Disabled = None,
     Sketch,
     Watercolor,
     PaperModel,

@@ -4,10 +4,11 @@ namespace Eltador.FeatureFlags;
 
 public class FeatureFlagProvider : IFeatureFlagProvider
 {
-    public IFeatureFlag NewWindowEmbedding { get; } = new EnvironmentFlag("NEWWINDOWEMBEDDING");
+    public IFeature NewWindowEmbedding { get; } = new EnvironmentFlag("NEWWINDOWEMBEDDING");
 
-    private sealed class EnvironmentFlag(string name) : IFeatureFlag
+    private sealed class EnvironmentFlag(string name) : IFeature
     {
+        public string Name => name;
         public bool IsEnabled => Environment.GetEnvironmentVariable("ELTADOR_FEATURE_" + name) is "1" or "true";
     }
 }

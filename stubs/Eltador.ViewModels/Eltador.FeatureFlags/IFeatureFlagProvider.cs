@@ -3,5 +3,5 @@ namespace Eltador.FeatureFlags;
 
 public interface IFeatureFlagProvider
 {
-    IFeatureFlag NewWindowEmbedding { get; }
+    IFeature NewWindowEmbedding { get; }
 }

@@ -35,10 +35,15 @@ public static class MessageBox
         window.Content = body;
     }
 
+    /// <summary>The icon an error message box shows on its left.</summary>
+    public static Control ErrorIcon => new TextBlock { Text = "\u26D4", FontSize = 24, Margin = new(0, 0, 12, 0) };
+
+    /// <summary>Cancelling <paramref name="ct"/> closes the message box.</summary>
     public static Task<DialogResult?> ShowAsync(Window? owner, string title, object? content,
-        Action<MessageBoxFooterBuilder>? footer = null)
+        Action<MessageBoxFooterBuilder>? footer = null, Control? icon = null, CancellationToken ct = default)
     {
-        var window = Create(owner, title, content, footer ?? (b => b.WithOkButton()));
+        var window = Create(owner, title, content, footer ?? (b => b.WithOkButton()), icon);
+        ct.Register(() => Avalonia.Threading.Dispatcher.UIThread.Post(() => window.Close(DialogResult.Close)));
         if (owner is not null)
         {
             return window.ShowDialog<DialogResult?>(owner);

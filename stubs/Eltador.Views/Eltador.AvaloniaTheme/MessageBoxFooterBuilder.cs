@@ -11,6 +11,8 @@ public class MessageBoxFooterBuilder
 
     public MessageBoxFooterBuilder WithOkButton() => WithButton("OK", DialogResult.Ok);
 
+    public MessageBoxFooterBuilder WithCloseButton() => WithButton("Close", DialogResult.Close);
+
     public MessageBoxFooterBuilder WithButton(string text, DialogResult result)
     {
         _buttons.Add((text, result));

@@ -142,7 +142,7 @@ public class RendererJobsTests
         var (session, container) = await StartAsync(configure: b => b.RegisterInstance(new FixedClock(afternoon.ToUniversalTime())).As<Eltador.Time.IDateTimeProvider>());
         await using var _ = session;
         using var __ = container;
-        var progress = new TestProgress();
+        var progress = new Eltador.Progress.ProgressInfo();
 
         var (fileName, resolution) = await container.Resolve<ExrImageGenerator>().GenerateExrImageAsync(progress);
 
@@ -156,7 +156,7 @@ public class RendererJobsTests
         // The overlay frame is white at half coverage: colour is sRGB-decoded, coverage is not.
         Assert.Equal(1f, header.FirstPixel(fileName, "ScreenOverlay.red"), 2);
         Assert.Equal(128 / 255f, header.FirstPixel(fileName, "ScreenOverlay.alpha"), 2);
-        Assert.Equal(100, progress.Last);
+        Assert.Equal(100, progress.Value);
         Assert.True(session.WasSet("r_screenshotLayered", "0"));
     }
 
@@ -167,7 +167,7 @@ public class RendererJobsTests
         await using var _ = session;
         using var __ = container;
 
-        var image = await container.Resolve<IVerasLayeredImageProvider>().CaptureLayeredImageAsync(new TestProgress());
+        var image = await container.Resolve<IVerasLayeredImageProvider>().CaptureLayeredImageAsync(new Eltador.Progress.ProgressInfo());
 
         foreach (var layer in new[] { image.ColorMap, image.EdgeMap, image.DepthMap, image.AlphaMap, image.ObjectMap, image.MaterialMap })
         {
@@ -181,13 +181,6 @@ public class RendererJobsTests
     private sealed class FixedClock(DateTime utcNow) : Eltador.Time.IDateTimeProvider
     {
         public DateTime UtcNow => utcNow;
-    }
-
-    private sealed class TestProgress : Eltador.Progress.IProgressInfo
-    {
-        public int Last { get; private set; }
-
-        public void SetProgress(int percent, string title) => Last = percent;
     }
 
     /// <summary>The tests' own licence logic, which allows everything.</summary>

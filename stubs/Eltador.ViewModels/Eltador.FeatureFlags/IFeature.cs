@@ -1,7 +1,8 @@
 // Stand-in for the maker's feature-flag library: one switch.
 namespace Eltador.FeatureFlags;
 
-public interface IFeatureFlag
+public interface IFeature
 {
+    string Name { get; }
     bool IsEnabled { get; }
 }

@@ -1,5 +1,5 @@
 // Stand-in for the maker's core library: the product version and build date of the program.
-namespace Eltador.Core.Versioning;
+namespace Eltador;
 
 public interface IVersionReader
 {

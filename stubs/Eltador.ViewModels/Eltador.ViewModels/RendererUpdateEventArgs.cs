@@ -1,0 +1,10 @@
+// Stand-in for the maker's scene model: a scene update sent to one renderer instance.
+using Eltador.RendererApi;
+
+namespace Eltador.ViewModels;
+
+public class RendererUpdateEventArgs(IEltadorInstance eltadorInstance, Task updateTask) : EventArgs
+{
+    public IEltadorInstance EltadorInstance { get; } = eltadorInstance;
+    public Task UpdateTask { get; } = updateTask;
+}

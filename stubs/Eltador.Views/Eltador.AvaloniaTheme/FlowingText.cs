@@ -1,0 +1,21 @@
+// Stand-in for the maker's UI theme: a wrapping text followed by inline items (links, controls).
+using Avalonia.Controls;
+using Avalonia.Controls.Documents;
+
+namespace Eltador.AvaloniaTheme;
+
+public class FlowingText : TextBlock
+{
+    public string BaseText
+    {
+        get => Text ?? string.Empty;
+        set => Inlines!.Insert(0, new Run(value + " "));
+    }
+
+    public InlineCollection Items => Inlines!;
+
+    public FlowingText()
+    {
+        Inlines = [];
+    }
+}
