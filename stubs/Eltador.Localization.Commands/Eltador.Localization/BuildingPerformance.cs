@@ -1,7 +1,7 @@
 // Stand-in for the maker's localization: building performance texts (English).
 namespace Eltador.Localization;
 
-public static class BuildingPerformance
+public static partial class BuildingPerformance
 {
     public static string ModusTitle => "Modus title";
 }

@@ -1,7 +1,7 @@
 // Stand-in for the maker's localization: command texts (English).
 namespace Eltador.Localization;
 
-public static class Commands
+public static partial class Commands
 {
     public static string TakeScreenshot_Title => "Take screenshot";
     public static string TakeScreenshot_Save_Title => "Save screenshot";

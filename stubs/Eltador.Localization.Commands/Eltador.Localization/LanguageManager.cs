@@ -1,4 +1,4 @@
 // Stand-in for the maker's localization: the assembly that carries the localized resources.
 namespace Eltador.Localization;
 
-public static class LanguageManager;
+public static partial class LanguageManager;

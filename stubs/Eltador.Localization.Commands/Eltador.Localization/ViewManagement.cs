@@ -1,7 +1,7 @@
 // Stand-in for the maker's localization: view management texts (English).
 namespace Eltador.Localization;
 
-public static class ViewManagement
+public static partial class ViewManagement
 {
     public static string ModusTitle => "Modus title";
 }

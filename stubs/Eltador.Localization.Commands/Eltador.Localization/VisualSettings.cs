@@ -1,7 +1,7 @@
 // Stand-in for the maker's localization: visual settings texts (English).
 namespace Eltador.Localization;
 
-public static class VisualSettings
+public static partial class VisualSettings
 {
     public static string VisualSettings_Title => "Visual settings";
     public static string VisualSettings_Capture_Name => "Capture";
