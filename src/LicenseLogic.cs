@@ -25,6 +25,7 @@ namespace Eltador.RendererHost
         private bool _isFeatureWebStandaloneAvailable;
         private bool _isFeatureStartEltadorAvailable;
         private bool _isTrial;
+        private bool _isFeatureVerasAvailable;
         private readonly Eltador.License.IEltadorLicense _license;
 
         public LicenseLogic(IEltadorInstance eltadorInstance, Eltador.License.IEltadorLicense license)
@@ -93,6 +94,12 @@ namespace Eltador.RendererHost
             get => _isTrial;
             private set => SetProperty(ref _isTrial, value);
         }
+
+        public bool IsFeatureVerasAvailable
+        {
+            get => _isFeatureVerasAvailable;
+            private set => SetProperty(ref _isFeatureVerasAvailable, value);
+        }
         
         /// <summary>
         /// Until license initialization has completed, every flag is forced to false, so the UI
@@ -105,7 +112,7 @@ namespace Eltador.RendererHost
 
             if (task.Status != TaskStatus.RanToCompletion)
             {
-                IsBuyEltadorButtonVisible =IsFeatureExeExportAvailable= IsFeatureScreenshotAvailable = IsFeatureVideoAvailable = IsFeaturePanoramaAvailable = IsFeatureWebStandaloneAvailable = IsFeatureStartEltadorAvailable = IsTrial = false;
+                IsBuyEltadorButtonVisible =IsFeatureExeExportAvailable= IsFeatureScreenshotAvailable = IsFeatureVideoAvailable = IsFeaturePanoramaAvailable = IsFeatureWebStandaloneAvailable = IsFeatureStartEltadorAvailable = IsTrial = IsFeatureVerasAvailable = false;
                 // Re-runs once initialization succeeds; a faulted or cancelled task leaves all
                 // flags false. The continuation may run off the UI thread.
                 task.ContinueWith(t => Update(), TaskContinuationOptions.OnlyOnRanToCompletion);
@@ -120,6 +127,7 @@ namespace Eltador.RendererHost
             IsFeatureWebStandaloneAvailable = _license.IsFeatureWebStandaloneAvailable();
             IsFeatureStartEltadorAvailable = _license.IsStartEltadorAvailable();
             IsTrial = _license.Type() == LicenseType.Trial;
+            IsFeatureVerasAvailable = _license.IsVerasAvailable();
         }
 
         private void SendToEltador()

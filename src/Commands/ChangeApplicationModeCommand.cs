@@ -1,7 +1,6 @@
 using System;
 using Avalonia;
 using Avalonia.Platform.Storage;
-using Eltador.Avalonia.Views.Application.Modes;
 using Eltador.EltadorSettings;
 using Eltador.FileSystem;
 using Eltador.ViewModels;

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Avalonia;
 using Avalonia.Utilities;
-using Chaos.NET.Logging;
 using Eltador.Cad.Documents;
 using Eltador.Hmd;
 using Eltador.RendererApi;

@@ -64,12 +64,12 @@ public partial class OpenVerasCommand : AuthenticatedEltadorUiCommand
 	public OpenVerasCommand(Visual owner, Func<IEltadorUiCommand, ICommandState> commandStateFactory, Func<VerasWindow> verasWindowFactory, Func<IProgressInfo> progressInfoFactory, IRendererProgressOverlay progressOverlay, IVerasLayeredImageProvider verasLayeredImageProvider, IRendererStreamingProvider rendererStreamingProvider, IVersionReader versionReader, ILogger logger, IAutoQaPerformanceLogger performanceLogger, Accounts.Services.IChaosAccountManager accountManager, ICadEnvironment cadEnvironment, License.IFingerprintProvider fingerprintProvider)
 		: base(owner, logger, performanceLogger, accountManager)
 	{
-		_commandState = commandStateFactory(this).RequiresRenderer(check: true).RequiresRendererDocument(check: true).RequiresApiCaptureState(check: true)
+		_commandState = commandStateFactory(this).RequiresRenderer(true).RequiresRendererDocument(true).RequiresApiCaptureState(true)
 			.RequiresLicense((ILicenseLogic license) => license.IsFeatureVerasAvailable)
-			.IsLockedInVR(check: true)
+			.IsLockedInVR(true)
 			.IsLockedInGuiModes(GuiMode.AssetLibrary)
-			.IsLockedWhileEditingSiteContext(check: true)
-			.IsLockedWhenChaosGenAiIsDisabled(check: true);
+			.IsLockedWhileEditingSiteContext(true)
+			.IsLockedWhenChaosGenAiIsDisabled(true);
 		_commandState.CommandStateChanged += OnSetAvailability;
 		_verasWindowFactory = verasWindowFactory;
 		_progressInfoFactory = progressInfoFactory;

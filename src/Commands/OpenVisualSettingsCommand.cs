@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Avalonia;
 using Avalonia.Controls;
 using Eltador.AvaloniaTheme;
-using Eltador.Commands.Availability;
 using Eltador.Localization;
 using Eltador.Renderer;
 using Eltador.ViewModels;

@@ -27,4 +27,24 @@ public static partial class Commands
     public static string Shared_Unlicensed_Title => "Unlicensed";
     public static string StandaloneExport_Standalones_Name => "Standalones";
     public static string VideoEditor_Title => "Video editor";
+    public static string CommandLockedForWindowResolution_HelpText => "Command locked for window resolution";
+    public static string CommandLockedInOrtho_HelpText => "Command locked in ortho";
+    public static string TakeScreenshot_HelpText => "Take screenshot";
+    public static string TakeScreenshot_Progress_MultiDocument_Title => "Take screenshot progress multi document: {0}";
+    public static string TakeScreenshot_Progress_SingleDocument_Title => "Take screenshot progress single document";
+    public static string ToggleHelp_HelpText => "Toggle help";
+    public static string ToggleHelp_Title => "Toggle help";
+    public static string ToggleMinimap_HelpText => "Toggle minimap";
+    public static string ToggleMinimap_Title => "Toggle minimap";
+    public static string ToggleSafeFrame_HelpText => "Toggle safe frame";
+    public static string ToggleSafeFrame_Title => "Toggle safe frame";
+    public static string Veras_HelpText => "Veras";
+    public static string Veras_Title => "Veras";
+    public static string VisualSettings_HelpText => "Visual settings";
+    public static string Hmd_Title => "VR headset";
+    public static string Hmd_HelpText => "Show the scene in the VR headset.";
+    public static string Hmd_Enable_HelpText => "Turn the VR headset on.";
+    public static string Hmd_Disable_HelpText => "Turn the VR headset off.";
+    public static string Hmd_Incompatible_HelpText => "The primary GPU does not support VR.";
+    public static string VisualSettings_Title => "Visual settings";
 }

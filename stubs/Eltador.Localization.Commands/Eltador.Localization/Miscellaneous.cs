@@ -5,4 +5,6 @@ public static partial class Miscellaneous
 {
     public static string DefaultMode_Title => "Default mode";
     public static string Feature_UnavailableInArtisticModes_HelpText => "Feature unavailable in artistic modes: {0}";
+    public static string Navigation_FlyMode_Name => "Navigation fly mode";
+    public static string Navigation_WalkMode_Name => "Navigation walk mode";
 }

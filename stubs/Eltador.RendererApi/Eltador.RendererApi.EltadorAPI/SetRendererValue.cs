@@ -6,6 +6,7 @@ public enum SetRendererValue
     g_customOverlay,
     g_customOverlayAnchor,
     g_customOverlayTexture,
+    g_safeFrame,
     r_bloomIntensity,
     r_captureOriginalRes,
     r_captureResolution,

@@ -7,4 +7,9 @@ public interface ICadDocuments
     event EventHandler<DocumentClosedEventArgs>? DocumentClosed;
     event EventHandler<DocumentAccessChangedEventArgs>? DocumentAccessChanged;
     event EventHandler? DocumentRenamed;
+    event EventHandler<ActiveDocumentChangedEventArgs>? ActiveDocumentChanged;
+
+    ICadDocument? ActiveDocument { get; }
+
+    ICadDocument[] GetAllDocuments();
 }

@@ -7,4 +7,6 @@ public interface ICadRenderingSession
 {
     Task ExportViewAsync(ICadView view);
     Task SetReportedViewAsync(ICadView view);
+    /// <summary>Tells CAD whether the renderer may capture now and whether it is capturing.</summary>
+    Task SetCaptureStateAsync(CaptureState captureState);
 }

@@ -1,13 +1,11 @@
 // Stand-in for the maker's command library: where every successful command run is announced.
-using System.Windows.Input;
-
 namespace Eltador.Commands;
 
 public static class CommandObserver
 {
     /// <summary>Raised with the command and the name it reports (its type name unless overridden).</summary>
-    public static event Action<ICommand, string>? CommandExecuted;
+    public static event Action<object, string>? CommandExecuted;
 
-    public static void OnCommandExecuted(ICommand command, string? nameOverride = null) =>
+    public static void OnCommandExecuted(object command, string? nameOverride = null) =>
         CommandExecuted?.Invoke(command, nameOverride ?? command.GetType().Name);
 }

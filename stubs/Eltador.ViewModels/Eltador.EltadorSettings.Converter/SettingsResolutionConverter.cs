@@ -1,4 +1,6 @@
 // Stand-in for the maker's settings library: the capture size a resolution setting stands for.
+using Eltador.BasicTypes;
+
 namespace Eltador.EltadorSettings.Converter;
 
 public static class SettingsResolutionConverter

@@ -14,6 +14,9 @@ public class ObservableSettingsData
     public TValue GetValue<TSetting, TValue>() where TSetting : SettingBase<TValue>, new() =>
         ((TSetting)GetSettingByType(typeof(TSetting))).Value;
 
+    public void SetValue<TSetting, TValue>(TValue value) where TSetting : SettingBase<TValue>, new() =>
+        ((TSetting)GetSettingByType(typeof(TSetting))).Value = value;
+
     public bool HasExplicitValue<TSetting>() where TSetting : ISingleValueObject, new() =>
         GetSettingByType(typeof(TSetting)).HasExplicitValue;
 

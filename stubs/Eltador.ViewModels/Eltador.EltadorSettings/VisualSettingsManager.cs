@@ -29,4 +29,15 @@ public class VisualSettingsManager(ISettingsDataProvider settingsDataProvider)
         ActivePresetName = presetName;
         return Task.CompletedTask;
     }
+
+    /// <summary>Stores the current visual settings as the active preset (nothing when none is active).</summary>
+    public Task SaveVisualSettingsIntoActivePresetAsync()
+    {
+        if (ActivePresetName is not null)
+        {
+            _presets[ActivePresetName] = settingsDataProvider.CurrentSettingsData.GetSettingsProjection(SettingsGroups.Visual).SettingsData;
+        }
+
+        return Task.CompletedTask;
+    }
 }

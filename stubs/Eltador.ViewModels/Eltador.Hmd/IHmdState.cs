@@ -5,5 +5,5 @@ namespace Eltador.Hmd;
 
 public interface IHmdState : INotifyPropertyChanged
 {
-    bool IsEnabled { get; }
+    bool IsEnabled { get; set; }
 }

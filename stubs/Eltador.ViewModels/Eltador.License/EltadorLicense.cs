@@ -20,4 +20,5 @@ public sealed class EltadorLicense : IEltadorLicense
     public bool IsPanoramaAvailable() => false;
     public bool IsFeatureWebStandaloneAvailable() => false;
     public bool IsStartEltadorAvailable() => false;
+    public bool IsVerasAvailable() => false;
 }

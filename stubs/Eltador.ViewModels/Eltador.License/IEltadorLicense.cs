@@ -19,4 +19,5 @@ public interface IEltadorLicense
     bool IsPanoramaAvailable();
     bool IsFeatureWebStandaloneAvailable();
     bool IsStartEltadorAvailable();
+    bool IsVerasAvailable();
 }

@@ -13,4 +13,5 @@ public interface ILicenseLogic : INotifyPropertyChanged
     bool IsFeatureWebStandaloneAvailable { get; }
     bool IsFeatureStartEltadorAvailable { get; }
     bool IsTrial { get; }
+    bool IsFeatureVerasAvailable { get; }
 }

@@ -4,5 +4,6 @@ namespace Eltador.ViewModels;
 public class GuiModeAvailabilityChangedEventArgs(GuiMode guiMode, Func<bool> isAvailable) : EventArgs
 {
     public GuiMode GuiMode { get; } = guiMode;
+    public GuiMode Mode => GuiMode;
     public bool IsAvailable => isAvailable();
 }

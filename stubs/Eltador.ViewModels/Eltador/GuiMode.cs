@@ -29,4 +29,6 @@ public enum GuiMode
     VideoEditor,
     ViewManagement,
     ExportWebStandalone,
+    Impact,
+    RealityCapture,
 }

@@ -7,6 +7,9 @@ public interface ICadEnvironment
 {
     HostCad HostCad { get; }
 
+    /// <summary>The host program's name as its maker writes it.</summary>
+    string HostBrandName { get; }
+
     /// <summary>Whether each view can carry its own geometry (re-export on every view switch).</summary>
     bool IsPerViewGeometrySupported();
 }

@@ -128,5 +128,6 @@ public class ApplicationStateTests
         public bool IsPanoramaAvailable() => true;
         public bool IsFeatureWebStandaloneAvailable() => true;
         public bool IsStartEltadorAvailable() => true;
+        public bool IsVerasAvailable() => true;
     }
 }

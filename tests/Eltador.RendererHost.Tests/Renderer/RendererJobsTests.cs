@@ -108,7 +108,7 @@ public class RendererJobsTests
         await using var _ = session;
         using var __ = container;
         var settings = container.Resolve<ISettingsDataProvider>().CurrentSettingsData;
-        settings.GetSetting<Setting.ScreenshotResolution>().Value.Value = ScreenshotResolution.Custom;
+        settings.GetSetting<Setting.ScreenshotResolution>().Value.Value = Eltador.BasicTypes.ScreenshotResolution.Custom;
         settings.GetSetting<Setting.ScreenshotResolutionX>().Value.Value = 320;
         settings.GetSetting<Setting.ScreenshotResolutionY>().Value.Value = 200;
         var file = Path.Combine(_directories.Root, "shot.jpg");
@@ -181,18 +181,5 @@ public class RendererJobsTests
     private sealed class FixedClock(DateTime utcNow) : Eltador.Time.IDateTimeProvider
     {
         public DateTime UtcNow => utcNow;
-    }
-
-    /// <summary>The tests' own licence logic, which allows everything.</summary>
-    private sealed class AllowingLicenseLogic : ObservableObject, ILicenseLogic
-    {
-        public bool IsFeatureExeExportAvailable => true;
-        public bool IsFeatureScreenshotAvailable => true;
-        public bool IsBuyEltadorButtonVisible => false;
-        public bool IsFeatureVideoAvailable => true;
-        public bool IsFeaturePanoramaAvailable => true;
-        public bool IsFeatureWebStandaloneAvailable => true;
-        public bool IsFeatureStartEltadorAvailable => true;
-        public bool IsTrial => false;
     }
 }

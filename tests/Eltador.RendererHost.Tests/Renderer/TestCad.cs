@@ -21,14 +21,31 @@ internal sealed class TestCad : ICadDocuments, ICadRenderingSync, ICadRenderingS
     public event EventHandler<DocumentClosedEventArgs>? DocumentClosed;
     public event EventHandler<DocumentAccessChangedEventArgs>? DocumentAccessChanged;
     public event EventHandler? DocumentRenamed;
+    public event EventHandler<ActiveDocumentChangedEventArgs>? ActiveDocumentChanged;
 
     public HostCad HostCad => HostCad.Rhino;
+    public string HostBrandName => "Rhino";
+    public ICadDocument? ActiveDocument => _documents.LastOrDefault();
+
+    private readonly List<ICadDocument> _documents = [];
+
+    public ICadDocument[] GetAllDocuments() => [.. _documents];
 
     public bool IsPerViewGeometrySupported() => false;
 
-    public void Open(Document document) => DocumentOpened?.Invoke(this, new DocumentOpenedEventArgs(document));
+    public void Open(Document document)
+    {
+        _documents.Add(document);
+        DocumentOpened?.Invoke(this, new DocumentOpenedEventArgs(document));
+        ActiveDocumentChanged?.Invoke(this, new ActiveDocumentChangedEventArgs(document));
+    }
 
-    public void Close(Document document) => DocumentClosed?.Invoke(this, new DocumentClosedEventArgs(document));
+    public void Close(Document document)
+    {
+        _documents.Remove(document);
+        DocumentClosed?.Invoke(this, new DocumentClosedEventArgs(document));
+        ActiveDocumentChanged?.Invoke(this, new ActiveDocumentChangedEventArgs(ActiveDocument));
+    }
 
     public void ChangeAccess(Document document, bool accessible)
     {
@@ -46,6 +63,7 @@ internal sealed class TestCad : ICadDocuments, ICadRenderingSync, ICadRenderingS
     public Task SetGraphicsOverrideStateAsync(bool displayFilterOverride) => Record($"graphics override {displayFilterOverride}");
     public Task ExportViewAsync(ICadView view) => Record($"export {view.Document.Name}/{view.Name}");
     public Task SetReportedViewAsync(ICadView view) => Record($"reported {view.Name}");
+    public Task SetCaptureStateAsync(CaptureState captureState) => Record($"capture allowed {captureState.CapturingAllowed}");
 
     public bool TryGetSunPosition(ICadView view, out ViewSunPosition sunPosition) => StoredSuns.TryGetValue(view.Name, out sunPosition!);
     public bool TryGetLinkedSettingsName(ICadView view, out string presetName) => LinkedPresets.TryGetValue(view.Name, out presetName!);
