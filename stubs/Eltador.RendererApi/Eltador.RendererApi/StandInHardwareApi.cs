@@ -12,7 +12,7 @@ internal sealed class StandInHardwareApi : IEltadorHardwareApi
             DriverVersion = "1.0.0",
             DedicatedVideoMemory = 4UL * 1024 * 1024 * 1024,
             IsHardwareRaytracingSupported = false,
-            IsVrSupported = false,
+            IsVrSupported = true,
             IsDlssSupported = false,
         },
     ];

@@ -198,9 +198,10 @@ internal sealed partial class StandInRenderer :
         }
 
         Log(RendererLogLevel.Info, $"{name} = {value}");
-        if (string.Equals(name, nameof(SetRendererValue.sp_fly), StringComparison.OrdinalIgnoreCase))
+        // 1 is orbiting; 0 is a free mode (fly or walk), which the program has already chosen.
+        if (string.Equals(name, nameof(SetRendererValue.sp_fly), StringComparison.OrdinalIgnoreCase) && value == "1")
         {
-            SetMovementMode(value == "1" ? MovementMode.Orbit : MovementMode.Fly);
+            SetMovementMode(MovementMode.Orbit);
         }
 
         return EltadorResult.Ok;

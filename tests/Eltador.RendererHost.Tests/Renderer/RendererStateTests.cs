@@ -106,21 +106,6 @@ public class RendererStateTests
     }
 
     [AvaloniaFact]
-    public async Task Navigation_SwitchesTheRendererBetweenOrbitAndFly()
-    {
-        var (session, container) = await StartAsync();
-        await using var _ = session;
-        using var __ = container;
-        var navigation = container.Resolve<INavigationState>();
-        Assert.Equal(MovementMode.Orbit, navigation.ActiveMode);
-
-        navigation.ActiveMode = MovementMode.Fly;
-
-        Assert.True(session.WasSet("sp_fly", "0"));
-        await Eventually.TrueAsync(() => session.Logs.Contains("Renderer API", "Movement mode Fly"), "fly mode");
-    }
-
-    [AvaloniaFact]
     public async Task MiniMap_FlagReachesTheRenderer()
     {
         var (session, container) = await StartAsync();
