@@ -50,7 +50,7 @@ public sealed class AssetLibraryModeState : BaseApplicationModeState
         PropertyChangedWeakEventManager.AddHandler(_hmdState, OnAvailabilityChanged, this);
     }
 
-    protected override IEnumerable<(UserControl View, RendererWindowHostPanelOrientation Orientation)> CreateModeSpecificPanels(ILifetimeScope modeLifetimeScope)
+    protected override IEnumerable<(UserControl Panel, RendererWindowHostPanelOrientation Orientation)> CreateModeSpecificPanels(ILifetimeScope modeLifetimeScope)
     {
         yield return (modeLifetimeScope.Resolve<RendererCosmosAssetLibraryPanel>(), RendererWindowHostPanelOrientation.Left);
         yield return (modeLifetimeScope.Resolve<AssetLibraryContextualPanel>(), RendererWindowHostPanelOrientation.Bottom);

@@ -74,7 +74,7 @@ public sealed class SiteContextModeState : BaseApplicationModeState
         && !_hmdState.IsEnabled;
 
     /// <inheritdoc/>
-    protected override IEnumerable<(UserControl panel, RendererWindowHostPanelOrientation orientation)> CreateModeSpecificPanels(ILifetimeScope modeLifetimeScope)
+    protected override IEnumerable<(UserControl Panel, RendererWindowHostPanelOrientation Orientation)> CreateModeSpecificPanels(ILifetimeScope modeLifetimeScope)
     {
         var sitePanel = modeLifetimeScope.Resolve<SiteContextPanel>();
         var contextualSitePanel = modeLifetimeScope.Resolve<SiteContextContextualPanel>();

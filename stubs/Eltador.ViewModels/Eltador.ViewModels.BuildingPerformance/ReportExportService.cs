@@ -1,0 +1,4 @@
+// Stand-in for the maker's view-model library (Windows): report export.
+namespace Eltador.ViewModels.BuildingPerformance;
+
+public class ReportExportService : IReportExportService;

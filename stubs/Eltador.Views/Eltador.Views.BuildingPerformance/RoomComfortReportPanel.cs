@@ -1,0 +1,6 @@
+// Stand-in for the maker's UI library (Windows): the room comfort report.
+using Avalonia.Controls;
+
+namespace Eltador.Views.BuildingPerformance;
+
+public class RoomComfortReportPanel : UserControl;

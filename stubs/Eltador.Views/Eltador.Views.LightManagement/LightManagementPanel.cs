@@ -1,0 +1,6 @@
+// Stand-in for the maker's UI library: the light management panel.
+using Avalonia.Controls;
+
+namespace Eltador.Views.LightManagement;
+
+public class LightManagementPanel : UserControl;
