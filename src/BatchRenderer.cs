@@ -8,13 +8,11 @@ using Autofac;
 using Eltador.Cad.FlatWorld;
 using Eltador.Cad.Views;
 using Eltador.EltadorSettings;
-using Eltador.Extensions;
 using Eltador.FileSystem;
 using Eltador.Helper;
 using Eltador.Localization;
 using Eltador.Progress;
 using Eltador.Renderer;
-using Eltador.Renderer.SceneGraph;
 using Eltador.RendererApi;
 using Eltador.RendererHost.RendererState;
 using Eltador.SceneModel;
@@ -187,7 +185,7 @@ public partial class BatchRenderer
                 // Update entire rendering world to last state of original CAD world.
                 try
                 {
-                    _progressInfo.SetProgress(0, _progressInfo.Title, Commands.BatchRendering_RestoringWorld_Body);
+                    _progressInfo.SetProgress(0, _progressInfo.Title, Localization.Commands.BatchRendering_RestoringWorld_Body);
                     // The restore step cannot be cancelled, because stopping partway would leave
                     // the renderer out of step with the CAD world.
                     _progressInfo.SetCancellationTokenSource(null);

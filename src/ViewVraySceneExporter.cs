@@ -96,10 +96,10 @@ namespace Eltador.RendererHost
                 // Progress is reported in two phases over the same total, the view count: first
                 // loading scene data, then exporting. Each phase restarts the count at zero.
                 progressInfo.SetProgress(0, viewsToExport.Length,
-                    Commands.VraySceneExport_Progress_LoadingSceneData_Title, null);
+                    Localization.Commands.VraySceneExport_Progress_LoadingSceneData_Title, null);
                 var exportInfos = await CreateVRSceneExportInfosAsync(viewsToExport, targetFolder, progressInfo, cts);
 
-                progressInfo.SetProgress(0, viewsToExport.Length, Commands.VraySceneExport_Progress_Title, null);
+                progressInfo.SetProgress(0, viewsToExport.Length, Localization.Commands.VraySceneExport_Progress_Title, null);
 
                 var exportTasks = new List<Task>();
                 var exportTasksWithContinuationTasks = new List<Task>();
@@ -114,7 +114,7 @@ namespace Eltador.RendererHost
                     // exportInfos for the Zip below.
                     if (!RenderImageFileHelper.FileNameHasValidLength(Path.ChangeExtension(exportInfo.FilePath, ".vrscene")))
                     {
-                        exportTasks.Add(Task.FromException<string>(new PathTooLongException(Commands.RenderImage_Error_FilenameTooLong_Body)));
+                        exportTasks.Add(Task.FromException<string>(new PathTooLongException(Localization.Commands.RenderImage_Error_FilenameTooLong_Body)));
                         continue;
                     }
 
@@ -169,7 +169,7 @@ namespace Eltador.RendererHost
             }
             catch (CaptureStateCouldNotOccupyException ex)
             { 
-                throw new CommandExecutionException(nameof(VraySceneExportCommand), string.Format(Commands.Shared_Error_CaptureInProgress_Body, Commands.VraySceneExport_Title, ex.Message), ex);
+                throw new CommandExecutionException(nameof(Commands.VraySceneExportCommand), string.Format(Localization.Commands.Shared_Error_CaptureInProgress_Body, Localization.Commands.VraySceneExport_Title, ex.Message), ex);
             }
             catch (OperationCanceledException)
             {
@@ -179,7 +179,7 @@ namespace Eltador.RendererHost
             }
             catch (Exception e)
             {
-                throw new CommandExecutionException(nameof(VraySceneExportCommand), e.Message, e);
+                throw new CommandExecutionException(nameof(Commands.VraySceneExportCommand), e.Message, e);
             }
             finally
             {

@@ -1,5 +1,4 @@
 using Eltador.AvaloniaTheme;
-using Eltador.ClickTracking;
 using Eltador.Core;
 using Eltador.EltadorSettings;
 using Eltador.EltadorSettings.Setting;
@@ -8,7 +7,6 @@ using Eltador.License;
 using Eltador.Localization;
 using Eltador.Progress;
 using Eltador.RendererApi;
-using Eltador.Renderer.Api.Capturing;
 using Eltador.Renderer;
 using Eltador.ViewModels.ClickTracking;
 using Eltador.ViewModels.Panorama;
@@ -42,6 +40,27 @@ public abstract class CapturePanoramaCommand : EltadorUiCommand
     private readonly IFileSystemProvider _fileSystemProvider;
     private readonly IPanoramaCreator _creator;
     private readonly IApplicationDirectories _applicationDirectories;
+
+    protected CapturePanoramaCommand(Avalonia.Visual owner, ILogger logger, Func<IEltadorUiCommand, ICommandState> commandStateFactory,
+        IEltadorInstance eltadorInstance, IRendererActiveDocumentObserver rendererActiveDocumentObserver, PanoramaCaptureState panoramaCaptureState,
+        IEltadorCameraProjectionState cameraProjectionState, bool isStereo, Func<IProgressInfo> progressInfoFactory, IRendererProgressOverlay progressOverlay,
+        ILiveUpdatesState liveUpdatesState, ISettingsDataProvider settingsDataProvider, IFileSystemProvider fileSystemProvider, IPanoramaCreator creator,
+        IApplicationDirectories applicationDirectories, ViewModels.AutoQaPerformance.IAutoQaPerformanceLogger autoQaPerformanceLogger)
+        : base(owner, logger, autoQaPerformanceLogger)
+    {
+        Title = isStereo ? Commands.CapturePanorama_Stereo_Title : Commands.CapturePanorama_Mono_Title;
+        _commandState = commandStateFactory(this).RequiresRenderer().RequiresApiCaptureState()
+            .RequiresLicense(licenseLogic => licenseLogic.IsFeaturePanoramaAvailable, Title)
+            .IsLockedInGuiModes(GuiMode.Vr).IsLockedInVR().IsLockedWhileEditingSiteContext();
+        _commandState.CommandStateChanged += OnSetAvailability;
+        (_eltadorInstance, _rendererActiveDocumentObserver, _panoramaCaptureState, _cameraProjectionState, _isStereo) =
+            (eltadorInstance, rendererActiveDocumentObserver, panoramaCaptureState, cameraProjectionState, isStereo);
+        (_progressInfoFactory, _progressOverlay, _liveUpdatesState, _currentSettingsData) =
+            (progressInfoFactory, progressOverlay, liveUpdatesState, settingsDataProvider.CurrentSettingsData);
+        (_fileSystemProvider, _creator, _applicationDirectories) = (fileSystemProvider, creator, applicationDirectories);
+        _cameraProjectionState.PropertyChanged += (_, _) => SetAvailability();
+        SetAvailability();
+    }
 
     private void OnSetAvailability(object sender, EventArgs args)
     {

@@ -1,6 +1,5 @@
 using System;
 using Avalonia;
-using Eltador.Avalonia.Views.Views.Controls.Viewport;
 using Eltador.EltadorSettings;
 using Eltador.FileSystem;
 using Eltador.Localization;
@@ -11,7 +10,6 @@ using Eltador.ViewModels.Panorama;
 using Eltador.ViewModels.Renderer;
 using Eltador.ViewModels.WorldTransfer;
 using Avalonia.Platform.Storage;
-using Eltador.Panorama.Base;
 using Eltador.RendererApi;
 using Eltador.Renderer;
 

@@ -3,7 +3,6 @@ using Avalonia;
 using Avalonia.Platform.Storage;
 using Eltador.EltadorSettings;
 using Eltador.FileSystem;
-using Eltador.Panorama.Base;
 using Eltador.Progress;
 using Eltador.Renderer;
 using Eltador.RendererApi;

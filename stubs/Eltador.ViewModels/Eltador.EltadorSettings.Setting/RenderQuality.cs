@@ -1,4 +1,4 @@
 // Stand-in for the maker's settings library: the render quality level.
 namespace Eltador.EltadorSettings.Setting;
 
-public class RenderQuality() : SettingBase<int>(2);
+public class RenderQuality() : SettingBase<BasicTypes.RenderQuality>(BasicTypes.RenderQuality.High);

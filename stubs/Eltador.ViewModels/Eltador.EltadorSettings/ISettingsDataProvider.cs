@@ -5,5 +5,8 @@ public interface ISettingsDataProvider
 {
     ObservableSettingsData CurrentSettingsData { get; }
 
+    /// <summary>Takes the values of the group's settings that <paramref name="settingsData"/> holds.</summary>
+    void LoadSettings(SettingsChangeType changeType, SettingsData settingsData, ISet<Type> settingGroup);
+
     event EventHandler<SettingsChangedEventArgs>? SettingsDataChanged;
 }

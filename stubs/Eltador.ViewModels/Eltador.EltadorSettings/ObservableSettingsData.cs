@@ -2,9 +2,20 @@
 // time its type is asked for and starts at its default value.
 namespace Eltador.EltadorSettings;
 
-public class ObservableSettingsData
+public class ObservableSettingsData : SettingsData
 {
-    private readonly Dictionary<Type, ISingleValueObject> _settings = new();
+    private readonly Dictionary<Type, ISingleValueObject> _settings;
+
+    public ObservableSettingsData()
+        : this(new Dictionary<Type, ISingleValueObject>())
+    {
+    }
+
+    private ObservableSettingsData(Dictionary<Type, ISingleValueObject> settings)
+        : base(settings)
+    {
+        _settings = settings;
+    }
 
     public event EventHandler<SettingChangedEventArgs>? SettingChanged;
 
@@ -36,7 +47,7 @@ public class ObservableSettingsData
         settingGroup.ToDictionary(type => type, GetSettingByType);
 
     /// <summary>Copies the settings of the group (every setting made so far when null).</summary>
-    public SettingsProjection GetSettingsProjection(ISet<Type>? settingGroup = null)
+    public override SettingsProjection GetSettingsProjection(ISet<Type>? settingGroup = null)
     {
         IEnumerable<Type> types;
         lock (_settings)

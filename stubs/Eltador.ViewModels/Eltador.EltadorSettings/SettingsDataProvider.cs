@@ -12,4 +12,15 @@ public class SettingsDataProvider : ISettingsDataProvider
     public ObservableSettingsData CurrentSettingsData { get; } = new();
 
     public event EventHandler<SettingsChangedEventArgs>? SettingsDataChanged;
+
+    public void LoadSettings(SettingsChangeType changeType, SettingsData settingsData, ISet<Type> settingGroup)
+    {
+        foreach (var type in settingGroup)
+        {
+            if (settingsData.Settings.TryGetValue(type, out var setting))
+            {
+                CurrentSettingsData.GetSettingByType(type).ObjectValue = setting.ObjectValue;
+            }
+        }
+    }
 }

@@ -20,7 +20,7 @@ public interface IProgressInfo : INotifyPropertyChanged
     void SetProgress(int percent, string title);
     void SetProgress(double percent, string title, string? subtitle);
     void SetProgress(int current, int total, string title, string? subtitle);
-    void SetIndeterminate(string title, string? subtitle);
+    void SetIndeterminate(string title, string? subtitle = null);
     void SetCancellationTokenSource(CancellationTokenSource? cancellationTokenSource);
     void Cancel();
     void Complete();

@@ -3,4 +3,4 @@ using SkiaSharp;
 
 namespace Eltador.ViewModels.ClickTracking;
 
-public record RenderingImageData(string Extension, long FileSize, SKSizeI ImageSize, int RenderQuality, bool Layered);
+public record RenderingImageData(string Extension, long FileSize, SKSizeI ImageSize, BasicTypes.RenderQuality RenderQuality, bool Layered);

@@ -3,6 +3,8 @@ namespace Eltador.ViewModels.LightManagement;
 
 public interface ILightManagement
 {
+    Guid? ActivePreset { get; }
+
     void ApplyPreset(Guid presetId);
     void ApplyDefaults();
 }

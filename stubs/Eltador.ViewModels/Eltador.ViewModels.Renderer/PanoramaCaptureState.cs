@@ -2,4 +2,7 @@
 namespace Eltador.ViewModels.Renderer;
 
 public class PanoramaCaptureState(IApiCaptureState apiCaptureState, IShutdownManager shutdownManager)
-    : BaseCaptureState(apiCaptureState, shutdownManager, CaptureStates.CapturePanorama);
+    : BaseCaptureState(apiCaptureState, shutdownManager, CaptureStates.CapturePanorama)
+{
+    public bool IsStereo { get; set; }
+}

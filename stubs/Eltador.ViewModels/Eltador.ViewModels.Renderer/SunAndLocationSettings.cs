@@ -6,8 +6,8 @@ namespace Eltador.ViewModels.Renderer;
 
 public class SunAndLocationSettings
 {
-    public TimeData? FullTimeData { get; init; }
+    public TimeData? FullTimeData { get; set; }
     public ProjectLocation? Location { get; init; }
-    public ExplicitSunPosition? ExplicitSun { get; init; }
-    public DateTime? DateTime { get; init; }
+    public ExplicitSunPosition? ExplicitSun { get; set; }
+    public DateTime? DateTime { get; set; }
 }

@@ -14,20 +14,20 @@ public static class SunPositionConverter
             ? new ProjectLocation { Latitude = latitude, Longitude = longitude }
             : null,
         ExplicitSun = sunPosition is { Azimuth: { } azimuth, Altitude: { } altitude }
-            ? new ExplicitSunPosition { Azimuth = azimuth, Altitude = altitude }
+            ? new RendererApi.ExplicitSunPosition { Azimuth = azimuth, Altitude = altitude }
             : null,
         DateTime = sunPosition.DateTime,
     };
 
     public static SunPosition FromTimeData(TimeData timeData) => timeData.IsExplicitSun
-        ? new SunPosition
+        ? new Cad.Views.ExplicitSunPosition
         {
             Latitude = timeData.Latitude,
             Longitude = timeData.Longitude,
             Azimuth = timeData.SunAzimuth,
             Altitude = timeData.SunAltitude,
         }
-        : new SunPosition
+        : new PlaceAndTimeSunPosition
         {
             Latitude = timeData.Latitude,
             Longitude = timeData.Longitude,

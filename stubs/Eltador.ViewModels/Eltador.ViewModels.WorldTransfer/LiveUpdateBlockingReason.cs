@@ -7,4 +7,5 @@ public enum LiveUpdateBlockingReason
     Capture,
     CadBusy,
     ModeActive,
+    PanoramaCapture,
 }

@@ -1,11 +1,20 @@
 // Stand-in for the maker's scene model: the exported scene of one document, its items by the
 // renderer's model and node ids.
+using Eltador.Cad.Documents;
 using Eltador.RendererApi;
 using Eltador.SceneModel;
 
 namespace Eltador.ViewModels;
 
-public class EltadorScene(IReadOnlyDictionary<ModelEntityId, SceneItem> items)
+public class EltadorScene(IReadOnlyDictionary<ModelEntityId, SceneItem> items) : Scene
 {
+    /// <summary>A scene of the document whose world <paramref name="world"/> loads, shown in the instance.</summary>
+    public EltadorScene(IEltadorInstance instance, Task world, ICadDocument document)
+        : this(new Dictionary<ModelEntityId, SceneItem>())
+    {
+        Instance = instance;
+        World = world;
+    }
+
     public SceneItem? GetItemFromModelInstanceId(ModelEntityId id) => items.GetValueOrDefault(id);
 }

@@ -1,0 +1,7 @@
+// Stand-in for the maker's settings library: who changed the settings.
+namespace Eltador.EltadorSettings;
+
+public enum SettingsChangeType
+{
+    SettingsChangedByUser,
+}
