@@ -15,7 +15,8 @@ public class SettingsData(IReadOnlyDictionary<Type, ISingleValueObject> settings
             return true;
         }
 
-        setting = default!;
+        // A setting not held comes out at its default value.
+        setting = Activator.CreateInstance<TSetting>();
         return false;
     }
 

@@ -8,7 +8,7 @@ namespace Eltador.ViewModels.Renderer;
 public static class SunPositionConverter
 {
     /// <summary>Only the parts the host set are carried over.</summary>
-    public static SunAndLocationSettings ToSunAndLocationSettings(SunPosition sunPosition) => new()
+    public static SunAndLocationSettings ToSunAndLocationSettings(SunPosition? sunPosition) => new()
     {
         Location = sunPosition is { Latitude: { } latitude, Longitude: { } longitude }
             ? new ProjectLocation { Latitude = latitude, Longitude = longitude }
@@ -16,7 +16,7 @@ public static class SunPositionConverter
         ExplicitSun = sunPosition is { Azimuth: { } azimuth, Altitude: { } altitude }
             ? new RendererApi.ExplicitSunPosition { Azimuth = azimuth, Altitude = altitude }
             : null,
-        DateTime = sunPosition.DateTime,
+        DateTime = sunPosition?.DateTime,
     };
 
     public static SunPosition FromTimeData(TimeData timeData) => timeData.IsExplicitSun

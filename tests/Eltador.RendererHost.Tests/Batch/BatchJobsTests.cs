@@ -1,0 +1,78 @@
+using Autofac;
+using Avalonia;
+using Avalonia.Headless.XUnit;
+using Eltador.AvaloniaTheme;
+using Eltador.Cad.Views;
+using Eltador.Integration;
+using Eltador.Progress;
+using Eltador.RendererApi;
+using Eltador.RendererHost.Commands;
+using Eltador.RendererHost.Tests.Renderer;
+using Eltador.ViewModels.Renderer;
+using Eltador.ViewModels.Screenshot;
+using GlmSharp;
+using SkiaSharp;
+
+namespace Eltador.RendererHost.Tests.Batch;
+
+[Collection(RendererCollection.Name)]
+public class BatchJobsTests
+{
+    private readonly TestDirectories _directories = new(TestEnvironment.NewTempDirectory());
+    private readonly TestCad _cad = new();
+    private readonly TestCad.Document _house = new("house");
+
+    private string Panoramas => Path.Combine(_directories.UserDocuments, "Panoramas");
+
+    private TestCad.View View(string name, float x) => new(name, _house, new Camera { Position = new vec3(x, 1, 2) },
+        new SunPosition { Latitude = 48, Longitude = 16, DateTime = new DateTime(2026, 6, 1, 10, 0, 0) });
+
+    private static (int Width, int Height) Size(string file)
+    {
+        using var stream = File.OpenRead(file);
+        var size = SKBitmap.DecodeBounds(stream).Size;
+        return (size.Width, size.Height);
+    }
+
+    [AvaloniaFact]
+    public async Task Batch_WritesAnImagePerView_AndMonoAndStereoPanoramas()
+    {
+        var (session, container) = await BatchContainer.StartAsync(_cad, _directories);
+        await using var _ = session;
+        using var __ = container;
+        var renderer = container.Resolve<BatchRenderer>();
+        var views = new[] { View("North", 1), View("South", 2), View("East", 3) };
+        var imagePattern = RenderImageFileHelper.GetFilePattern(_directories.Root, "jpg");
+        var panoramaPattern = RenderImageFileHelper.GetFilePattern(TestEnvironment.NewTempDirectory(), "png");
+
+        await renderer.RenderAsync(views.Select(v => new RenderView(v, imagePattern, null, null)), BatchRenderingType.SelectedViews, new ProgressInfo());
+        await renderer.RenderAsync([new RenderView(views[0], panoramaPattern, null, null)], BatchRenderingType.MonoPanoramas, new ProgressInfo());
+        await renderer.RenderAsync([new RenderView(views[1], panoramaPattern, null, null)], BatchRenderingType.StereoPanoramas, new ProgressInfo());
+
+        Assert.Equal(["East.jpg", "North.jpg", "South.jpg"], Directory.GetFiles(_directories.Root, "*.jpg").Select(Path.GetFileName).Order());
+        var mono = Size(Path.Combine(Panoramas, "North_mono.png"));
+        var stereo = Size(Path.Combine(Panoramas, "South_stereo.png"));
+        Assert.Equal((mono.Width / 2, mono.Width), (mono.Height, stereo.Height));
+    }
+
+    [AvaloniaFact]
+    public async Task PanoramaCommands_WriteAMonoAndAStereoPanorama()
+    {
+        var (session, container) = await BatchContainer.StartAsync(_cad, _directories);
+        await using var _ = session;
+        using var __ = container;
+        var document = container.Resolve<Eltador.Renderer.IRendererActiveDocumentObserver>();
+        container.Resolve<IViewportContextProvider>().Context = new ViewportContext(_house, null);
+        await Eventually.TrueAsync(() => { Avalonia.Threading.Dispatcher.UIThread.RunJobs(); return document.Source == _house; }, "document shown");
+        var window = new EltadorWindow();
+        window.Show();
+
+        foreach (var command in new[] { typeof(CapturePanoramaMonoCommand), typeof(CapturePanoramaStereoCommand) })
+        {
+            await ((IEltadorUiCommand)container.Resolve(command, new TypedParameter(typeof(Visual), window))).ExecuteAsync(null!);
+        }
+
+        Assert.Equal(["house_mono.png", "house_stereo.png"], Directory.GetFiles(Panoramas).Select(Path.GetFileName).Order());
+        Assert.Empty(Directory.GetFiles(_directories.Temporary, "*.png"));
+    }
+}
