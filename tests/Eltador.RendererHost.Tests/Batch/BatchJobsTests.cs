@@ -75,4 +75,21 @@ public class BatchJobsTests
         Assert.Equal(["house_mono.png", "house_stereo.png"], Directory.GetFiles(Panoramas).Select(Path.GetFileName).Order());
         Assert.Empty(Directory.GetFiles(_directories.Temporary, "*.png"));
     }
+
+    [AvaloniaFact]
+    public async Task SceneExport_WritesAVrsceneFilePerView_WithItsCamera()
+    {
+        var (session, container) = await BatchContainer.StartAsync(_cad, _directories,
+            b => b.RegisterType<TestSceneData>().AsImplementedInterfaces().SingleInstance());
+        await using var _ = session;
+        using var __ = container;
+        var folder = TestEnvironment.NewTempDirectory();
+
+        var results = await container.Resolve<ViewVraySceneExporter>().ExportViewsAsync([View("North", 1), View("South", 2)], folder);
+
+        Assert.Equal([Path.Combine(folder, "North.vrscene"), Path.Combine(folder, "South.vrscene")], results.Select(r => r.FilePath));
+        var south = File.ReadAllText(Path.Combine(folder, "South.vrscene"));
+        Assert.Contains("position=Vector(2, 1, 2)", south);
+        Assert.Contains("Node \"tree\" { asset=\"Oak\"; }", south);
+    }
 }
