@@ -92,4 +92,26 @@ public class BatchJobsTests
         Assert.Contains("position=Vector(2, 1, 2)", south);
         Assert.Contains("Node \"tree\" { asset=\"Oak\"; }", south);
     }
+
+    [AvaloniaFact]
+    public async Task Batch_KeepsExistingFiles_AndPutsBackTheUsersCameraAndPreset()
+    {
+        var (session, container) = await BatchContainer.StartAsync(_cad, _directories);
+        await using var _ = session;
+        using var __ = container;
+        var presetId = Guid.NewGuid();
+        container.Resolve<Eltador.ViewModels.LightManagement.ILightManagement>().ApplyPreset(presetId);
+        File.WriteAllBytes(Path.Combine(_directories.Root, "North.jpg"), [1]);
+        var pattern = RenderImageFileHelper.GetFilePattern(_directories.Root, "jpg");
+
+        await container.Resolve<BatchRenderer>().RenderAsync([new RenderView(View("North", 7), pattern, null, Guid.NewGuid())],
+            BatchRenderingType.Regular, new ProgressInfo());
+
+        Assert.True(File.Exists(Path.Combine(_directories.Root, "North_2.jpg")));
+        Assert.Equal(presetId, container.Resolve<Eltador.ViewModels.LightManagement.ILightManagement>().ActivePreset);
+        using var scope = session.Instance.BeginApiScope();
+        Assert.True(scope.TryGetCameraApi(out var cameraApi));
+        cameraApi!.GetCamera(out RendererApi.EltadorAPI.CameraParams camera);
+        Assert.NotEqual(7, camera.Position.x);
+    }
 }
