@@ -8,26 +8,26 @@ namespace Eltador.ViewModels.Renderer;
 public static class SunPositionConverter
 {
     /// <summary>Only the parts the host set are carried over.</summary>
-    public static SunAndLocationSettings ToSunAndLocationSettings(SunPosition sunPosition) => new()
+    public static SunAndLocationSettings ToSunAndLocationSettings(SunPosition? sunPosition) => new()
     {
         Location = sunPosition is { Latitude: { } latitude, Longitude: { } longitude }
             ? new ProjectLocation { Latitude = latitude, Longitude = longitude }
             : null,
         ExplicitSun = sunPosition is { Azimuth: { } azimuth, Altitude: { } altitude }
-            ? new ExplicitSunPosition { Azimuth = azimuth, Altitude = altitude }
+            ? new RendererApi.ExplicitSunPosition { Azimuth = azimuth, Altitude = altitude }
             : null,
-        DateTime = sunPosition.DateTime,
+        DateTime = sunPosition?.DateTime,
     };
 
     public static SunPosition FromTimeData(TimeData timeData) => timeData.IsExplicitSun
-        ? new SunPosition
+        ? new Cad.Views.ExplicitSunPosition
         {
             Latitude = timeData.Latitude,
             Longitude = timeData.Longitude,
             Azimuth = timeData.SunAzimuth,
             Altitude = timeData.SunAltitude,
         }
-        : new SunPosition
+        : new PlaceAndTimeSunPosition
         {
             Latitude = timeData.Latitude,
             Longitude = timeData.Longitude,
