@@ -5,7 +5,6 @@ using Avalonia.Controls;
 using Avalonia.Platform.Storage;
 using Eltador.AvaloniaTheme;
 using Eltador.Commands;
-using Eltador.Commands.Availability;
 using Eltador.Cad;
 using Eltador.EltadorSettings;
 using Eltador.ExtensionMethods;

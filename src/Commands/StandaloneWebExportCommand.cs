@@ -21,7 +21,6 @@ using Eltador.ViewModels.ClickTracking;
 using Eltador.ViewModels.LightManagement;
 using Eltador.ViewModels.Renderer;
 using Eltador.ViewModels.WebStandalone;
-using Eltador.Versioning.Adapter;
 using Eltador.Views.UploadsMigration;
 using Eltador.WebStandalone.Dto;
 using Eltador.Localization;

@@ -147,7 +147,7 @@ public sealed class UploadsMigrationController : IUploadsMigrationController
                         // The account guid is parsed from the string returned by the legacy
                         // service; a parse failure is caught below and reported as a failed
                         // panorama.
-                        var accountId = MigrationRequestBuilder.ParseAccountGuid(guidStr);
+                        var accountId = MigrationRequestBuilder.ParseAccountGuid(new Uri(guidStr));
                         HandleSuccessfulMigration(accountId, onlinePanorama);
                     }
                 },

@@ -7,6 +7,9 @@ public interface IEltadorLicense
 {
     event EventHandler? SelectedLicenseChanged;
 
+    /// <summary>The licence in use; null when the user holds none.</summary>
+    LicenseData? SelectedLicense { get; }
+
     Task EnsureInitializedAsync();
     LicenseType Type();
     LicenseFeatureSet FeatureSet();

@@ -3,6 +3,9 @@ namespace Eltador.ViewModels.LightManagement;
 
 public interface ILightManagement
 {
+    /// <summary>The preset in force; null for the host document's own lights.</summary>
+    Guid? ActivePreset { get; }
+
     void ApplyPreset(Guid presetId);
     void ApplyDefaults();
 }

@@ -9,5 +9,6 @@ public enum DialogResult
     No,
     Cancel,
     Close,
+    Continue,
     Fail,
 }

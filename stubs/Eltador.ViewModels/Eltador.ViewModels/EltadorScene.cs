@@ -8,4 +8,13 @@ namespace Eltador.ViewModels;
 public class EltadorScene(IReadOnlyDictionary<ModelEntityId, SceneItem> items)
 {
     public SceneItem? GetItemFromModelInstanceId(ModelEntityId id) => items.GetValueOrDefault(id);
+
+    private readonly SemaphoreSlim _updateSuppression = new(1, 1);
+
+    /// <summary>Holds off the scene's updates until the scope is disposed; one scope at a time.</summary>
+    public async Task<IDisposable> BeginUpdateSuppressionAsync(CancellationToken cancellationToken)
+    {
+        await _updateSuppression.WaitAsync(cancellationToken);
+        return new UpdateSuppressionScope(_updateSuppression);
+    }
 }

@@ -13,6 +13,14 @@ public class MessageBoxFooterBuilder
 
     public MessageBoxFooterBuilder WithCloseButton() => WithButton("Close", DialogResult.Close);
 
+    public MessageBoxFooterBuilder WithYesButton() => WithButton("Yes", DialogResult.Yes);
+
+    public MessageBoxFooterBuilder WithNoButton() => WithButton("No", DialogResult.No);
+
+    public MessageBoxFooterBuilder WithContinueButton() => WithButton("Continue", DialogResult.Continue);
+
+    public MessageBoxFooterBuilder WithCancelButton() => WithButton("Cancel", DialogResult.Cancel);
+
     public MessageBoxFooterBuilder WithButton(string text, DialogResult result)
     {
         _buttons.Add((text, result));
