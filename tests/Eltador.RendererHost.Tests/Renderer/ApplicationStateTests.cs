@@ -129,5 +129,6 @@ public class ApplicationStateTests
         public bool IsFeatureWebStandaloneAvailable() => true;
         public bool IsStartEltadorAvailable() => true;
         public bool IsVerasAvailable() => true;
+        public License.Dto.LicenseData? SelectedLicense => null;
     }
 }
