@@ -50,11 +50,12 @@ public sealed class EnableOrDisableHmdCommand : EltadorUiCommand
         IAutoQaPerformanceLogger autoQaPerformanceLogger)
         : base(owner, logger, autoQaPerformanceLogger)
     {
-        // Every GUI mode except VR is locked, so switching is allowed only in VR mode, as long as
-        // a capture is not in progress and artistic mode is off.
+        // Every GUI mode except VR and the default (no mode) is locked, so switching is allowed
+        // only outside the other modes, as long as a capture is not in progress and artistic mode
+        // is off.
         _commandState = commandStateFactory(this)
             .RequiresApiCaptureState(true)
-            .IsLockedInGuiModes(Enum.GetValues<GuiMode>().Where(m => m != GuiMode.VR).ToArray())
+            .IsLockedInGuiModes(Enum.GetValues<GuiMode>().Where(m => m != GuiMode.VR && m != GuiMode.None).ToArray())
             .IsLockedInArtisticMode(true);
         _commandState.CommandStateChanged += OnSetAvailability;
         _hmdState = hmdState;

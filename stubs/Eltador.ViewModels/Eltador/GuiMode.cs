@@ -5,7 +5,7 @@ namespace Eltador;
 public enum GuiMode
 {
     None,
-    Default,
+    Default = None,
     RestrictedActions,
     Render,
     Rendering = Render,

@@ -23,6 +23,7 @@ internal static class BatchContainer
         RendererContainer.StartAsync(cad, directories, builder =>
         {
             CommandRegistrations.Register(builder);
+            builder.RegisterInstance(new AllowingLicenseLogic()).As<License.ILicenseLogic>();
             builder.RegisterType<ProgressInfo>().As<IProgressInfo>();
             builder.RegisterType<ProgressWindow>();
             builder.RegisterType<RendererProgressOverlay>().As<IRendererProgressOverlay>().SingleInstance();

@@ -13,6 +13,8 @@ using Eltador.ViewModels.Screenshot;
 using GlmSharp;
 using SkiaSharp;
 
+using Eltador.RendererHost.Tests.Commands;
+
 namespace Eltador.RendererHost.Tests.Batch;
 
 [Collection(RendererCollection.Name)]
@@ -69,7 +71,9 @@ public class BatchJobsTests
 
         foreach (var command in new[] { typeof(CapturePanoramaMonoCommand), typeof(CapturePanoramaStereoCommand) })
         {
-            await ((IEltadorUiCommand)container.Resolve(command, new TypedParameter(typeof(Visual), window))).ExecuteAsync(null!);
+            var capture = (EltadorUiCommand)container.Resolve(command, new TypedParameter(typeof(Visual), window));
+            capture.ErrorHandler = new FailingErrorHandler();
+            await capture.ExecuteAsync(null!);
         }
 
         Assert.Equal(["house_mono.png", "house_stereo.png"], Directory.GetFiles(Panoramas).Select(Path.GetFileName).Order());

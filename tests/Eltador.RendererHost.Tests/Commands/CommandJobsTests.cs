@@ -151,6 +151,31 @@ public class CommandJobsTests
         Assert.Equal("Video editor", command.Title);
     }
 
+    [AvaloniaFact]
+    public async Task CommandState_ExplainsWhyACommandIsLocked()
+    {
+        var (session, container) = await StartAsync();
+        await using var _ = session;
+        using var __ = container;
+        var owner = Command<ToggleHelpCommand>(container);
+        var states = container.Resolve<Func<IEltadorUiCommand, ICommandState>>();
+
+        var unlicensed = states(owner).RequiresLicense(l => l.IsTrial, "Trials");
+        Assert.False(unlicensed.IsEnabled);
+        Assert.Equal(Localization.Licensing.Licensing_FunctionalityNotIncludedInLicense_HelpText, unlicensed.ToolTip);
+        Assert.Contains("Trials", Assert.Throws<Eltador.Renderer.EltadorLicenseInvalidException>(unlicensed.VerifyCanExecute).Message);
+
+        // The program's no-mode state, which the converter knows as the default mode.
+        Assert.Equal($"Leave Default mode mode to use {owner.Title}.", states(owner).IsLockedInGuiModes(GuiMode.None).ToolTip);
+
+        var lockedInVideo = states(owner).IsLockedInGuiModes(GuiMode.VideoEditor);
+        Assert.True(lockedInVideo.IsEnabled);
+        await container.Resolve<IApplicationState>().TryEnterGuiModeAsync(GuiMode.VideoEditor);
+        Assert.False(lockedInVideo.IsEnabled);
+        Assert.Equal($"Leave Video editor mode to use {owner.Title}.", lockedInVideo.ToolTip);
+        Assert.Equal(lockedInVideo.ToolTip, Assert.Throws<CommandExecutionException>(lockedInVideo.VerifyCanExecute).Message);
+    }
+
     /// <summary>
     /// The GPU query of the renderer, asked in this process: the program asks it of a subprocess of
     /// its own executable, which a test host is not.
@@ -161,12 +186,5 @@ public class CommandJobsTests
         public async Task<IGpuProfile> GetPrimaryGpuProfileAsync() => (await GetGpuProfilesAsync()).Single(g => g.IsPrimaryGpu);
         public Task<bool> GetDlssSupportAsync(IGpuProfile gpu) => Task.FromResult(GpuProfileProvider.GetIsDlssSupported(instance, gpu));
         public async Task<bool> GetPrimaryGpuDlssSupportAsync() => await GetDlssSupportAsync(await GetPrimaryGpuProfileAsync());
-    }
-
-    /// <summary>A command's failure fails the test instead of showing a message box.</summary>
-    private sealed class FailingErrorHandler : IEltadorUiCommandErrorHandler
-    {
-        public void HandleError(EltadorWindow owner, Exception exception) =>
-            throw new Xunit.Sdk.XunitException($"The command failed: {exception}");
     }
 }
