@@ -58,7 +58,7 @@ namespace Eltador.RendererHost.Uploads
             // fails leaves nothing registered for it.
             var response = await _panoramaClient.FinishAccountPanoramaUploadAsync(createRequest);
 
-            panorama.AccountPanoramaGuid = response.PanoramaGuid;
+            panorama.AccountPanoramaGuid = response.AccountViewGuid;
             panorama.AccountViewLink = response.ViewLink;
             panorama.AccountPanoramaUploadedWithTrial = response.IsTrial.GetValueOrDefault();
         }
@@ -259,9 +259,9 @@ namespace Eltador.RendererHost.Uploads
 
         private static void LinkWithOnline(PanoramaData localPanorama, PanoramaResponse accountPanorama)
         {
-            // The local link is set to PanoramaGuid, while online-only entries use
-            // AccountViewGuid. Thumbnail lookup keys on AccountViewGuid.
-            localPanorama.AccountPanoramaGuid = accountPanorama.PanoramaGuid;
+            // The local link is set to AccountViewGuid, as for online-only entries; thumbnail
+            // lookup keys on it too.
+            localPanorama.AccountPanoramaGuid = accountPanorama.AccountViewGuid;
             localPanorama.AccountViewLink = accountPanorama.ViewLink;
             localPanorama.AccountPanoramaUploadedWithTrial = accountPanorama.IsTrial.GetValueOrDefault();
         }

@@ -241,6 +241,12 @@ public class LocalPanoramaProvider : ILocalPanoramaProvider
                         case "AccountPanoramaGuid":
                             data.AccountPanoramaGuid = Guid.Parse(await ReadStringFromElementAsync(reader));
                             break;
+                        case "AccountViewLink":
+                            data.AccountViewLink = await ReadStringFromElementAsync(reader);
+                            break;
+                        case "AccountPanoramaUploadedWithTrial":
+                            data.AccountPanoramaUploadedWithTrial = XmlConvert.ToBoolean(await ReadStringFromElementAsync(reader));
+                            break;
                         case "Width":
                             data.Width = XmlConvert.ToInt32(await ReadStringFromElementAsync(reader));
                             // A zero width forces the image to load so UpdateResolution can

@@ -153,8 +153,7 @@ public sealed class UploadsMigrationDataProvider : IUploadsMigrationDataProvider
 		}
 		List<PanoramaData> eltadorAccountPanoramas = new List<PanoramaData>();
 		// Account panoramas are excluded when a conflict's AccountPanoramaId equals their
-		// AccountViewGuid, while that id comes from PanoramaGuid, so exclusion only happens where
-		// both guids are equal.
+		// AccountViewGuid.
 		foreach (AccountPanoramaServerStateData accountPanorama in allAccountPanoramas.Where((AccountPanoramaServerStateData p) => !conflictingPanoramas.Any((MigrationPanoramaConflictData c) => c.AccountPanoramaId == p.AccountViewGuid)))
 		{
 			cancellationToken.ThrowIfCancellationRequested();
@@ -233,9 +232,8 @@ public sealed class UploadsMigrationDataProvider : IUploadsMigrationDataProvider
 		// SingleOrDefault throws if two account panoramas share the same AccountViewGuid, which
 		// fails the whole refresh rather than picking one.
 		AccountPanoramaServerStateData accountPanorama = allAccountPanoramas.SingleOrDefault((AccountPanoramaServerStateData p) => p.AccountViewGuid == localPanorama.AccountPanoramaGuid);
-		// The conflict records the account's PanoramaGuid, not the AccountViewGuid used for
-		// matching.
-		accountPanoramaId = accountPanorama?.PanoramaGuid ?? Guid.Empty;
+		// The conflict records the AccountViewGuid used for matching.
+		accountPanoramaId = accountPanorama?.AccountViewGuid ?? Guid.Empty;
 		return accountPanorama != null;
 	}
 

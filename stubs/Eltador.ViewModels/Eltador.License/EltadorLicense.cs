@@ -8,7 +8,6 @@ public sealed class EltadorLicense : IEltadorLicense
 {
     public event EventHandler? SelectedLicenseChanged;
 
-    public LicenseData? SelectedLicense => null;
     public Task EnsureInitializedAsync() => Task.CompletedTask;
     public LicenseType Type() => LicenseType.None;
     public LicenseFeatureSet FeatureSet() => LicenseFeatureSet.None;

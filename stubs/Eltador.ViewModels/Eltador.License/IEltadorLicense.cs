@@ -7,8 +7,8 @@ public interface IEltadorLicense
 {
     event EventHandler? SelectedLicenseChanged;
 
-    /// <summary>The licence in use; null when the user holds none.</summary>
-    LicenseData? SelectedLicense { get; }
+    /// <summary>The licence in use; null when the user holds none (as here, by default).</summary>
+    LicenseData? SelectedLicense => null;
 
     Task EnsureInitializedAsync();
     LicenseType Type();

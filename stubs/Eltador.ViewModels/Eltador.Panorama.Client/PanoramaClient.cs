@@ -1,6 +1,7 @@
 // Stand-in for the maker's panorama service client: keeps the older account service in the local
-// cloud folder (legacy/panoramas/<account id>.json, legacy/galleries/<id>.json with migrated
-// galleries under migrated/). Moving to the cloud adds the panorama to the cloud account's folder.
+// cloud folder (legacy/panoramas/<account id>.json, located by the path without .json;
+// legacy/galleries/<id>.json, moved galleries under migrated/). Moving a panorama to the cloud adds
+// it to the cloud account's folder.
 using Chaos.CloudCollaboration.Adapter.Client;
 using Chaos.CloudCollaboration.Adapter.Dto;
 using Eltador.Endpoints;
@@ -54,7 +55,7 @@ public class PanoramaClient(LocalCloudFolder? cloudFolder = null) : IPanoramaCli
             panorama.ThumbnailDownloadUrl = LocalCloudFolder.ToUrl(Path.ChangeExtension(file, ".thumb.jpg"));
         }
 
-        panorama.ViewLink = LocalCloudFolder.ToUrl(file);
+        panorama.ViewLink = LocalCloudFolder.ToUrl(Path.ChangeExtension(file, null));
         LocalCloudFolder.Write(file, panorama);
         return Task.FromResult(panorama.ViewLink);
     }
