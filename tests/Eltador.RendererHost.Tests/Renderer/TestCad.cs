@@ -1,4 +1,7 @@
 using Eltador.Cad;
+using Eltador.Cad.Assets;
+using Eltador.Cad.Bim;
+using Eltador.Cad.Materials;
 using Eltador.Cad.Documents;
 using Eltador.Cad.RenderingSync;
 using Eltador.Cad.Views;
@@ -22,9 +25,14 @@ internal sealed class TestCad : ICadDocuments, ICadRenderingSync, ICadRenderingS
     public event EventHandler<DocumentAccessChangedEventArgs>? DocumentAccessChanged;
     public event EventHandler? DocumentRenamed;
     public event EventHandler<ActiveDocumentChangedEventArgs>? ActiveDocumentChanged;
+    public event EventHandler<AsyncEventArgs>? StartRendererRequested;
+    public event EventHandler<AsyncEventArgs>? OpenDocumentPanelRequested;
+    public event EventHandler? BlockedApiAccessDetected;
+    public event EventHandler? ApiAccessAvailable;
 
     public HostCad HostCad => HostCad.Rhino;
     public string HostBrandName => "Rhino";
+    public CadVersionInformation CadVersionInformation { get; } = new("Rhino", "8.0");
     public ICadDocument? ActiveDocument => _documents.LastOrDefault();
 
     private readonly List<ICadDocument> _documents = [];
@@ -32,6 +40,12 @@ internal sealed class TestCad : ICadDocuments, ICadRenderingSync, ICadRenderingS
     public ICadDocument[] GetAllDocuments() => [.. _documents];
 
     public bool IsPerViewGeometrySupported() => false;
+    public nint GetHostWindowHandle() => 0;
+    public Task SetEltadorVersionAsync(string? eltadorVersion) => Record($"version {eltadorVersion}");
+    public Task ExecuteNopInApiContextAsync() => Record("nop");
+    public Task AllowSetForegroundWindowAsync(int processId) => Record("allow foreground");
+    public Task<string?> GetHostAppUserModelIdAsync() => Task.FromResult<string?>(null);
+    public Task SetHostAppUserModelIdAsync(string appUserModelId) => Record($"app id {appUserModelId}");
 
     public void Open(Document document)
     {
@@ -64,6 +78,16 @@ internal sealed class TestCad : ICadDocuments, ICadRenderingSync, ICadRenderingS
     public Task ExportViewAsync(ICadView view) => Record($"export {view.Document.Name}/{view.Name}");
     public Task SetReportedViewAsync(ICadView view) => Record($"reported {view.Name}");
     public Task SetCaptureStateAsync(CaptureState captureState) => Record($"capture allowed {captureState.CapturingAllowed}");
+    public Task<ICadRenderingSession> StartRenderingSessionAsync(CancellationToken cancellationToken) => Task.FromResult<ICadRenderingSession>(this);
+    public Task<AssetOperationResult[]> ExecuteAssetOperationsAsync(IProgress<int>? progress, params ICadAssetOperation[] operations) =>
+        Task.FromResult(operations.Select(_ => new AssetOperationResult(true)).ToArray());
+    public Task ExportDocumentAsync(ICadDocument document) => Record($"export {document.Name}");
+    public Task ExportViewportAsync() => Record("export viewport");
+    public Task<IBimElement[]> GetAllBimElementsAsync() => Task.FromResult<IBimElement[]>([]);
+    public Task StopLiveSyncAsync() => Record("stop live sync");
+    public Task OverwriteMaterialAsync(ICadMaterial material, Material data) => Record($"overwrite {material.Name}");
+    public Task SetLiveUpdatesRestrictionAsync(LiveUpdatesRestriction liveUpdatesRestriction) => Record($"live updates {liveUpdatesRestriction}");
+    public Task SetExportTargetAsync(ExportTarget exportTarget) => Record($"export target {exportTarget}");
 
     public bool TryGetSunPosition(ICadView view, out ViewSunPosition sunPosition) => StoredSuns.TryGetValue(view.Name, out sunPosition!);
     public bool TryGetLinkedSettingsName(ICadView view, out string presetName) => LinkedPresets.TryGetValue(view.Name, out presetName!);
