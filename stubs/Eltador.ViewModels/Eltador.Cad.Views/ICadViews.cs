@@ -3,5 +3,8 @@ namespace Eltador.Cad.Views;
 
 public interface ICadViews
 {
+    /// <summary>CAD asks for the view list panel.</summary>
+    event EventHandler<OpenViewPanelRequestedEventArgs>? OpenViewPanelRequested;
+
     Task<IReadOnlyList<ICadView>> GetViewsAsync();
 }
