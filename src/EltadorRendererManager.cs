@@ -24,7 +24,7 @@ using Eltador.FeatureFlags;
 
 namespace Eltador.RendererHost
 {
-    public class EltadorRendererManager : IAsyncDisposable
+    public partial class EltadorRendererManager : IAsyncDisposable
     {
         /// <summary>
         /// Each construction takes the next value of the static counter, so the first manager gets

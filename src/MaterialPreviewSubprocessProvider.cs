@@ -503,7 +503,7 @@ public class MaterialPreviewSubprocessProvider : IMaterialPreviewSceneProvider
     }
 }
 
-public class PreInitCommandsCollector
+public partial class PreInitCommandsCollector
 {
     private static readonly IEnumerable<RendererConfigurationFile> PreConfigFiles =
         [RendererConfigurationFile.SystemPre, RendererConfigurationFile.UserPre];

@@ -17,7 +17,7 @@ using Eltador.Localization;
 
 namespace Eltador.RendererHost
 {
-   public class RendererResourcesUpdater
+   public partial class RendererResourcesUpdater
    {
       readonly ILanguagesProvider _languagesProvider;
       readonly IApplicationDirectories _applicationDirectories;

@@ -45,12 +45,11 @@ using Eltador.Accounts.Services;
 using Eltador.Cad;
 using Eltador.Cad.Documents;
 using Eltador.Cad.RenderingSync;
+using Eltador.Common;
 using Eltador.Chaos.Shared.ViewModels.Notification;
-using Eltador.Chaos.Versioning.WinRT;
 using Eltador.Common.Modern.CustomAttributes;
 using Eltador.EltadorSettings;
 using Eltador.EltadorSettings.Setting;
-using Eltador.Feedback.Adapter.Common;
 using Eltador.FeatureFlags;
 using Eltador.FileSystem;
 using Eltador.Gui.WindowManagement;
@@ -65,14 +64,12 @@ using Eltador.RendererHost.RendererState;
 using Eltador.SceneModel;
 using Eltador.Versioning;
 using Eltador.Views;
-using Eltador.Views.AssetInteraction;
 using Eltador.Views.Help;
 using Eltador.Views.Licensing;
 using Eltador.Views.ProductPrompts;
 using Eltador.Views.RendererInput;
 using Eltador.Views.Settings.Visual;
 using Eltador.Views.SiteContext;
-using Eltador.WebServices.Adapters;
 using Eltador.ViewModels;
 using Eltador.ViewModels.Assets;
 using Eltador.ViewModels.Bim;
@@ -81,12 +78,9 @@ using Eltador.ViewModels.Licensing;
 using Eltador.ViewModels.Renderer;
 using Eltador.ViewModels.Renderer.Help;
 using Eltador.ViewModels.RendererAssetLibrary;
-using Eltador.ViewModels.Rooms;
 using Eltador.ViewModels.ViewManagement;
-using Eltador.ViewModels.ViewManagement.SceneElements;
 using GlmSharp;
 using log4net;
-using ModernLogger.Abstractions;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -1026,13 +1020,13 @@ namespace Eltador.RendererHost
                         // Overlays are created before the panels but shown after them.
                         var windows = _applicationState.CurrentMode.CreateOverlays(modeLifetimeScope, this);
                         var panels = _applicationState.CurrentMode.CreatePanels(modeLifetimeScope).ToArray();
-                        if (!panels.Any(mp => mp.Orientation == RendererWindowHostPanelOrientation.Left))
+                        if (!panels.Any(mp => mp.orientation == RendererWindowHostPanelOrientation.Left))
                         {
                             // Only close left panel, when the new mode doesn't create a new one.
                             // Otherwise the left panel is simply updated with the new one.
                             CloseRendererPanel(RendererWindowHostPanelOrientation.Left);
                         }
-                        if (!panels.Any(mp => mp.Orientation == RendererWindowHostPanelOrientation.Bottom))
+                        if (!panels.Any(mp => mp.orientation == RendererWindowHostPanelOrientation.Bottom))
                         {
                             // Only close bottom panel, when the new mode doesn't create a new one.
                             // Otherwise the bottom panel is simply updated with the new one.
@@ -1401,7 +1395,7 @@ namespace Eltador.RendererHost
             {
                 Dispatcher.UIThread.InvokeAsync(() => { _toastNotificationService.ShowToast(this, Miscellaneous.Warning_Flickering_Body, Miscellaneous.Warning_Flickering_Title, -1, ToastControl.WarningIcon); });
             };
-            boundingBoxApi.RegisterBoundingBoxCallback(BoundingBoxFlags.All, _apiOnBoundingBoxCallback, 0);
+            boundingBoxApi.RegisterBoundingBoxCallback(EltadorAPI.BoundingBoxFlags.All, _apiOnBoundingBoxCallback, 0);
         }
 
         /// <summary>
@@ -1478,8 +1472,7 @@ namespace Eltador.RendererHost
                             {
                                 b.WithButton(DialogResult.Continue, buttonBuilder => buttonBuilder.Primary());
                                 b.WithButton(DialogResult.Exit, buttonBuilder => buttonBuilder.Subtle());
-                            },
-                            cancellationToken: cancellationToken))
+                            }))
                 {
                     case DialogResult.Continue:
                         break;

@@ -12,7 +12,6 @@ using Avalonia.Threading;
 using Autofac;
 using Eltador.AvaloniaTheme;
 using Eltador.BasicTypes;
-using Eltador.Cad.Abstractions;
 using Eltador.Hmd;
 using Eltador.License;
 using Eltador.Localization;
@@ -454,7 +453,7 @@ namespace Eltador.RendererHost
                 // selection snaps back to the mode the application is actually in.
                 try
                 {
-                    await _guiModeCommands[guiMode].ExecuteAsync();
+                    await _guiModeCommands[guiMode].ExecuteAsync(null!);
                 }
                 finally
                 {

@@ -14,4 +14,9 @@ public enum CaptureStates
     ExportStandalone,
     ExportVraySceneFile,
     VraySceneExport = ExportVraySceneFile,
+    CapturingAnimation = CaptureVideo,
+    CapturingScreenshot = CaptureScreenshot,
+    RenderingFirstFrame,
+    Running,
+    Finalizing,
 }

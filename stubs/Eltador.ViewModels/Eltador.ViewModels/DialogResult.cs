@@ -10,4 +10,6 @@ public enum DialogResult
     Cancel,
     Close,
     Fail,
+    Continue,
+    Exit,
 }

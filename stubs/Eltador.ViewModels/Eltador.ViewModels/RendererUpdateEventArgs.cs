@@ -3,8 +3,8 @@ using Eltador.RendererApi;
 
 namespace Eltador.ViewModels;
 
-public class RendererUpdateEventArgs(IEltadorInstance eltadorInstance, Task updateTask) : EventArgs
+public class RendererUpdateEventArgs(IEltadorInstance eltadorInstance, Task<UpdateResult> updateTask) : EventArgs
 {
     public IEltadorInstance EltadorInstance { get; } = eltadorInstance;
-    public Task UpdateTask { get; } = updateTask;
+    public Task<UpdateResult> UpdateTask { get; } = updateTask;
 }

@@ -19,7 +19,7 @@ public partial class Scene
     }
 
     /// <summary>Runs an update of the instance, which counts as updating until the task ends.</summary>
-    protected static Task RunRendererUpdate(object sender, IEltadorInstance instance, Func<Task> update)
+    protected static Task<UpdateResult> RunRendererUpdate(object sender, IEltadorInstance instance, Func<Task<UpdateResult>> update)
     {
         lock (RunningUpdates)
         {
@@ -30,12 +30,12 @@ public partial class Scene
         return task;
     }
 
-    private static async Task RunAndRelease(IEltadorInstance instance, Func<Task> update)
+    private static async Task<UpdateResult> RunAndRelease(IEltadorInstance instance, Func<Task<UpdateResult>> update)
     {
         try
         {
             await Task.Yield();
-            await update();
+            return await update();
         }
         finally
         {

@@ -5,6 +5,8 @@ namespace Eltador;
 public enum GuiMode
 {
     None,
+    /// <summary>No mode may be entered and keys are ignored; modes at or below it show no panels.</summary>
+    Forbidden,
     Default,
     RestrictedActions,
     Render,
@@ -31,4 +33,7 @@ public enum GuiMode
     ExportWebStandalone,
     Impact,
     RealityCapture,
+    ColorAndMaterialEditor,
+    RoomBook,
+    MeasurementSpectatorMode,
 }

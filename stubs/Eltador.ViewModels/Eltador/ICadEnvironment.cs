@@ -12,4 +12,7 @@ public interface ICadEnvironment
 
     /// <summary>Whether each view can carry its own geometry (re-export on every view switch).</summary>
     bool IsPerViewGeometrySupported();
+
+    /// <summary>The CAD host's main window, or zero when it has none.</summary>
+    IntPtr GetHostWindowHandle();
 }

@@ -1,12 +1,21 @@
 // Stand-in for the maker's UI theme: the base of the program's Avalonia application.
 using Avalonia;
+using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
 
 namespace Eltador.AvaloniaTheme;
 
 public class EltadorApp : Application
 {
+    /// <summary>The size a control would like to have when room allows; unset for none.</summary>
+    public static readonly AttachedProperty<Size?> IdealSizeProperty =
+        AvaloniaProperty.RegisterAttached<EltadorApp, Control, Size?>("IdealSize");
+
     public static EltadorApp? Current => Application.Current as EltadorApp;
+
+    public static Size? GetIdealSize(Control control) => control.GetValue(IdealSizeProperty);
+
+    public static void SetIdealSize(Control control, Size? value) => control.SetValue(IdealSizeProperty, value);
 
     public EltadorWindow? MainWindow
     {

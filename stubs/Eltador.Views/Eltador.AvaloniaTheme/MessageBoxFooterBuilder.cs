@@ -8,6 +8,7 @@ namespace Eltador.AvaloniaTheme;
 public class MessageBoxFooterBuilder
 {
     private readonly List<(string Text, DialogResult Result)> _buttons = [];
+    private readonly Dictionary<int, string?> _classes = [];
 
     public MessageBoxFooterBuilder WithOkButton() => WithButton("OK", DialogResult.Ok);
 
@@ -19,12 +20,26 @@ public class MessageBoxFooterBuilder
         return this;
     }
 
+    /// <summary>A button named after its result, styled by <paramref name="configure"/>.</summary>
+    public MessageBoxFooterBuilder WithButton(DialogResult result, Action<MessageBoxButtonBuilder> configure)
+    {
+        var builder = new MessageBoxButtonBuilder();
+        configure(builder);
+        _buttons.Add((result.ToString(), result));
+        _classes[_buttons.Count - 1] = builder.StyleClass;
+        return this;
+    }
+
     internal Control Build(Window window)
     {
         var panel = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right, Spacing = 8 };
-        foreach (var (text, result) in _buttons)
+        foreach (var (index, (text, result)) in _buttons.Index())
         {
             var button = new Button { Content = text };
+            if (_classes.GetValueOrDefault(index) is { } styleClass)
+            {
+                button.Classes.Add(styleClass);
+            }
             button.Click += (_, _) => window.Close(result);
             panel.Children.Add(button);
         }

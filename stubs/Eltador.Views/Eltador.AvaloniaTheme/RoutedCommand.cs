@@ -2,7 +2,9 @@
 // handlers through the CommandBindings attached property of a control.
 using System.Windows.Input;
 using Avalonia;
+using Avalonia.Controls;
 using Avalonia.Input;
+using Avalonia.LogicalTree;
 
 namespace Eltador.AvaloniaTheme;
 
@@ -14,7 +16,7 @@ public class RoutedCommand(string name, KeyGesture? gesture = null) : ICommand
     private static event EventHandler? RequerySuggested;
 
     public string Name { get; } = name;
-    public KeyGesture? Gesture { get; } = gesture;
+    public KeyGesture? Gesture { get; set; } = gesture;
 
     public event EventHandler? CanExecuteChanged
     {
@@ -25,9 +27,38 @@ public class RoutedCommand(string name, KeyGesture? gesture = null) : ICommand
     /// <summary>Asks every routed command's users to read CanExecute again.</summary>
     public static void InvalidateRequerySuggested() => RequerySuggested?.Invoke(null, EventArgs.Empty);
 
+    /// <summary>Asks again, for the commands used within <paramref name="root"/>.</summary>
+    public static void InvalidateRequerySuggested(TopLevel? root) => InvalidateRequerySuggested();
+
     public bool CanExecute(object? parameter) => true;
 
     public void Execute(object? parameter)
     {
+    }
+
+    /// <summary>Whether the nearest binding of this command at or above <paramref name="target"/> allows it to run.</summary>
+    public bool CanExecute(object? parameter, AvaloniaObject? target)
+        => FindBinding(target) is { } binding && (binding.CanExecute?.Invoke(parameter) ?? true);
+
+    /// <summary>Runs the nearest binding of this command at or above <paramref name="target"/>, if it allows it.</summary>
+    public void Execute(object? parameter, AvaloniaObject? target)
+    {
+        if (FindBinding(target) is { } binding && (binding.CanExecute?.Invoke(parameter) ?? true))
+        {
+            binding.Executed(parameter);
+        }
+    }
+
+    private CommandBinding? FindBinding(AvaloniaObject? target)
+    {
+        for (var current = target; current != null; current = (current as ILogical)?.LogicalParent as AvaloniaObject)
+        {
+            if (current.GetValue(CommandBindingsProperty)?.FirstOrDefault(b => b.Command == this) is { } binding)
+            {
+                return binding;
+            }
+        }
+
+        return null;
     }
 }

@@ -33,6 +33,8 @@ internal sealed class TestCad : ICadDocuments, ICadRenderingSync, ICadRenderingS
 
     public bool IsPerViewGeometrySupported() => false;
 
+    public IntPtr GetHostWindowHandle() => IntPtr.Zero;
+
     public void Open(Document document)
     {
         _documents.Add(document);
