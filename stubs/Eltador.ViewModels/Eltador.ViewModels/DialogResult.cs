@@ -11,4 +11,5 @@ public enum DialogResult
     Close,
     Continue,
     Fail,
+    Exit,
 }

@@ -3,10 +3,5 @@ namespace Eltador.ViewModels;
 
 public partial class Scene
 {
-    /// <summary>Whether the user can pick and move items in the renderer.</summary>
-    public bool IsInteractionEnabled { get; set; }
-
-    public AssetsLayer Assets { get; } = new();
-
     public SiteContextLayer SiteContext { get; } = new();
 }

@@ -52,6 +52,7 @@ public partial class Scene : IDisposable
             }
 
             reportProgress?.Report(1);
+            return new UpdateResult();
         });
     }
 

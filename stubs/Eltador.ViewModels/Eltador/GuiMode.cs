@@ -6,6 +6,8 @@ public enum GuiMode
 {
     None,
     Default = None,
+    /// <summary>No mode may be entered and keys are ignored; modes at or below it show no panels.</summary>
+    Forbidden,
     RestrictedActions,
     Render,
     Rendering = Render,
@@ -31,4 +33,7 @@ public enum GuiMode
     ExportWebStandalone,
     Impact,
     RealityCapture,
+    ColorAndMaterialEditor,
+    RoomBook,
+    MeasurementSpectatorMode,
 }

@@ -10,4 +10,7 @@ public class SiteContextPanel : UserControl
     {
         SetValue(RoutedCommand.CommandBindingsProperty, new List<CommandBinding>());
     }
+
+    /// <summary>Hides the site-context elements selected in the renderer.</summary>
+    public RoutedCommand HideSiteContextElements { get; } = new("HideSiteContextElements");
 }

@@ -47,6 +47,7 @@ internal sealed class TestCad : ICadDocuments, ICadRenderingSync, ICadRenderingS
     public Task<string?> GetHostAppUserModelIdAsync() => Task.FromResult<string?>(null);
     public Task SetHostAppUserModelIdAsync(string appUserModelId) => Record($"app id {appUserModelId}");
 
+
     public void Open(Document document)
     {
         _documents.Add(document);
