@@ -11,13 +11,9 @@ using Eltador.EltadorSettings.Localization;
 using Eltador.Feedback.Client;
 using Eltador.License;
 using Eltador.License.Services;
-using Eltador.Localization.Labels;
-using Eltador.Panorama.Adapters;
 using Eltador.RendererApi;
 using Eltador.SystemInformation;
-using Eltador.SystemInformation.Comparisons;
 using Eltador.ViewModels;
-using Eltador.ViewModels.Licensing;
 
 namespace Eltador.RendererHost;
 

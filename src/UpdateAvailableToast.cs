@@ -1,7 +1,6 @@
 using System.Linq;
 using System.Runtime.Versioning;
 using Eltador.AvaloniaTheme.WindowsInterop;
-using Eltador.Log;
 using Eltador.Localization;
 using Eltador.Versioning.Dto;
 using Eltador.Views;

@@ -9,4 +9,5 @@ public enum HostCad
     Sketchup,
     SketchUp = Sketchup,
     VectorWorks,
+    Standalone,
 }

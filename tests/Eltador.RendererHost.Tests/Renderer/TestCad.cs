@@ -22,7 +22,12 @@ internal sealed class TestCad : ICadDocuments, ICadRenderingSync, ICadRenderingS
     public event EventHandler<DocumentAccessChangedEventArgs>? DocumentAccessChanged;
     public event EventHandler? DocumentRenamed;
 
+    public event EventHandler? BlockedApiAccessDetected;
+    public event EventHandler? ApiAccessAvailable;
+
     public HostCad HostCad => HostCad.Rhino;
+    public Version CadVersionInformation { get; } = new(8, 1, 2);
+    public string HostBrandName => "Rhino";
 
     public bool IsPerViewGeometrySupported() => false;
 
