@@ -4,20 +4,18 @@ namespace Eltador.AvaloniaTheme.WindowsInterop;
 
 public abstract class ToastNotification
 {
-    protected ToastNotification(string title, string body, string toolTip, bool showBalloon)
+    private readonly string _balloonTitle;
+    private readonly string _balloonText;
+    private readonly string _toolTip;
+    private readonly bool _showBalloon;
+
+    protected ToastNotification(string balloonTitle, string balloonText, string toolTip, bool showBalloon)
     {
-        Title = title;
-        Body = body;
-        ToolTip = toolTip;
-        ShowBalloon = showBalloon;
+        _balloonTitle = balloonTitle;
+        _balloonText = balloonText;
+        _toolTip = toolTip;
+        _showBalloon = showBalloon;
     }
-
-    public string Title { get; }
-    public string Body { get; }
-    public string ToolTip { get; }
-
-    /// <summary>Whether the balloon opens when the icon is shown.</summary>
-    public bool ShowBalloon { get; }
 
     public bool IsTrayIconVisible { get; set; }
 

@@ -184,7 +184,7 @@ public class RendererJobsTests
     }
 
     /// <summary>The tests' own licence logic, which allows everything.</summary>
-    private sealed class AllowingLicenseLogic : ObservableObject, ILicenseLogic
+    internal sealed class AllowingLicenseLogic : ObservableObject, ILicenseLogic
     {
         public bool IsFeatureExeExportAvailable => true;
         public bool IsFeatureScreenshotAvailable => true;
