@@ -86,4 +86,54 @@ public class NotificationsTests
         Assert.False(toastService.CanShowNewToast);
         window.Close();
     }
+
+    [AvaloniaFact]
+    public async Task ProgramToast_WaitsWhileADialogIsOpen_AndFreesTheSlotWhenItCloses()
+    {
+        var (session, container) = await BuildAsync();
+        await using var _ = session;
+        await using var __ = container;
+        var toastService = container.Resolve<IToastNotificationService>();
+        var owner = new EltadorWindow();
+        owner.Show();
+        var dialog = new Window();
+        var dialogClosed = dialog.ShowDialog(owner);
+        Assert.False(toastService.CanShowNewToast);
+
+        toastService.ShowToast(owner, "Saved", "Export");
+
+        Assert.Empty(owner.OwnedWindows.OfType<ToastOverlayWindow>());
+        dialog.Close();
+        await dialogClosed;
+        var overlay = Assert.Single(owner.OwnedWindows.OfType<ToastOverlayWindow>());
+        var toast = Assert.IsType<ToastControl>(overlay.Toast);
+        Assert.Equal(("Export", "Saved"), (toast.Title, toast.Message));
+        Assert.False(toastService.CanShowNewToast);
+
+        await toast.CloseAsync();
+
+        Assert.True(toastService.CanShowNewToast);
+        Assert.Empty(owner.OwnedWindows.OfType<ToastOverlayWindow>());
+        owner.Close();
+    }
+
+    [AvaloniaFact]
+    public async Task Disconnect_ReportsTheStop_RefusesTheWindow_AndALaterConnectReadsAgain()
+    {
+        WriteNotifications("""[{ "Id": "tip", "Severity": "info" }]""");
+        var (session, container) = await BuildAsync();
+        await using var _ = session;
+        await using var __ = container;
+        var notifications = container.Resolve<IChaosNotifications>();
+        await notifications.ConnectAsync();
+
+        await notifications.DisconnectAsync();
+
+        var (eventsFile, _) = await NotificationServiceLocator.LocateAsync(CancellationToken.None);
+        Assert.EndsWith("product stopped", File.ReadAllLines(eventsFile).Last());
+        await Assert.ThrowsAsync<InvalidOperationException>(() => notifications.RequestMainWindowAsync(new Button()));
+        WriteNotifications("""[{ "Id": "tip", "Severity": "info" }, { "Id": "news", "Severity": "warning" }]""");
+        await notifications.ConnectAsync();
+        Assert.Equal((2, NotificationSeverity.warning), (notifications.UnreadNotificationCount, notifications.MaxUnreadSeverity));
+    }
 }
