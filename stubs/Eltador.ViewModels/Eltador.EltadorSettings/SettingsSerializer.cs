@@ -36,4 +36,8 @@ public class SettingsSerializer
 
         return new SettingsData(settings);
     }
+
+    /// <summary>The projection's settings as one JSON object, each value under its type name.</summary>
+    public string Serialize(SettingsProjection projection) =>
+        JsonSerializer.Serialize(projection.SettingsData.Settings.ToDictionary(s => s.Key.Name, s => s.Value.ObjectValue));
 }

@@ -1,4 +1,4 @@
-// Stand-in for the maker's licence library: begins licence sessions of products.
+// Stand-in for the licence library: opens product sessions against the Chaos licensing service.
 using Eltador.Common;
 
 namespace Eltador.License.Services;
@@ -6,4 +6,7 @@ namespace Eltador.License.Services;
 public interface IChaosSessionManager
 {
     Task<IProductSession> BeginSessionAsync(ProductId productId, CancellationToken cancellationToken);
+
+    /// <summary>The licence side of the product's open session, if one is open.</summary>
+    bool TryGetLicenseSession(ProductId productId, out ILicenseSession? licenseSession);
 }

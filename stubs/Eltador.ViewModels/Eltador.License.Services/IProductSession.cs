@@ -1,11 +1,11 @@
-// Stand-in for the maker's licence library: a licence session of one product.
+// Stand-in for the licence library: an open product session; disposing it ends the session.
 using Eltador.Common;
 
 namespace Eltador.License.Services;
 
-public interface IProductSession
+public interface IProductSession : IAsyncDisposable
 {
     ProductId ProductId { get; }
     ProductSessionState State { get; }
-    string? Error { get; }
+    LicenseError Error { get; }
 }

@@ -1,7 +1,7 @@
-// Stand-in for the maker's licence library: how long a licence request may take.
+// Stand-in for the licence library: how long a caller waits for the licensing service.
 namespace Eltador.License.Services;
 
 public static class LicenseTimeout
 {
-    public static TimeSpan Default { get; } = TimeSpan.FromSeconds(30);
+    public static readonly TimeSpan Default = TimeSpan.FromSeconds(30);
 }

@@ -1,4 +1,4 @@
-// Stand-in for the maker's licence library: the state of a product licence session.
+// Stand-in for the licence library: whether a product session holds a licence.
 namespace Eltador.License.Services;
 
 public enum ProductSessionState

@@ -1,4 +1,5 @@
-// Stand-in for the licence library: the machine's fingerprint, a hash of its name and the user's.
+// Stand-in for the licence library: the machine's fingerprint, a SHA-256 hash of the machine and
+// user names.
 using System.Security.Cryptography;
 using System.Text;
 
@@ -6,6 +7,5 @@ namespace Eltador.License;
 
 public class FingerprintProvider : IFingerprintProvider
 {
-    public byte[] GetFingerprint() =>
-        SHA256.HashData(Encoding.UTF8.GetBytes(Environment.MachineName + "\n" + Environment.UserName));
+    public byte[] GetFingerprint() => SHA256.HashData(Encoding.UTF8.GetBytes(Environment.MachineName + "/" + Environment.UserName));
 }

@@ -1,4 +1,4 @@
-// Stand-in for the licence library: identifies this machine.
+// Stand-in for the licence library: the bytes that identify this machine.
 namespace Eltador.License;
 
 public interface IFingerprintProvider

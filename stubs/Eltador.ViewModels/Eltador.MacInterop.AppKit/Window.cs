@@ -1,11 +1,12 @@
-// Stand-in for the maker's macOS interop library: an NSWindow; off macOS there is none.
+// Stand-in for the maker's macOS interop library: an NSWindow, here only the native pointer it
+// wraps; its content view wraps the same pointer (no Objective-C runtime is called).
 namespace Eltador.MacInterop.AppKit;
 
-public class Window
+public class Window(IntPtr handle) : ObjectiveC.Object(handle)
 {
-    private Window(long windowNumber) => WindowNumber = windowNumber;
+    public static Window FromPointer(IntPtr pointer) => new(pointer);
 
-    public long WindowNumber { get; }
+    public long WindowNumber => (long)Handle;
 
-    public static Window? FromPointer(IntPtr pointer) => OperatingSystem.IsMacOS() && pointer != IntPtr.Zero ? new Window((long)pointer) : null;
+    public ObjectiveC.Object ContentView => new(Handle);
 }

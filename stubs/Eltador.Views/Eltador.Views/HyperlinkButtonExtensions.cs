@@ -1,5 +1,6 @@
 // Stand-in for the maker's UI library: hyperlink buttons that open their link through the shell.
 using Avalonia.Controls;
+using Eltador.AvaloniaTheme.WindowsInterop;
 
 namespace Eltador.Views;
 

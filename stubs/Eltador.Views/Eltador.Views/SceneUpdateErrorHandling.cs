@@ -1,4 +1,5 @@
 // Stand-in for the maker's UI library: reports models whose renderer update failed, once per model.
+using Eltador.AvaloniaTheme.WindowsInterop;
 using Avalonia.Controls;
 using Avalonia.Platform.Storage;
 using Eltador.Accounts.Services;
