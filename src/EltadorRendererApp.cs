@@ -31,7 +31,6 @@ using Eltador.RendererHost.ClickTracking;
 using Eltador.RendererHost.Commands;
 using Eltador.RendererHost.Configuration;
 using Eltador.RendererHost.LogCollection;
-using Eltador.Shared;
 using Eltador.ViewModels;
 using Eltador.ViewModels.Licensing;
 using Eltador.ViewModels.ViewManagement;

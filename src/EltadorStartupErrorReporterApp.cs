@@ -21,7 +21,6 @@ using Eltador.Execution;
 using Eltador.Localization;
 using Eltador.Views;
 using Eltador.Common;
-using Eltador.Common.Extensions;
 
 namespace Eltador.RendererHost;
 

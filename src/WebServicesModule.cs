@@ -1,7 +1,6 @@
 using Autofac;
 using Autofac.Core;
 using Eltador.AssetDeployment;
-using Eltador.AssetDeployment.Adapter;
 using Eltador.AssetDeployment.Clients;
 using Eltador.ClickTracking;
 using Eltador.ClickTracking.Client;
@@ -27,7 +26,7 @@ namespace Eltador.RendererHost;
 /// Registers every web service client as a singleton whose endpoint is chosen per client from the
 /// shared endpoint set.
 /// </summary>
-public class WebServicesModule : Module
+public class WebServicesModule : Autofac.Module
 {
     /// <summary>
     /// Picks which endpoint a client talks to from the single registered endpoint collection.

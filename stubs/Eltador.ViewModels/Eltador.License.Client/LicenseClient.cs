@@ -4,7 +4,7 @@ using Eltador.Network;
 
 namespace Eltador.License.Client;
 
-public class LicenseClient(IHttpProvider httpProvider, IWebServiceEndpoint endpoint)
+public class LicenseClient(IHttpProvider httpProvider, IWebServiceEndpoint endpoint) : ILicenseClient
 {
     public Task<string> PingAsync(TimeSpan timeout, CancellationToken cancellationToken = default)
     {

@@ -1,0 +1,4 @@
+// Stand-in for the asset service's render-data client; nothing in the program calls it.
+namespace Eltador.AssetDeployment.Clients;
+
+public interface IAssetRenderDataApiClient;

@@ -1,0 +1,7 @@
+// Stand-in for the maker's UI library: shows one kind of window.
+namespace Eltador.Views;
+
+public interface IWindowManager
+{
+    bool IsOpen { get; }
+}
