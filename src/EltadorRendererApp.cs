@@ -820,7 +820,7 @@ public class EltadorRendererApp : EltadorApp
                     if (!window.IsClosed)
                     {
                         // If the sketchup dialog box is active, this handler will not be called until the dialog lets go of the user interface.
-                        await MessageBox.ShowAsync(window, Feedback.ExportError_Title, Feedback.ExportError_Body, b => b.WithOkButton());
+                        await MessageBox.ShowAsync(window, Localization.Feedback.ExportError_Title, Localization.Feedback.ExportError_Body, b => b.WithOkButton());
                     }
                 }
             }
@@ -881,7 +881,7 @@ public class EltadorRendererApp : EltadorApp
                 if (ex is not OperationCanceledException)
                 {
                     AppLogger.LogException(ex, "Failed to open renderer window", LogLevel.Critical);
-                    await MessageBox.ShowAsync(window, Feedback.StartupError_Feedback_Title, Feedback.StartupError_Feedback_Body, b => b.WithOkButton());
+                    await MessageBox.ShowAsync(window, Localization.Feedback.StartupError_Feedback_Title, Localization.Feedback.StartupError_Feedback_Body, b => b.WithOkButton());
                 }
 
                 // Closing also clears MainWindow through the Closed handler, so the next request
@@ -898,7 +898,7 @@ public class EltadorRendererApp : EltadorApp
         var environment = RendererHostLifetimeScope.Resolve<ICadEnvironment>();
 
         var contentGrid = new Grid { Width = 480 }; // note that we can't set fixed height here, as the text might be longer
-        var baseText = new FlowingText { BaseText = Feedback.StartupError_DocumentsFolderAccess_Body_Windows };
+        var baseText = new FlowingText { BaseText = Localization.Feedback.StartupError_DocumentsFolderAccess_Body_Windows };
 
         var helpLink = new HyperlinkButton
                        {
@@ -912,7 +912,7 @@ public class EltadorRendererApp : EltadorApp
 
         contentGrid.Children.Add(baseText);
 
-        await MessageBox.CreateCadDialog(Feedback.StartupError_DocumentsFolderAccess_Title, // header
+        await MessageBox.CreateCadDialog(Localization.Feedback.StartupError_DocumentsFolderAccess_Title, // header
                                          contentGrid, // content
                                          builder =>
                                          {

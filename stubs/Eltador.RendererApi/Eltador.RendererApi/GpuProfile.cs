@@ -48,6 +48,14 @@ public class GpuProfile : IGpuProfile
 
     public bool IsVrSupported { get; }
 
+    /// <summary>By video memory: 8 GB or more is High, 4 GB Medium, less Low.</summary>
+    public BasicTypes.RenderQuality DefaultQualityLevel => (DedicatedVideoMemory >> 30) switch
+    {
+        >= 8 => BasicTypes.RenderQuality.High,
+        >= 4 => BasicTypes.RenderQuality.Medium,
+        _ => BasicTypes.RenderQuality.Low,
+    };
+
     public override string ToString() => $"{Manufacturer} | {Description} | {DriverVersion}";
 
     /// <summary>

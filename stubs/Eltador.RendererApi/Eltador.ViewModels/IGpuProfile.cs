@@ -13,5 +13,8 @@ public interface IGpuProfile
 
     bool IsHardwareRaytracingSupported { get; }
 
+    /// <summary>The render quality this GPU manages by default.</summary>
+    BasicTypes.RenderQuality DefaultQualityLevel { get; }
+
     bool IsVrSupported { get; }
 }

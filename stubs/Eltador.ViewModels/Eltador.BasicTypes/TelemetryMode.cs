@@ -5,4 +5,5 @@ public enum TelemetryMode
 {
     AnonymousUsage,
     Disabled,
+    Off = Disabled,
 }

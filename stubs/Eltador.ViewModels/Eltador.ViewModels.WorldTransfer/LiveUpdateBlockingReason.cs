@@ -8,4 +8,5 @@ public enum LiveUpdateBlockingReason
     CadBusy,
     ModeActive,
     PanoramaCapture,
+    BimMode,
 }

@@ -4,4 +4,6 @@ namespace Eltador.ViewModels;
 public partial class Scene
 {
     public SiteContextLayer SiteContext { get; } = new();
+
+    public CadWorldLayer CadWorld { get; } = new();
 }

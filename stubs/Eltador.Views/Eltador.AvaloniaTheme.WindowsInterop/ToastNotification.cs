@@ -2,7 +2,7 @@
 // only keeps its texts and whether the icon is shown; no tray exists to raise balloon messages.
 namespace Eltador.AvaloniaTheme.WindowsInterop;
 
-public abstract class ToastNotification
+public abstract class ToastNotification : IDisposable
 {
     private readonly string _balloonTitle;
     private readonly string _balloonText;
@@ -22,4 +22,7 @@ public abstract class ToastNotification
     protected virtual void OnMessage(BalloonMessage message)
     {
     }
+
+    /// <summary>Removes the tray icon.</summary>
+    public void Dispose() => IsTrayIconVisible = false;
 }

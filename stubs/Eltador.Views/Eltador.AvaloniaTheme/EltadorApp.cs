@@ -13,6 +13,17 @@ public class EltadorApp : Application
 
     public static EltadorApp? Current => Application.Current as EltadorApp;
 
+    /// <summary>Turns the dispatcher until the task ends, or at most 10 seconds.</summary>
+    protected static void RunDispatcherUntilTaskCompletes(Task task)
+    {
+        var deadline = DateTime.UtcNow.AddSeconds(10);
+        while (!task.IsCompleted && DateTime.UtcNow < deadline)
+        {
+            Avalonia.Threading.Dispatcher.UIThread.RunJobs();
+            task.Wait(10);
+        }
+    }
+
     public static Size? GetIdealSize(Control control) => control.GetValue(IdealSizeProperty);
 
     public static void SetIdealSize(Control control, Size? value) => control.SetValue(IdealSizeProperty, value);

@@ -21,4 +21,38 @@ public class EltadorWindow : Window
         Show();
         Activate();
     }
+
+    /// <summary>Raised when the user closed the window and nothing cancelled the close.</summary>
+    public event EventHandler? UserCloseConfirmed;
+
+    public bool IsClosed { get; private set; }
+
+    /// <summary>Whether the window stays above the host's windows.</summary>
+    public virtual bool KeepTopmost => false;
+
+    /// <summary>Shows the window again from minimized and brings it to the front.</summary>
+    public void ActivateAndRestore()
+    {
+        if (WindowState == WindowState.Minimized)
+        {
+            WindowState = WindowState.Normal;
+        }
+
+        ShowAndActivate();
+    }
+
+    protected override void OnClosing(WindowClosingEventArgs e)
+    {
+        base.OnClosing(e);
+        if (!e.Cancel && !e.IsProgrammatic)
+        {
+            UserCloseConfirmed?.Invoke(this, EventArgs.Empty);
+        }
+    }
+
+    protected override void OnClosed(EventArgs e)
+    {
+        IsClosed = true;
+        base.OnClosed(e);
+    }
 }

@@ -35,6 +35,17 @@ public static class MessageBox
         window.Content = body;
     }
 
+    /// <summary>A message box for CAD's request; there is no CAD window to own it here.</summary>
+    public static DialogWindow CreateCadDialog(string title, object? content, Action<MessageBoxFooterBuilder> footerFactory, Control? icon = null) =>
+        Create(null, title, content, footerFactory, icon);
+
+    /// <summary>The panel the buttons of a custom footer go into.</summary>
+    public static StackPanel GetStyledButtonPanel() =>
+        new() { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right, Spacing = 8 };
+
+    /// <summary>The icon a warning message box shows on its left.</summary>
+    public static Control WarningIcon => new TextBlock { Text = "\u26A0", FontSize = 24, Margin = new(0, 0, 12, 0) };
+
     /// <summary>The icon an error message box shows on its left.</summary>
     public static Control ErrorIcon => new TextBlock { Text = "\u26D4", FontSize = 24, Margin = new(0, 0, 12, 0) };
 

@@ -5,6 +5,16 @@ public class MessageBoxButtonBuilder
 {
     public string? StyleClass { get; private set; }
 
+    /// <summary>False when the button is left out.</summary>
+    public bool IsShown { get; private set; } = true;
+
+    /// <summary>Shows the button only when <paramref name="condition"/> holds.</summary>
+    public MessageBoxButtonBuilder OnCondition(bool condition)
+    {
+        IsShown = condition;
+        return this;
+    }
+
     public MessageBoxButtonBuilder Primary()
     {
         StyleClass = "primary";

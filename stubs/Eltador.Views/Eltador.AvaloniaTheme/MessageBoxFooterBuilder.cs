@@ -1,4 +1,5 @@
-// Stand-in for the maker's UI theme: the buttons of a message box; each closes it with its result.
+// Stand-in for the maker's UI theme: the buttons of a message box; a button closes it with its
+// result, or runs its own action.
 using Avalonia.Controls;
 using Avalonia.Layout;
 using Eltador.ViewModels;
@@ -7,10 +8,16 @@ namespace Eltador.AvaloniaTheme;
 
 public class MessageBoxFooterBuilder
 {
-    private readonly List<(string Text, DialogResult Result)> _buttons = [];
-    private readonly Dictionary<int, string?> _classes = [];
+    private readonly List<(string Text, DialogResult? Result, Action<object?>? OnClick, MessageBoxButtonBuilder Style)> _buttons = [];
+    private (Panel ButtonPanel, Control Container)? _panel;
+
+    /// <summary>The message box the buttons are built into.</summary>
+    public Window Window { get; private set; } = null!;
 
     public MessageBoxFooterBuilder WithOkButton() => WithButton("OK", DialogResult.Ok);
+
+    public MessageBoxFooterBuilder WithOkButton(string? text, Action<MessageBoxButtonBuilder>? configure) =>
+        Add(text ?? "OK", DialogResult.Ok, null, configure);
 
     public MessageBoxFooterBuilder WithCloseButton() => WithButton("Close", DialogResult.Close);
 
@@ -22,36 +29,58 @@ public class MessageBoxFooterBuilder
 
     public MessageBoxFooterBuilder WithCancelButton() => WithButton("Cancel", DialogResult.Cancel);
 
-    public MessageBoxFooterBuilder WithButton(string text, DialogResult result)
+    public MessageBoxFooterBuilder WithButton(string text, DialogResult result) => Add(text, result, null, null);
+
+    /// <summary>A button named after its result, styled by <paramref name="configure"/>.</summary>
+    public MessageBoxFooterBuilder WithButton(DialogResult result, Action<MessageBoxButtonBuilder> configure) =>
+        Add(result.ToString(), result, null, configure);
+
+    /// <summary>A button that runs <paramref name="onClick"/> and leaves the box open.</summary>
+    public MessageBoxFooterBuilder WithOrdinaryButton(string text, bool isDefault, bool isCancel, Action<object?> onClick,
+        Action<MessageBoxButtonBuilder>? configure = null) =>
+        Add(text, null, onClick, configure);
+
+    /// <summary>Puts the buttons into <paramref name="buttonPanel"/> and shows <paramref name="container"/> as the footer.</summary>
+    public MessageBoxFooterBuilder WithPanel(Panel buttonPanel, Control container)
     {
-        _buttons.Add((text, result));
+        _panel = (buttonPanel, container);
         return this;
     }
 
-    /// <summary>A button named after its result, styled by <paramref name="configure"/>.</summary>
-    public MessageBoxFooterBuilder WithButton(DialogResult result, Action<MessageBoxButtonBuilder> configure)
+    private MessageBoxFooterBuilder Add(string text, DialogResult? result, Action<object?>? onClick, Action<MessageBoxButtonBuilder>? configure)
     {
-        var builder = new MessageBoxButtonBuilder();
-        configure(builder);
-        _buttons.Add((result.ToString(), result));
-        _classes[_buttons.Count - 1] = builder.StyleClass;
+        var style = new MessageBoxButtonBuilder();
+        configure?.Invoke(style);
+        _buttons.Add((text, result, onClick, style));
         return this;
     }
 
     internal Control Build(Window window)
     {
-        var panel = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right, Spacing = 8 };
-        foreach (var (index, (text, result)) in _buttons.Index())
+        Window = window;
+        var panel = _panel?.ButtonPanel ?? new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right, Spacing = 8 };
+        foreach (var (text, result, onClick, style) in _buttons.Where(b => b.Style.IsShown))
         {
             var button = new Button { Content = text };
-            if (_classes.GetValueOrDefault(index) is { } styleClass)
+            if (style.StyleClass is { } styleClass)
             {
                 button.Classes.Add(styleClass);
             }
-            button.Click += (_, _) => window.Close(result);
+
+            button.Click += (_, _) =>
+            {
+                if (onClick is not null)
+                {
+                    onClick(result);
+                }
+                else
+                {
+                    window.Close(result);
+                }
+            };
             panel.Children.Add(button);
         }
 
-        return panel;
+        return _panel?.Container ?? panel;
     }
 }

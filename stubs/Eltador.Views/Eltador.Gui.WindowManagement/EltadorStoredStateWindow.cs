@@ -29,9 +29,6 @@ public class EltadorStoredStateWindow : EltadorWindow
     /// <summary>Whether Escape closes the window.</summary>
     public bool CloseOnEscape { get; set; } = true;
 
-    /// <summary>Whether the window asks to stay above other windows.</summary>
-    public virtual bool KeepTopmost => false;
-
     public bool IsWindowContentLicensed
     {
         get => GetValue(IsWindowContentLicensedProperty);

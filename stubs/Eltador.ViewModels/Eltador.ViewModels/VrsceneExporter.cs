@@ -1,4 +1,4 @@
-// Stand-in for the scene converter EltadorVRayConv: writes a .vrscene text file of the scene it is handed.
+// Stand-in for the scene converter EltadorVRayConv's exporter: writes a .vrscene text file of the scene it is handed.
 using System.Globalization;
 using System.IO;
 using System.Text;
@@ -10,7 +10,9 @@ using Eltador.ViewModels.LightManagement;
 using Eltador.ViewModels.SiteContext;
 using GlmSharp;
 
-namespace EltadorVRayConv;
+using EltadorVRayConv;
+
+namespace Eltador.ViewModels;
 
 public class VrsceneExporter
 {

@@ -1,0 +1,16 @@
+// Stand-in for the maker's common library: its registrations (network, sign-in).
+using Autofac;
+using Eltador.Accounts.Services;
+using Eltador.Network;
+
+namespace Eltador.BasicTypes;
+
+public class CommonModernModule : Module
+{
+    protected override void Load(ContainerBuilder builder)
+    {
+        builder.RegisterType<HttpLoader>().As<IHttpLoader>().SingleInstance();
+        builder.RegisterType<ChaosAccountManager>().As<IChaosAccountManager>().SingleInstance();
+        builder.RegisterType<UserDataProvider>().As<IUserDataProvider>().SingleInstance();
+    }
+}
