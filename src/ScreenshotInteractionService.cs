@@ -7,6 +7,7 @@ using Avalonia.Platform.Storage;
 using Avalonia.Threading;
 using Eltador.Localization;
 using Eltador.Renderer;
+using Eltador.ViewModels.Renderer;
 
 namespace Eltador.RendererHost
 {
@@ -32,7 +33,7 @@ namespace Eltador.RendererHost
 
             FilePickerSaveOptions saveOptions = new()
             {
-                Title = Commands.TakeScreenshot_Save_Title,
+                Title = Localization.Commands.TakeScreenshot_Save_Title,
                 SuggestedStartLocation = await storageProvider.TryGetFolderFromPathAsync(targetDirectory),
                 SuggestedFileName = filename,
                 DefaultExtension = extension.Trim('.'),

@@ -9,8 +9,6 @@ using Eltador.AvaloniaTheme;
 using Eltador.Cad.Views;
 using Eltador.EltadorSettings;
 using Eltador.FileSystem;
-using Eltador.License.Common;
-using Eltador.Log;
 using Eltador.Localization;
 using Eltador.Progress;
 using Eltador.ViewModels.Renderer;
@@ -101,19 +99,19 @@ public class ViewBatchRenderer
 
 				// renderViews is non-empty here: the single-view path adds one entry and the
 				// multi-view path adds one per view.
-				progressInfo.SetProgress(0, renderViews.Count, Commands.BatchRendering_Progress_Description, renderViews[0].View.Name);
+				progressInfo.SetProgress(0, renderViews.Count, Localization.Commands.BatchRendering_Progress_Description, renderViews[0].View.Name);
 				break;
 			case BatchRenderingType.PanoramaMono:
 				// Mono and stereo panoramas are both written to the temp folder as PNG; they
 				// differ only in the progress text and the renderer mode.
 				renderViews = GetPanoramaRenderViews(viewsToRender);
 
-				progressInfo.SetProgress(0, viewsToRender.Count, Commands.MonoPanoramaBatchRendering_Progress_Description, viewsToRender[0].Name);
+				progressInfo.SetProgress(0, viewsToRender.Count, Localization.Commands.MonoPanoramaBatchRendering_Progress_Description, viewsToRender[0].Name);
 				break;
 			case BatchRenderingType.PanoramaStereo:
 				renderViews = GetPanoramaRenderViews(viewsToRender);
 
-				progressInfo.SetProgress(0, viewsToRender.Count, Commands.StereoPanoramaBatchRendering_Progress_Description, viewsToRender[0].Name);
+				progressInfo.SetProgress(0, viewsToRender.Count, Localization.Commands.StereoPanoramaBatchRendering_Progress_Description, viewsToRender[0].Name);
 				break;
 		}
 
@@ -137,7 +135,7 @@ public class ViewBatchRenderer
 			// screenshot title.
 			throw new CommandExecutionException(
 				"TakeScreenshotCommand",
-				string.Format(Commands.Shared_Error_CaptureInProgress_Body, Commands.TakeScreenshot_Title, e.Message),
+				string.Format(Localization.Commands.Shared_Error_CaptureInProgress_Body, Localization.Commands.TakeScreenshot_Title, e.Message),
 				e);
 		}
 		catch (OperationCanceledException)
@@ -173,7 +171,7 @@ public class ViewBatchRenderer
 		// Checked before any dialog opens, so an over-long auto name fails early.
 		if (!RenderImageFileHelper.FileNameHasValidLength(renderView.TargetFilename))
 		{
-			throw new Exception(Commands.RenderImage_Error_FilenameTooLong_Body);
+			throw new Exception(Localization.Commands.RenderImage_Error_FilenameTooLong_Body);
 		}
 
 		return renderView;
@@ -198,7 +196,7 @@ public class ViewBatchRenderer
 		// before any rendering.
 		if (renderViews.Any(v => !RenderImageFileHelper.FileNameHasValidLength(v.TargetFilename)))
 		{
-			throw new PathTooLongException(Commands.RenderImage_Error_FilenameTooLong_Body);
+			throw new PathTooLongException(Localization.Commands.RenderImage_Error_FilenameTooLong_Body);
 		}
 
 		return renderViews;
@@ -228,12 +226,12 @@ public class ViewBatchRenderer
 			    targetFolder != null)
 			{
 				_eltadorViewDataManager.TryGetLinkedSettingsName(view, out string? presetName);
-				string message = string.Format(Commands.RenderImage_PresetFolderMissing_Body,
+				string message = string.Format(Localization.Commands.RenderImage_PresetFolderMissing_Body,
 					presetName ?? Miscellaneous.Untitled_Name, view.Name);
-				string folderPrompt = fallBackFolder is null ? Commands.RenderImage_PresetFolderMissing_FolderPrompt : "";
+				string folderPrompt = fallBackFolder is null ? Localization.Commands.RenderImage_PresetFolderMissing_FolderPrompt : "";
 
 				await MessageBox.ShowAsync(owner,
-					Commands.BatchRendering_Title,
+					Localization.Commands.BatchRendering_Title,
 					message + " \n " + folderPrompt,
 					b => b.WithOkButton());
 			}
@@ -267,7 +265,7 @@ public class ViewBatchRenderer
 		var storageProvider = _storageProviderFactory();
 		var options = new FolderPickerOpenOptions
 		{
-			Title = Commands.ImageRendering_OutputDir_Title,
+			Title = Localization.Commands.ImageRendering_OutputDir_Title,
 			SuggestedStartLocation = await storageProvider.TryGetFolderFromPathAsync(DefaultTargetDirectory),
 			AllowMultiple = false
 		};
@@ -344,7 +342,7 @@ public class ViewBatchRenderer
 				                .ToArray();
 			var saveOptions = new FilePickerSaveOptions
 			{
-				Title = Commands.TakeScreenshot_Save_Title,
+				Title = Localization.Commands.TakeScreenshot_Save_Title,
 				SuggestedStartLocation = await storageProvider.TryGetFolderFromPathAsync(DefaultTargetDirectory),
 				SuggestedFileName = suggestedFileName,
 				DefaultExtension = defaultExtension.Trim('.'),

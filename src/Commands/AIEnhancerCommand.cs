@@ -22,7 +22,6 @@ using Eltador.Accounts.Services;
 using Eltador.BasicTypes;
 using SkiaSharp;
 
-using ExitReason = Eltador.Cad.Abstractions.Renderer.CaptureWindowParameters.ExitReason;
 using Image = Avalonia.Controls.Image;
 
 namespace Eltador.RendererHost.Commands
@@ -251,7 +250,7 @@ namespace Eltador.RendererHost.Commands
         /// </summary>
         private static SKSizeI GetResolutionSetting(ObservableSettingsData settingsData, TopLevel window, IViewportContextProvider viewportContextProvider)
         {
-            var screenshotResolution = settingsData.GetValue<ScreenshotResolution, Eltador.BasicTypes.ScreenshotResolution>();
+            var screenshotResolution = settingsData.GetValue<Setting.ScreenshotResolution, Eltador.BasicTypes.ScreenshotResolution>();
             if (screenshotResolution == Eltador.BasicTypes.ScreenshotResolution.WYSIWYG && window?.ClientSize is Avalonia.Size wysiwygRes)
             {
                 return new SKSizeI(Convert.ToInt32(wysiwygRes.Width), Convert.ToInt32(wysiwygRes.Height));

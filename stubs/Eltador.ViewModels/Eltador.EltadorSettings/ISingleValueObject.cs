@@ -7,5 +7,8 @@ public interface ISingleValueObject : INotifyPropertyChanged
 {
     object? ObjectValue { get; set; }
 
+    /// <summary>The value, as <see cref="ObjectValue"/>.</summary>
+    object? Value => ObjectValue;
+
     bool HasExplicitValue { get; }
 }

@@ -2,7 +2,7 @@
 // through the property counts as explicitly chosen.
 namespace Eltador.EltadorSettings;
 
-public abstract class SingleValueObject<TValue>(TValue value) : ObservableObject, ISingleValueObject
+public abstract class SingleValueObject<TValue>(TValue value) : ObservableObject, ISingleValueObject, IRendererSetting
 {
     private TValue _value = value;
 
@@ -22,5 +22,15 @@ public abstract class SingleValueObject<TValue>(TValue value) : ObservableObject
     {
         get => Value;
         set => Value = (TValue)value!;
+    }
+
+    public Type SettingType => GetType();
+
+    /// <summary>A new setting of this type holding this value (the type needs a parameterless constructor).</summary>
+    public IRendererSetting ToImmutableSetting()
+    {
+        var copy = (SingleValueObject<TValue>)Activator.CreateInstance(GetType())!;
+        copy.Value = Value;
+        return copy;
     }
 }

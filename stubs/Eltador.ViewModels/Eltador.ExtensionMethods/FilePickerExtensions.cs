@@ -13,4 +13,8 @@ public static class FilePickerExtensions
             .Select(i => new FilePickerFileType(parts[2 * i]) { Patterns = parts[2 * i + 1].Split(';') })
             .ToList();
     }
+
+    /// <summary>"*.a;*.b" and a name give one picker type of that name with those patterns.</summary>
+    public static List<FilePickerFileType> GetFilePickerTypesList(this string patterns, string name) =>
+        [new FilePickerFileType(name) { Patterns = patterns.Split(';') }];
 }

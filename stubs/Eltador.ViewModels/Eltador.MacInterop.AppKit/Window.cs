@@ -9,4 +9,12 @@ public class Window(IntPtr handle) : ObjectiveC.Object(handle)
     public long WindowNumber => (long)Handle;
 
     public ObjectiveC.Object ContentView => new(Handle);
+
+    /// <summary>Kept here; no native window takes it.</summary>
+    public WindowCollectionBehavior CollectionBehavior { get; set; }
+
+    /// <summary>Brings the window to the front; no native window is ordered.</summary>
+    public void OrderFrontRegardless()
+    {
+    }
 }

@@ -14,6 +14,18 @@ public class EltadorWindow : Window
         _ => TopLevel.GetTopLevel(visual) as EltadorWindow,
     };
 
+    /// <summary>Whether the window stays visible and on top while other applications are in front.</summary>
+    public virtual bool KeepTopmost { get; set; }
+
+    /// <summary>Whether the window is kept from taking focus when shown.</summary>
+    public bool PreventActivation { get; set; }
+
+    /// <summary>The owner the window belongs to while it is shown without one.</summary>
+    public Window? OriginalOwner { get; set; }
+
+    /// <summary>Whether the window belongs to another window.</summary>
+    public bool IsChildWindow => Owner is not null || OriginalOwner is not null;
+
     public void HideAndDeactivate() => Hide();
 
     public void ShowAndActivate()

@@ -1,6 +1,7 @@
 // Stand-in for the maker's screenshot library: takes screenshots and asks where to save them.
 using Eltador.AvaloniaTheme;
 using Eltador.RendererApi.EltadorAPI;
+using Eltador.ViewModels.Renderer;
 
 namespace Eltador.Screenshot;
 

@@ -1,7 +1,7 @@
 // Stand-in for the maker's core library: image file types the program writes.
 using Avalonia.Platform.Storage;
 
-namespace Eltador;
+namespace Eltador.ViewModels.Renderer;
 
 public sealed class FileFormat
 {
@@ -11,6 +11,9 @@ public sealed class FileFormat
     public static FileFormat Webp { get; } = new("WebP image", "webp");
 
     public static IReadOnlyList<FileFormat> ScreenshotFormats { get; } = [Png, Jpg, Bmp, Webp];
+
+    /// <summary>The screenshot formats as save-dialog file types.</summary>
+    public static IEnumerable<FilePickerFileType> ScreenshotFilePickerFileTypes => ScreenshotFormats.Select(f => f.ToFileType());
 
     private FileFormat(string name, params string[] extensions)
     {
