@@ -16,7 +16,7 @@ public class SingleInstanceWindowManager<T>(ILifetimeScope lifetimeScope) : IWin
     public T? Window => _window;
 
     /// <param name="componentContext">Where the window is resolved; the manager's own scope when null.</param>
-    public Task ShowAsync(IComponentContext? componentContext, Action<T>? onActivated, Action<T>? onClosed)
+    public Task ShowAsync(IComponentContext? componentContext = null, Action<T>? onActivated = null, Action<T>? onClosed = null)
     {
         Dispatcher.UIThread.VerifyAccess();
         if (_window is { } open)
