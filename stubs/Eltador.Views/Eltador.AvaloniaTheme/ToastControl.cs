@@ -22,6 +22,9 @@ public class ToastControl : ContentControl
 
     public event EventHandler? Closed;
 
+    /// <summary>A new warning icon for a toast (a control has one parent, so each call makes one).</summary>
+    public static ErisIcon WarningIcon => new() { Name = "WarningIcon" };
+
     public string? Title { get; set; }
     public string? Message { get; set; }
     public int MinimumDuration { get; set; } = -1;
