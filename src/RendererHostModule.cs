@@ -265,6 +265,14 @@ namespace Eltador.RendererHost
 
             builder.RegisterType<FeedbackDataProvider>().As<IFeedbackDataProvider>();
 
+            builder.RegisterType<ChaosNotifications>().As<IChaosNotifications>().SingleInstance();
+
+            builder.RegisterType<EltadorViewDataManager>().As<IEltadorViewDataManager>().SingleInstance();
+
+            builder.RegisterType<HorizonTexturesProvider>().As<IHorizonTexturesProvider>().SingleInstance();
+
+            builder.RegisterType<LicenseLogic>().As<ILicenseLogic>().SingleInstance();
+
             builder.RegisterType<GpuProfileProvider>()
                 .As<IGpuProfileProvider>()
                 .AsSelf()
@@ -382,8 +390,10 @@ namespace Eltador.RendererHost
             builder.RegisterType<ChangeProjectionModeCommand>();
             builder.RegisterType<ChangeApplicationModeCommand>();
             builder.RegisterType<EnableOrDisableHmdCommand>();
+            builder.RegisterType<EnvisionLiveLinkCommand>();
             builder.RegisterType<MiniMapCommand>();
             builder.RegisterType<OpenEltadorWindowSettingsCommand>();
+            builder.RegisterType<OpenNotificationsCommand>();
             builder.RegisterType<OpenVisualSettingsCommand>();
             builder.RegisterType<SoundSourcePlacementCommand>();
             builder.RegisterTypeForWindows(typeof(StandaloneExportCommand));
@@ -430,14 +440,15 @@ namespace Eltador.RendererHost
             builder.RegisterType<ChaosUlaLogFileCollector>().As<ILogFileCollector>().SingleInstance();
             builder.RegisterType<ChaosCosmosBrowserLogFileCollector>().As<ILogFileCollector>().SingleInstance();
             builder.RegisterType<ChaosCloudClientLogFileCollector>().As<ILogFileCollector>().SingleInstance();
+            builder.RegisterType<ChaosNotificationManagerLogFileCollector>().As<ILogFileCollector>().SingleInstance();
             builder.RegisterType<CustomAssetEditorLogFileCollector>().As<ILogFileCollector>().SingleInstance();
             builder.RegisterType<InstallerLogFileCollector>().As<ILogFileCollector>().SingleInstance();
             builder.RegisterType<RendererHostLogFileCollector>().As<ILogFileCollector>().SingleInstance();
             builder.RegisterType<RendererLogFileCollector>().As<ILogFileCollector>().SingleInstance();
             builder.RegisterType<StandaloneHostLogFileCollector>().As<ILogFileCollector>().SingleInstance();
 
-            // Any OS other than Windows or macOS throws here, during module load, so the container
-            // can never be built there.
+            // Linux takes the macOS collectors; any other OS throws here, during module load, so
+            // the container can never be built there.
             if (OperatingSystem.IsWindows())
             {
                 // Register Windows-specific ILogFileCollector implementations
@@ -452,7 +463,7 @@ namespace Eltador.RendererHost
                 builder.RegisterType<StandaloneHostLogFileCollector>().As<ILogFileCollector>().SingleInstance();
                 builder.RegisterType<WindowsEventLogFileCollector>().As<ILogFileCollector>().SingleInstance();
             }
-            else if (OperatingSystem.IsMacOS())
+            else if (OperatingSystem.IsMacOS() || OperatingSystem.IsLinux())
             {
                 // Register MacOS-specific ILogFileCollector implementations
                 builder.RegisterType<ArchicadMacPluginLogFileCollector>().As<ILogFileCollector>().SingleInstance();

@@ -17,7 +17,8 @@ public class WebServicesEndpoints : IWebServiceEndpoints
     public IWebServiceEndpoint MaterialDeployment => Endpoint("MaterialDeployment");
     public IWebServiceEndpoint LegacyAssetDeployment => Endpoint("AssetDeployment");
 
-    private FolderEndpoint Endpoint(string service) => new(new Uri(Path.Combine(_folder.Root, service) + Path.DirectorySeparatorChar));
+    private FolderEndpoint Endpoint(string service) =>
+        new(new UriBuilder(Uri.UriSchemeFile, "") { Path = Path.Combine(Path.GetFullPath(_folder.Root), service) + "/" }.Uri);
 
     private sealed record FolderEndpoint(Uri BaseUri) : IWebServiceEndpoint;
 }

@@ -44,5 +44,15 @@ public class ViewModelsModule : Module
         builder.RegisterType<FavoriteViewProvider>().As<IFavoriteViewProvider>().SingleInstance();
         builder.RegisterType<PanoramaCreator>().As<IPanoramaCreator>();
         builder.RegisterType<DateTimeProvider>().As<IDateTimeProvider>().SingleInstance();
+        builder.RegisterType<Materials.SkyboxProvider>().SingleInstance();
+        builder.RegisterType<AssetEditing.EltadorAssetManager>().SingleInstance();
+        builder.RegisterType<BuildingPerformance.BuildingPerformanceState>().SingleInstance();
+        builder.RegisterType<CadViewsProvider>().SingleInstance();
+        builder.RegisterType<PerspectiveViewsProvider>();
+        builder.RegisterType<WorldExport.WorldInfoProvider>().As<WorldExport.IWorldInfoProvider>();
+        builder.RegisterType<Assets.AssetNameProvider>().As<Assets.IAssetNameProvider>();
+        builder.RegisterType<SiteContext.SiteContextStorage>().As<SiteContext.ISiteContextStorage>();
+        builder.RegisterType<EltadorViews.EmbeddedEltadorViewsProviderFactory>().As<EltadorViews.IEmbeddedEltadorViewsProviderFactory>();
+        builder.RegisterType<EmbeddedLightPresetsProviderFactory>().As<IEmbeddedLightPresetsProviderFactory>();
     }
 }

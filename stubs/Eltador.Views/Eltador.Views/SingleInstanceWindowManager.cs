@@ -6,7 +6,7 @@ using Eltador.AvaloniaTheme;
 
 namespace Eltador.Views;
 
-public class SingleInstanceWindowManager<T>(ILifetimeScope lifetimeScope) : IWindowManager where T : EltadorWindow
+public class SingleInstanceWindowManager<T>(ILifetimeScope lifetimeScope) : IWindowManager<T> where T : EltadorWindow
 {
     private T? _window;
     private TaskCompletionSource? _closed;
