@@ -22,21 +22,7 @@ internal static class BatchContainer
         Action<ContainerBuilder>? configure = null) =>
         RendererContainer.StartAsync(cad, directories, builder =>
         {
-            CommandRegistrations.Register(builder);
             builder.RegisterInstance(new AllowingLicenseLogic()).As<License.ILicenseLogic>();
-            builder.RegisterType<ProgressInfo>().As<IProgressInfo>();
-            builder.RegisterType<ProgressWindow>();
-            builder.RegisterType<RendererProgressOverlay>().As<IRendererProgressOverlay>().SingleInstance();
-            builder.RegisterType<SettingsSerializer>();
-            builder.RegisterType<PanoramaCreator>().As<IPanoramaCreator>();
-            object sceneConstructKey = new();
-            builder.RegisterType<EltadorScene>().Keyed<EltadorScene>(sceneConstructKey).ExternallyOwned();
-            builder.Register(c => new EltadorSceneFactory(c.ResolveKeyed<Func<IEltadorInstance, Task, Cad.Documents.ICadDocument, EltadorScene>>(sceneConstructKey)));
-            builder.RegisterType<BatchRenderer>();
-            builder.RegisterType<ViewVraySceneExporter>();
-            builder.RegisterType<VrsceneExporter>();
-            builder.RegisterType<CapturePanoramaMonoCommand>();
-            builder.RegisterType<CapturePanoramaStereoCommand>();
             configure?.Invoke(builder);
         });
 }

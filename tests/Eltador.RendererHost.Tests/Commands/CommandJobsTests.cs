@@ -41,23 +41,9 @@ public class CommandJobsTests
     {
         var started = await RendererContainer.StartAsync(_cad, _directories, builder =>
         {
-            CommandRegistrations.Register(builder);
             builder.RegisterInstance(new AllowingLicenseLogic()).As<ILicenseLogic>();
             builder.Register<Func<IStorageProvider>>(_ => () => throw new InvalidOperationException("No window to ask in."));
-            builder.RegisterType<ProgressInfo>().As<IProgressInfo>();
-            builder.RegisterType<ProgressWindow>();
-            builder.RegisterType<RendererProgressOverlay>().As<IRendererProgressOverlay>().SingleInstance();
-            builder.RegisterType<SafeFrameManager>().SingleInstance();
-            builder.RegisterType<HelpPanelState>().SingleInstance();
             builder.Register<TryGetRenderingSession>(_ => () => _cad);
-            builder.RegisterType<ChangeNavigationModeCommand>();
-            builder.RegisterType<ChangeProjectionModeCommand>();
-            builder.RegisterType<ChangeApplicationModeCommand>();
-            builder.RegisterType<EnableOrDisableHmdCommand>();
-            builder.RegisterType<MiniMapCommand>();
-            builder.RegisterType<TakeScreenshotCommand>();
-            builder.RegisterType<ToggleHelpCommand>();
-            builder.RegisterType<ToggleSafeFrameCommand>();
             builder.RegisterType<InProcessGpuProfiles>().As<IGpuProfileProvider>().SingleInstance();
         }, beforeStart: c => c.Resolve<IGuiApplicationState>());
         started.Container.Resolve<IViewportContextProvider>().Context = new ViewportContext(new TestCad.Document("house"), null);

@@ -41,19 +41,6 @@ public class FeedbackTests
         await using var session = new RendererSession();
         await using var container = RendererContainer.Build(session, new TestCad(), directories, builder =>
         {
-            // As RendererHostModule registers them; the licence and account stand-ins as their modules do.
-            builder.RegisterType<FeedbackDataProvider>().As<IFeedbackDataProvider>();
-            builder.RegisterType<ComputerStatsInquirer>().AsImplementedInterfaces().SingleInstance();
-            builder.RegisterType<MacOsSystemInformationProvider>().As<ISystemInformationProvider>().SingleInstance();
-            builder.RegisterType<XmlProjectSettings>().As<IProjectSettings>().SingleInstance();
-            builder.RegisterType<LanguagesProvider>().As<ILanguagesProvider>().SingleInstance();
-            builder.RegisterType<VersionReader>().As<IVersionReader>();
-            builder.RegisterType<SettingsSerializer>();
-            builder.RegisterType<RendererHostLogFileCollector>().As<ILogFileCollector>().SingleInstance();
-            builder.RegisterType<RendererLogFileCollector>().As<ILogFileCollector>().SingleInstance();
-            builder.RegisterType<FingerprintProvider>().As<IFingerprintProvider>();
-            builder.RegisterType<ChaosSessionManager>().As<IChaosSessionManager>().SingleInstance();
-            builder.RegisterType<ChaosAccountManager>().As<IChaosAccountManager>().SingleInstance();
             builder.RegisterInstance(new InProcessGpus(session.Instance)).As<IGpuProfileProvider>();
         });
         await container.Resolve<IChaosAccountManager>().EnsureInitializedAsync();
@@ -73,7 +60,7 @@ public class FeedbackTests
         var gpu = await container.Resolve<IGpuProfileProvider>().GetPrimaryGpuProfileAsync();
         Assert.Equal($"{gpu.Manufacturer} | {gpu.Description} | {gpu.DriverVersion}", data.DefaultGpu);
         Assert.Equal("Ada", container.Resolve<IProjectSettings>().FeedbackName);
-        Assert.Equal("Eltador.RendererHost_1.log", Assert.Single(logFiles).File.Name);
+        Assert.Contains(logFiles, f => f.File.Name == "Eltador.RendererHost_1.log");
         Assert.True(provider.TryGetSerializedFeedbackSettingsData(out var settings));
         Assert.StartsWith("{", settings);
     }

@@ -36,7 +36,6 @@ public class NotificationsTests
             builder.RegisterType<CgAuthInfoProvider>().As<ICgAuthInfoProvider>();
             builder.RegisterType<FingerprintProvider>().As<IFingerprintProvider>();
             builder.RegisterType<ChaosAccountManager>().As<IChaosAccountManager>().SingleInstance();
-            CommandRegistrations.Register(builder);
         });
         await container.Resolve<IChaosAccountManager>().EnsureInitializedAsync();
         return (session, container);

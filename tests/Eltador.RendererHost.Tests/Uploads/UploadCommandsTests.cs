@@ -91,7 +91,6 @@ public class UploadCommandsTests
     {
         var (session, container) = await RendererContainer.StartAsync(_cad, _directories, builder =>
         {
-            CommandRegistrations.Register(builder);
             builder.RegisterInstance(new AllowingLicenseLogic()).As<ILicenseLogic>();
             UploadsRegistrations.Register(builder, Path.Combine(_directories.Root, "Cloud"));
             builder.Register<IWebStandaloneProvider>(c => c.Resolve<IAccountWebStandaloneProvider>());
