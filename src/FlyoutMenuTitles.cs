@@ -7,7 +7,7 @@ namespace Eltador.RendererHost;
 /// </summary>
 public static class FlyoutMenuTitles
 {
-    public static string ModeArea => GuiModeTextConverter.GetModeLabel(GuiMode.Default);
+    public static string ModeArea => GuiModeTextConverter.GetModeLabel(GuiMode.None);
 
     public static string ModeFed => GuiModeTextConverter.GetModeLabel(GuiMode.Collaboration);
 

@@ -252,10 +252,11 @@ namespace Eltador.RendererHost
                 .Where(c => c.Tag is GuiMode)
                 .ToArray();
 
-            // MeasurementSpectatorMode gets no command, so indexing _guiModeCommands with it would
-            // throw; Tabs_OnSelectionChanged relies on no tab carrying that tag.
+            // MeasurementSpectatorMode and RealityCapture (whose command refuses construction) get
+            // no command, so indexing _guiModeCommands with them would throw;
+            // Tabs_OnSelectionChanged relies on no tab carrying those tags.
             _guiModeCommands = Enum.GetValues<GuiMode>()
-                .Where(m => m != GuiMode.MeasurementSpectatorMode)
+                .Where(m => m != GuiMode.MeasurementSpectatorMode && m != GuiMode.RealityCapture)
                 .ToImmutableDictionary(
                     m => m,
                     m => AvaloniaContext.Current.Resolve<ChangeApplicationModeCommand>(

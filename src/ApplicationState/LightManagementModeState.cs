@@ -27,7 +27,7 @@ public sealed class LightManagementModeState : BaseApplicationModeState
         _settingsDataProvider = settingsDataProvider;
     }
 
-    public override GuiMode GuiMode => GuiMode.UserLight;
+    public override GuiMode GuiMode => GuiMode.LightManagement;
 
     protected override IEnumerable<(UserControl Panel, RendererWindowHostPanelOrientation Orientation)> CreateModeSpecificPanels(ILifetimeScope modeLifetimeScope)
     {

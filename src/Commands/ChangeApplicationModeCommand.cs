@@ -39,7 +39,7 @@ namespace Eltador.RendererHost.Commands
                 case GuiMode.RealityCapture:
                     throw new NotSupportedException();
                 default:
-                    Title = GuiModeTextConverter.ConvertToLocalizedText(mode);
+                    Title = GuiModeTextConverter.GetModeLabel(mode);
                     break;
             }
             _applicationState = applicationState;

@@ -55,7 +55,7 @@ public sealed class EnableOrDisableHmdCommand : EltadorUiCommand
         // is off.
         _commandState = commandStateFactory(this)
             .RequiresApiCaptureState(true)
-            .IsLockedInGuiModes(Enum.GetValues<GuiMode>().Where(m => m != GuiMode.VR && m != GuiMode.None).ToArray())
+            .IsLockedInGuiModes(Enum.GetValues<GuiMode>().Where(m => m != GuiMode.Vr && m != GuiMode.None).ToArray())
             .IsLockedInArtisticMode(true);
         _commandState.CommandStateChanged += OnSetAvailability;
         _hmdState = hmdState;

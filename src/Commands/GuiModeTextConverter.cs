@@ -42,7 +42,7 @@ public static class GuiModeTextConverter
     /// </summary>
     private static string GetLocalizedText(GuiMode mode) => mode switch
     {
-        GuiMode.Default => Miscellaneous.DefaultMode_Title,
+        GuiMode.None => Miscellaneous.DefaultMode_Title,
         GuiMode.RestrictedActions => "Restricted",
         GuiMode.Bim => Bim.ModusTitle,
         GuiMode.Collaboration => Collaboration.ModusTitle,

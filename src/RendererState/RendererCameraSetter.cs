@@ -92,6 +92,6 @@ public class RendererCameraSetter
     protected override bool CanSetOrthographic =>
         base.CanSetOrthographic &&
         !hmdState.IsEnabled &&
-        applicationState.Value.GuiMode != GuiMode.Render &&
+        applicationState.Value.GuiMode != GuiMode.Rendering &&
         !panoramaCaptureState.IsRunning;
 }

@@ -11,6 +11,8 @@ public class CommonModernModule : Module
     {
         builder.RegisterType<HttpLoader>().As<IHttpLoader>().SingleInstance();
         builder.RegisterType<WebProxyProvider>().As<IWebProxyProvider>().SingleInstance();
+        builder.RegisterType<Chaos.CloudIntegration.Adapter.Client.AiLimitsApiClient>()
+            .As<Chaos.CloudIntegration.Adapter.Client.IAiLimitsApiClient>().SingleInstance();
         builder.RegisterType<Core.DeletionQueue>().As<FileSystem.IDeletionQueue>().AsSelf().SingleInstance();
         builder.RegisterType<Chaos.CloudCollaboration.Adapter.Client.AccountPanoramaApiClient>()
             .As<Chaos.CloudCollaboration.Adapter.Client.IAccountPanoramaApiClient>().SingleInstance();

@@ -121,7 +121,7 @@ public sealed class CadLink : IDisposable
         }
         catch (Exception ex)
         {
-            reply["error"] = ex.Message;
+            reply["error"] = ex.GetBaseException() is { } cause && cause != ex ? $"{ex.Message} {cause.Message}" : ex.Message;
         }
 
         try

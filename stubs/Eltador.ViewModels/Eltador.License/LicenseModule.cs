@@ -14,5 +14,6 @@ public class LicenseModule : Module
         builder.RegisterType<CgAuthInfoProvider>().As<ICgAuthInfoProvider>().SingleInstance();
         builder.RegisterType<ChaosSessionManager>().As<IChaosSessionManager>().SingleInstance();
         builder.RegisterType<LicenseAcceptanceProvider>().As<ILicenseAcceptanceProvider>().SingleInstance();
+        builder.RegisterType<LicenseExpirationChecker>().As<ILicenseExpirationChecker>().SingleInstance();
     }
 }

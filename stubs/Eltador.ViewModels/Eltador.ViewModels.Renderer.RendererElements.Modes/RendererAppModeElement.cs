@@ -4,7 +4,7 @@ namespace Eltador.ViewModels.Renderer.RendererElements.Modes;
 
 public static class RendererAppModeElement
 {
-    public const GuiMode ModeArea = GuiMode.Default;
+    public const GuiMode ModeArea = GuiMode.None;
     public const GuiMode ModeFed = GuiMode.Collaboration;
     public const GuiMode ModeBim = GuiMode.Bim;
     public const GuiMode ModeViewManagement = GuiMode.ViewManagement;

@@ -47,6 +47,16 @@ public class ViewModelsModule : Module
         builder.RegisterType<Materials.SkyboxProvider>().SingleInstance();
         builder.RegisterType<AssetEditing.EltadorAssetManager>().SingleInstance();
         builder.RegisterType<BuildingPerformance.BuildingPerformanceState>().SingleInstance();
+        builder.RegisterType<LoadingPanelViewModel>();
+        builder.RegisterType<StandaloneExportState>().SingleInstance();
+        builder.RegisterType<Standalone.StandaloneExporter>().As<Standalone.IStandaloneExporter>();
+        builder.RegisterType<Standalone.StandaloneGenerator>().As<Standalone.IStandaloneGenerator>();
+        builder.Register<WebStandalone.IWebStandaloneProvider>(c => c.Resolve<WebStandalone.IAccountWebStandaloneProvider>());
+        builder.Register(c =>
+        {
+            var renderingSync = c.Resolve<Cad.RenderingSync.ICadRenderingSync>();
+            return new RendererWindowViewModel(renderingSync.StartRenderingSessionAsync);
+        });
         builder.RegisterType<CadViewsProvider>().SingleInstance();
         builder.RegisterType<PerspectiveViewsProvider>();
         builder.RegisterType<WorldExport.WorldInfoProvider>().As<WorldExport.IWorldInfoProvider>();

@@ -1,18 +1,14 @@
-// Stand-in for the maker's view-model library: the renderer window's application modes. Alias
-// names share one value.
+// Stand-in for the maker's view-model library: the renderer window's application modes.
 namespace Eltador;
 
 public enum GuiMode
 {
     None,
-    Default = None,
     /// <summary>No mode may be entered and keys are ignored; modes at or below it show no panels.</summary>
     Forbidden,
     RestrictedActions,
-    Render,
-    Rendering = Render,
+    Rendering,
     Vr,
-    VR = Vr,
     DisplayOnlyMode,
     Walkthrough,
     Standard,
@@ -24,7 +20,6 @@ public enum GuiMode
     BuildingPerformance,
     Collaboration,
     LightManagement,
-    UserLight = LightManagement,
     PaperModelCustomization,
     SiteContext,
     SpecifyLocation,

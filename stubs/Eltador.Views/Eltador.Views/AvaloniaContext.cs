@@ -1,5 +1,6 @@
 // Stand-in for the maker's UI library: the container scope that windows and controls resolve
 // their services from when Avalonia creates them.
+using System.Runtime.CompilerServices;
 using Autofac;
 
 namespace Eltador.Views;
@@ -18,8 +19,11 @@ public static class AvaloniaContext
     /// <summary>Wraps a lifetime scope as the context.</summary>
     public static ILifetimeFactoryComponentContext FromScope(ILifetimeScope scope) => new ScopeContext(scope);
 
-    public static void Resolve<T>(this IComponentContext context, out T service) where T : notnull
-        => service = context.Resolve<T>();
+    /// <summary>A logger is named after the file of the control that asks for it.</summary>
+    public static void Resolve<T>(this IComponentContext context, out T service, [CallerFilePath] string caller = "") where T : notnull
+        => service = typeof(T) == typeof(ILogger)
+            ? context.Resolve<T>(new TypedParameter(typeof(string), Path.GetFileNameWithoutExtension(caller)))
+            : context.Resolve<T>();
 
     public interface ILifetimeFactoryComponentContext : IComponentContext
     {

@@ -19,6 +19,9 @@ public class ViewsModule : Module
         builder.RegisterType<KeyInputHandler>().SingleInstance();
         builder.RegisterType<InputDeviceHandler>().SingleInstance();
         builder.RegisterType<WindowStateStore>().SingleInstance();
+        builder.RegisterType<Licensing.ManualWindowLicense>().SingleInstance();
+        builder.RegisterType<ProductPrompts.ProductPrompter>().SingleInstance();
+        builder.RegisterType<UploadsMigration.UploadMigrationDialogs>().As<UploadsMigration.IUploadMigrationDialogs>();
         builder.RegisterType<AvaloniaTheme.WindowsInterop.ShellExecutor>();
         // The file pickers belong to the program's main window.
         builder.Register<Func<IStorageProvider>>(_ => () =>

@@ -58,7 +58,8 @@ internal static class RendererContainer
         // The test's renderer session, folders and CAD host in place of the program's.
         builder.RegisterInstance(session.Instance).As<IEltadorInstance>().As<IEltadorApiInstanceProvider>();
         builder.RegisterInstance(directories).As<IApplicationDirectories>();
-        builder.RegisterInstance(cad).As<ICadDocuments>().As<ICadRenderingSync>().As<ICadEnvironment>().As<IEltadorViewDataManager>();
+        builder.RegisterInstance(cad).As<ICadDocuments>().As<ICadRenderingSync>().As<ICadEnvironment>().As<IEltadorViewDataManager>()
+            .As<Eltador.Cad.ICadStoredRenderings>();
         builder.Register<Func<ICadRenderingSession>>(_ => () => cad);
         builder.Register(_ => new EltadorScene(new Dictionary<ModelEntityId, Eltador.SceneModel.SceneItem>()));
         configure?.Invoke(builder);

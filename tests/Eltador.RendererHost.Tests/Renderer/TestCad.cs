@@ -13,7 +13,7 @@ namespace Eltador.RendererHost.Tests.Renderer;
 /// The CAD host's side, as the CAD link hands it to the program: documents, views and the rendering
 /// session, recording what the program asks of them.
 /// </summary>
-internal sealed class TestCad : ICadDocuments, ICadRenderingSync, ICadRenderingSession, ICadEnvironment, IEltadorViewDataManager
+internal sealed class TestCad : ICadDocuments, ICadRenderingSync, ICadRenderingSession, ICadEnvironment, IEltadorViewDataManager, ICadStoredRenderings
 {
     public List<string> Calls { get; } = [];
     public Dictionary<string, string> LinkedPresets { get; } = new();
@@ -38,6 +38,10 @@ internal sealed class TestCad : ICadDocuments, ICadRenderingSync, ICadRenderingS
     private readonly List<ICadDocument> _documents = [];
 
     public ICadDocument[] GetAllDocuments() => [.. _documents];
+
+    public event EventHandler<TakeScreenshotRequestEventArgs>? TakeScreenshotRequested;
+
+    public Task StoreScreenshotAsync(ICadDocument document, string viewName, string filePath) => Record($"store {document.Name}/{viewName} {Path.GetFileName(filePath)}");
 
     public bool IsPerViewGeometrySupported() => false;
     public nint GetHostWindowHandle() => 0;
