@@ -1,0 +1,93 @@
+using System.Diagnostics;
+
+namespace Eltador.RendererHost.Tests.Start;
+
+/// <summary>
+/// The program started by the CAD host stand-in (stubs/CadStandIn) as the plug-in starts it, on an
+/// X server of its own (xvfb-run), driven by the stand-in's typed commands.
+/// </summary>
+public class CadStartTests
+{
+    private readonly string _home = TestEnvironment.NewTempDirectory();
+    private readonly List<string> _cadOutput = [];
+
+    private static string RepositoryRoot()
+    {
+        var directory = new DirectoryInfo(AppContext.BaseDirectory);
+        while (!File.Exists(Path.Combine(directory!.FullName, "Eltador.RendererHost.sln")))
+        {
+            directory = directory.Parent;
+        }
+
+        return directory.FullName;
+    }
+
+    private Process StartCad()
+    {
+        var cadStandIn = Path.Combine(RepositoryRoot(), "stubs", "CadStandIn", "bin", "Debug", "net10.0", "CadStandIn.dll");
+        var start = new ProcessStartInfo("xvfb-run", ["-a", "dotnet", cadStandIn, "--program", Path.Combine(AppContext.BaseDirectory, "Eltador.RendererHost")])
+        {
+            RedirectStandardInput = true,
+            RedirectStandardOutput = true,
+            RedirectStandardError = true,
+        };
+        start.Environment["HOME"] = _home;
+        var process = Process.Start(start)!;
+        process.OutputDataReceived += (_, e) =>
+        {
+            lock (_cadOutput)
+            {
+                _cadOutput.Add(e.Data ?? "");
+            }
+        };
+        process.BeginOutputReadLine();
+        process.BeginErrorReadLine();
+        return process;
+    }
+
+    private async Task<int> WaitForAsync(string line, int count = 1)
+    {
+        var deadline = DateTime.UtcNow.AddSeconds(60);
+        while (true)
+        {
+            lock (_cadOutput)
+            {
+                if (_cadOutput.Count(l => l.StartsWith(line, StringComparison.Ordinal)) >= count)
+                {
+                    return _cadOutput.Count;
+                }
+            }
+
+            Assert.True(DateTime.UtcNow < deadline, $"CAD never printed '{line}': {string.Join(" / ", _cadOutput)}");
+            await Task.Delay(100);
+        }
+    }
+
+    private string Log() => File.ReadAllText(Directory.GetFiles(_home, "Eltador.RendererHost_*.log", SearchOption.AllDirectories).Single());
+
+    [Fact]
+    public async Task StartedByCad_ConnectsAndOpensTheWindowBehindTheLicence_AndShutsDownWhenCadCloses()
+    {
+        // The user accepted the licence agreement before (tests begin behind that check).
+        var localData = Directory.CreateDirectory(Path.Combine(_home, "Library", "Application Support", "Eltador")).FullName;
+        File.WriteAllText(Path.Combine(localData, "LicenseAccepted"), "accepted");
+        using var cad = StartCad();
+
+        await WaitForAsync("program: Environment.ExecuteNop");
+        await cad.StandardInput.WriteLineAsync("start");
+        await WaitForAsync("start: done");
+        await cad.StandardInput.WriteLineAsync("start");
+        await WaitForAsync("start: done", 2);
+        await cad.StandardInput.WriteLineAsync("quit");
+        await cad.WaitForExitAsync(new CancellationTokenSource(TimeSpan.FromSeconds(60)).Token);
+
+        Assert.Contains("program: Environment.SetEltadorVersion {\"version\":\"1.0.0.0\"}", _cadOutput);
+        var log = Log();
+        Assert.Contains("Avalonia startup complete", log);
+        Assert.Contains("No license when opening renderer window", log);
+        Assert.Contains("Activating existing renderer window", log);
+        Assert.Contains("CAD connection lost. Reason: ClosedByCad", log);
+        Assert.Contains("Shutting down logging system", log);
+        Assert.Contains("The program exited with code 0.", _cadOutput);
+    }
+}
