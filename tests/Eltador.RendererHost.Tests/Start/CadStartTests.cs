@@ -32,6 +32,7 @@ public class CadStartTests
             RedirectStandardError = true,
         };
         start.Environment["HOME"] = _home;
+        start.Environment["XDG_DOCUMENTS_DIR"] = Path.Combine(_home, "Documents");
         var process = Process.Start(start)!;
         process.OutputDataReceived += (_, e) =>
         {
@@ -88,6 +89,28 @@ public class CadStartTests
         Assert.Contains("Activating existing renderer window", log);
         Assert.Contains("CAD connection lost. Reason: ClosedByCad", log);
         Assert.Contains("Shutting down logging system", log);
+        Assert.Contains("The program exited with code 0.", _cadOutput);
+    }
+
+    [Fact]
+    public async Task AStartWhoseRegistrationsFail_ReportsTheErrorOnCadsRequests()
+    {
+        // The documents folder cannot be created: a file stands where it belongs.
+        File.WriteAllText(Path.Combine(_home, "Documents"), "");
+        using var cad = StartCad();
+
+        await WaitForAsync("program: Environment.SetEltadorVersion");
+        // The first request shows the error and waits for it to be closed; the next one brings the
+        // same error dialog forward and returns.
+        await cad.StandardInput.WriteLineAsync("about");
+        await Task.Delay(3000);
+        await cad.StandardInput.WriteLineAsync("start");
+        await WaitForAsync("start: done");
+        await cad.StandardInput.WriteLineAsync("quit");
+        await cad.WaitForExitAsync(new CancellationTokenSource(TimeSpan.FromSeconds(60)).Token);
+
+        Assert.Contains("RendererHostModule startup failure", Log());
+        Assert.DoesNotContain("Avalonia startup complete", Log());
         Assert.Contains("The program exited with code 0.", _cadOutput);
     }
 }

@@ -16,6 +16,7 @@ public class StartTests
             RedirectStandardError = true,
         };
         start.Environment["HOME"] = _home;
+        start.Environment["XDG_DOCUMENTS_DIR"] = Path.Combine(_home, "Documents");
         using var process = Process.Start(start)!;
         using var stdOut = new MemoryStream();
         var copy = process.StandardOutput.BaseStream.CopyToAsync(stdOut);
