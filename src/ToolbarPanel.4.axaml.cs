@@ -241,6 +241,8 @@ namespace Eltador.RendererHost
             UpdateCommandAvailability();
 
             InitializeComponent();
+            // The markup binds to the commands this panel holds.
+            DataContext = this;
 
             _modeTabStrips = [ModeTabs, ImpactTab];
 
