@@ -12,7 +12,7 @@ public class VersionAndLanguageTests
         Assert.InRange(reader.BuildTime, DateTime.UtcNow.AddDays(-1), DateTime.UtcNow);
         Assert.Equal(DateTimeKind.Utc, reader.BuildTime.Kind);
         Assert.EndsWith("(UTC)", reader.ReadBuildDate());
-        Assert.Equal("1.0.0.0", reader.ReadProductVersion());
+        Assert.Equal("1.0.0.1", reader.ReadProductVersion());
         Assert.StartsWith("1.0.0", reader.ReadTechnicalVersion());
     }
 

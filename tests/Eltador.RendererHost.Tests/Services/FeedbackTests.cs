@@ -51,7 +51,7 @@ public class FeedbackTests
         var logFiles = container.Resolve<IEnumerable<ILogFileCollector>>().SelectMany(c => c.GetAvailableLogFiles()).ToList();
 
         Assert.Equal(("Ada", "ada@example.com", "Crash", "", "7"), (data.CustomerName, data.CustomerEmail, data.Subject, data.Message, data.RendererErrorCode));
-        Assert.Equal(("1.0.0.0", "Rhino 8.0", "en-US"), (data.EltadorVersion, data.ProgramVersion, data.Language));
+        Assert.Equal(("1.0.0.1", "Rhino 8.0", "en-US"), (data.EltadorVersion, data.ProgramVersion, data.Language));
         Assert.Equal(("None", "Unconnected", Environment.UserName), (data.LicenseType, data.LicenseError, data.AccountId));
         Assert.Equal((Environment.MachineName, Environment.UserName), (data.Machine, data.UserName));
         Assert.EndsWith(" MB", data.MemoryInfo);

@@ -82,9 +82,10 @@ public class CadStartTests
         await cad.StandardInput.WriteLineAsync("quit");
         await cad.WaitForExitAsync(new CancellationTokenSource(TimeSpan.FromSeconds(60)).Token);
 
-        Assert.Contains("program: Environment.SetEltadorVersion {\"version\":\"1.0.0.0\"}", _cadOutput);
+        Assert.Contains("program: Environment.SetEltadorVersion {\"version\":\"1.0.0.1\"}", _cadOutput);
         var log = Log();
         Assert.Contains("Avalonia startup complete", log);
+        Assert.Contains("User action collection started.", log);
         Assert.Contains("No license when opening renderer window", log);
         Assert.Contains("Activating existing renderer window", log);
         Assert.Contains("CAD connection lost. Reason: ClosedByCad", log);
