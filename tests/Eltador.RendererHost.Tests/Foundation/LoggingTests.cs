@@ -19,7 +19,10 @@ public class LoggingTests
             {
             }
 
-            file = Assert.Single(Directory.GetFiles(factory.Directory, $"Eltador.RendererHost_*_{Environment.ProcessId}.log"));
+            // The program's own start (EltadorRendererApp's static constructor, which other tests
+            // reach) may have written a log file of this process too.
+            file = Assert.Single(Directory.GetFiles(factory.Directory, $"Eltador.RendererHost_*_{Environment.ProcessId}.log"),
+                f => File.ReadAllText(f).Contains("Tests"));
             Assert.Equal(Path.Combine(ApplicationDirectories.Logs, "Eltador.RendererHost"), factory.Directory);
         }
 

@@ -2,6 +2,7 @@ using Autofac;
 using Autofac.Core;
 using Eltador.Cad.Documents;
 using Eltador.Cad.RenderingSync;
+using Eltador.Cad.Views;
 using Eltador.EltadorSettings;
 using Eltador.FileSystem;
 using Eltador.Hmd;
@@ -59,7 +60,7 @@ internal static class RendererContainer
         builder.RegisterInstance(session.Instance).As<IEltadorInstance>().As<IEltadorApiInstanceProvider>();
         builder.RegisterInstance(directories).As<IApplicationDirectories>();
         builder.RegisterInstance(cad).As<ICadDocuments>().As<ICadRenderingSync>().As<ICadEnvironment>().As<IEltadorViewDataManager>()
-            .As<Eltador.Cad.ICadStoredRenderings>();
+            .As<Eltador.Cad.ICadStoredRenderings>().As<ICadViews>().As<Eltador.Cad.EmbeddedData.ICadEmbeddedData>();
         builder.Register<Func<ICadRenderingSession>>(_ => () => cad);
         builder.Register(_ => new EltadorScene(new Dictionary<ModelEntityId, Eltador.SceneModel.SceneItem>()));
         configure?.Invoke(builder);

@@ -13,7 +13,7 @@ namespace Eltador.RendererHost.Tests.Renderer;
 /// The CAD host's side, as the CAD link hands it to the program: documents, views and the rendering
 /// session, recording what the program asks of them.
 /// </summary>
-internal sealed class TestCad : ICadDocuments, ICadRenderingSync, ICadRenderingSession, ICadEnvironment, IEltadorViewDataManager, ICadStoredRenderings
+internal sealed class TestCad : ICadDocuments, ICadRenderingSync, ICadRenderingSession, ICadEnvironment, IEltadorViewDataManager, ICadStoredRenderings, ICadViews, Eltador.Cad.EmbeddedData.ICadEmbeddedData
 {
     public List<string> Calls { get; } = [];
     public Dictionary<string, string> LinkedPresets { get; } = new();
@@ -38,6 +38,12 @@ internal sealed class TestCad : ICadDocuments, ICadRenderingSync, ICadRenderingS
     private readonly List<ICadDocument> _documents = [];
 
     public ICadDocument[] GetAllDocuments() => [.. _documents];
+
+    public event EventHandler<OpenViewPanelRequestedEventArgs>? OpenViewPanelRequested;
+
+    public Task<IReadOnlyList<ICadView>> GetViewsAsync() => Task.FromResult<IReadOnlyList<ICadView>>([]);
+
+    public Task<string?> GetDataAsync(ICadDocument document, string key) => Task.FromResult<string?>(null);
 
     public event EventHandler<TakeScreenshotRequestEventArgs>? TakeScreenshotRequested;
 
