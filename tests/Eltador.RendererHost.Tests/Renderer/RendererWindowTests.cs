@@ -1,9 +1,17 @@
 using Autofac;
 using Avalonia.Controls;
+using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
+using Avalonia.Input;
+using Avalonia.Threading;
+using Eltador.Integration;
 using Eltador.Common;
 using Eltador.License;
 using Eltador.License.Services;
+using Eltador.ViewModels;
+using Eltador.ViewModels.ViewManagement;
+using Eltador.Cad.Views;
+using Eltador.Settings;
 using Eltador.Views;
 
 namespace Eltador.RendererHost.Tests.Renderer;
@@ -20,23 +28,131 @@ public class RendererWindowTests
     [AvaloniaFact]
     public async Task BehindTheLicence_TheWindowStartsTheRendererAndTheCadSession()
     {
-        var session = new RendererSession();
+        var (session, container, window) = await OpenAsync();
         await using var _ = session;
+        try
+        {
+            Assert.True(session.Logs.Contains("Renderer API", "Renderer started"));
+            Assert.Same(_cad, window.RenderingSession);
+            Assert.NotNull(window.FindControl<ToolbarPanel>("Toolbar"));
+        }
+        finally
+        {
+            await CloseAsync(window);
+        }
+    }
+
+    [AvaloniaFact]
+    public async Task Keys_ToggleTheMiniMapAndTheModes_AndEscapeLeavesTheMode()
+    {
+        var (session, container, window) = await OpenAsync();
+        await using var _ = session;
+        try
+        {
+            var state = container.Resolve<IApplicationState>();
+
+            window.KeyPressQwerty(PhysicalKey.M, RawInputModifiers.None);
+            await Eventually.TrueAsync(() => session.WasSet("r_miniMap", "1"), "the mini map is on");
+            window.KeyPressQwerty(PhysicalKey.B, RawInputModifiers.None);
+            await Eventually.TrueAsync(() => state.GuiMode == GuiMode.Bim, "B enters the BIM mode");
+            window.KeyPressQwerty(PhysicalKey.B, RawInputModifiers.None);
+            await Eventually.TrueAsync(() => state.GuiMode == GuiMode.None, "B again leaves it");
+            window.KeyPressQwerty(PhysicalKey.V, RawInputModifiers.None);
+            await Eventually.TrueAsync(() => state.GuiMode == GuiMode.VideoEditor, "V enters the video editor");
+            window.KeyPressQwerty(PhysicalKey.Escape, RawInputModifiers.None);
+            await Eventually.TrueAsync(() => state.GuiMode == GuiMode.None, "Esc leaves the mode");
+        }
+        finally
+        {
+            await CloseAsync(window);
+        }
+    }
+
+    [AvaloniaFact]
+    public async Task ToolbarTabsAndButtons_RunTheirCommands()
+    {
+        var (session, container, window) = await OpenAsync();
+        await using var _ = session;
+        try
+        {
+            var toolbar = window.FindControl<ToolbarPanel>("Toolbar")!;
+
+            toolbar.ModeTabs.SelectedItem = toolbar.GuiModeViewManagement;
+            await Eventually.TrueAsync(() => container.Resolve<IApplicationState>().GuiMode == GuiMode.ViewManagement, "the tab enters its mode");
+            var overflowItem = ((MenuFlyout)toolbar.AppModeOverflowButton.Flyout!).Items.Cast<MenuItem>().First(i => GuiMode.VideoEditor.Equals(i.Tag));
+            overflowItem.Command!.Execute(null);
+            await Eventually.TrueAsync(() => container.Resolve<IApplicationState>().GuiMode == GuiMode.VideoEditor, "the menu item enters its mode");
+            foreach (var name in new[] { "SafeFrameButton", "ExpanderButton" })
+            {
+                var button = toolbar.FindControl<Button>(name)!;
+                button.Command?.Execute(button.CommandParameter);
+            }
+
+            await Eventually.TrueAsync(() => session.WasSet("g_safeFrame", "1"), "the safe frame is on");
+        }
+        finally
+        {
+            await CloseAsync(window);
+        }
+    }
+
+    [AvaloniaFact]
+    public async Task PageDownAndPageUp_StepThroughTheFavouriteViews()
+    {
+        var (session, container, window) = await OpenAsync();
+        await using var _ = session;
+        try
+        {
+            var house = _cad.ActiveDocument!;
+            _cad.Views.AddRange(new[] { "North", "Garden", "South" }.Select(name => new TestCad.View(name, house, new Camera(), new SunPosition())));
+            _cad.FavouriteViews.UnionWith(["North", "South"]);
+            // The app makes the provider once the renderer runs; it reads the favourites then.
+            Assert.Equal(2, container.Resolve<IFavoriteViewProvider>().FavoriteViews.Count);
+
+            foreach (var key in new[] { PhysicalKey.PageDown, PhysicalKey.PageDown, PhysicalKey.PageUp })
+            {
+                window.KeyPressQwerty(key, RawInputModifiers.None);
+            }
+
+            await Eventually.TrueAsync(() => _cad.Calls.Count(c => c.StartsWith("reported ")) == 3, "three views were reported");
+            Assert.Equal(["reported North", "reported South", "reported North"], _cad.Calls.Where(c => c.StartsWith("reported ")));
+        }
+        finally
+        {
+            await CloseAsync(window);
+        }
+    }
+
+    private async Task<(RendererSession Session, IContainer Container, RendererWindow Window)> OpenAsync()
+    {
+        var session = new RendererSession();
         var container = RendererContainer.Build(session, _cad, new TestDirectories(TestEnvironment.NewTempDirectory()), builder =>
         {
             builder.RegisterInstance(new AllowingLicenseLogic()).As<ILicenseLogic>();
             builder.RegisterType<ActiveSessions>().As<IChaosSessionManager>().SingleInstance();
         });
         AvaloniaContext.Current = AvaloniaContext.FromScope(container);
+        var document = new TestCad.Document("house");
+        _cad.Open(document);
+        // Made when the program's renderer instance is activated, which the test's session replaces.
+        container.Resolve<IRendererSettingsUpdater>();
         var window = container.Resolve<RendererWindow>();
         window.Show();
-
         await window.ConnectToCadAndRendererAsync(CancellationToken.None);
+        // CAD's first view export makes the document the renderer's.
+        container.Resolve<IViewportContextProvider>().Context = new ViewportContext(document, null);
+        Dispatcher.UIThread.RunJobs();
+        return (session, container, window);
+    }
 
-        Assert.True(session.Logs.Contains("Renderer API", "Starting renderer"));
-        Assert.Same(_cad, window.RenderingSession);
-        Assert.NotNull(window.FindControl<ToolbarPanel>("Toolbar"));
+    /// <summary>Closes the window and waits until its renderer is gone, so the next test can start one.</summary>
+    private static async Task CloseAsync(RendererWindow window)
+    {
         window.Close();
+        if (window.EltadorRendererManager is { } manager)
+        {
+            await manager.DisposeAsync();
+        }
     }
 
     /// <summary>The test's licensing service: every product session is active.</summary>

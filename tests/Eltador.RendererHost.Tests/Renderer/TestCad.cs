@@ -41,7 +41,11 @@ internal sealed class TestCad : ICadDocuments, ICadRenderingSync, ICadRenderingS
 
     public event EventHandler<OpenViewPanelRequestedEventArgs>? OpenViewPanelRequested;
 
-    public Task<IReadOnlyList<ICadView>> GetViewsAsync() => Task.FromResult<IReadOnlyList<ICadView>>([]);
+    public List<ICadView> Views { get; } = [];
+    public HashSet<string> FavouriteViews { get; } = [];
+
+    public Task<IReadOnlyList<ICadView>> GetViewsAsync() => Task.FromResult<IReadOnlyList<ICadView>>([.. Views]);
+    public bool IsFavoriteView(ICadView view) => FavouriteViews.Contains(view.Name);
 
     public Task<string?> GetDataAsync(ICadDocument document, string key) => Task.FromResult<string?>(null);
 
