@@ -94,6 +94,49 @@ public class CadStartTests
     }
 
     [Fact]
+    public async Task CadsRequests_OpenTheirWindows_AndAnswerCad()
+    {
+        var localData = Directory.CreateDirectory(Path.Combine(_home, "Library", "Application Support", "Eltador")).FullName;
+        File.WriteAllText(Path.Combine(localData, "LicenseAccepted"), "accepted");
+        using var cad = StartCad();
+        await WaitForAsync("program: Environment.ExecuteNop");
+
+        var windows = new Dictionary<string, string>
+        {
+            ["documents"] = "window: Documents",
+            ["about"] = "window: About Eltador: Eltador 1.0.0.1",
+            ["feedback"] = "window: Feedback",
+            ["userarea"] = "window: Account",
+            ["materialeditor Brick"] = "window: Material editor",
+            ["materiallibrary"] = "window: Material library",
+            ["settings"] = "window: General settings",
+            ["assetlibrary"] = "window: Asset library",
+            ["linkasset Oak Family1 Family2"] = "window: Link asset to family",
+            ["customobjects"] = "window: Custom objects",
+        };
+        foreach (var (command, window) in windows)
+        {
+            await cad.StandardInput.WriteLineAsync(command);
+            await WaitForAsync(window);
+        }
+
+        // The store link goes to the system's handler; the view panel is wired on Windows only; a
+        // screenshot into the document needs the renderer, which the refused licence never starts.
+        foreach (var command in new[] { "store", "viewpanel", "start", "screenshot" })
+        {
+            await cad.StandardInput.WriteLineAsync(command);
+            await WaitForAsync(command + ":");
+        }
+
+        await cad.StandardInput.WriteLineAsync("quit");
+        await cad.WaitForExitAsync(new CancellationTokenSource(TimeSpan.FromSeconds(60)).Token);
+
+        Assert.Contains("Open with the system's handler: https://store.eltador.com/?source=toolbar&host=sketchup", Log());
+        Assert.Contains("viewpanel: done ", _cadOutput);
+        Assert.Contains("screenshot: failed: Eltador has not finished loading.", _cadOutput);
+    }
+
+    [Fact]
     public async Task AStartWhoseRegistrationsFail_ReportsTheErrorOnCadsRequests()
     {
         // The documents folder cannot be created: a file stands where it belongs.
@@ -101,15 +144,20 @@ public class CadStartTests
         using var cad = StartCad();
 
         await WaitForAsync("program: Environment.SetEltadorVersion");
-        // The first request shows the error and waits for it to be closed; the next one brings the
-        // same error dialog forward and returns.
+        // The first request shows the error and waits for it to be closed; each later one brings
+        // the same error dialog forward and returns.
         await cad.StandardInput.WriteLineAsync("about");
-        await Task.Delay(3000);
-        await cad.StandardInput.WriteLineAsync("start");
-        await WaitForAsync("start: done");
+        await WaitForAsync("dialog: Startup error: Failed to create Eltador directory 'UserDocuments'.");
+        foreach (var command in new[] { "start", "feedback", "settings", "uploads", "screenshot" })
+        {
+            await cad.StandardInput.WriteLineAsync(command);
+            await WaitForAsync(command + ": done");
+        }
+
         await cad.StandardInput.WriteLineAsync("quit");
         await cad.WaitForExitAsync(new CancellationTokenSource(TimeSpan.FromSeconds(60)).Token);
 
+        Assert.Single(_cadOutput, l => l.StartsWith("dialog: "));
         Assert.Contains("RendererHostModule startup failure", Log());
         Assert.DoesNotContain("Avalonia startup complete", Log());
         Assert.Contains("The program exited with code 0.", _cadOutput);
