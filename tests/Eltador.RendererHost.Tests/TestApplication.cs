@@ -13,4 +13,7 @@ public class TestApplication : Application
 {
     public static AppBuilder BuildAvaloniaApp() =>
         AppBuilder.Configure<TestApplication>().UseHeadless(new AvaloniaHeadlessPlatformOptions());
+
+    /// <summary>The program's theme, which gives the controls their templates.</summary>
+    public override void Initialize() => Styles.Add(new Avalonia.Themes.Fluent.FluentTheme());
 }

@@ -1,4 +1,5 @@
-// Stand-in for the maker's UI theme: the base of the program's Avalonia application.
+// Stand-in for the maker's UI theme: the base of the program's Avalonia application. Its look is
+// Avalonia's Fluent theme, which gives the controls their templates (and popups their layer).
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
@@ -12,6 +13,8 @@ public class EltadorApp : Application
         AvaloniaProperty.RegisterAttached<EltadorApp, Control, Size?>("IdealSize");
 
     public static EltadorApp? Current => Application.Current as EltadorApp;
+
+    public override void Initialize() => Styles.Add(new Avalonia.Themes.Fluent.FluentTheme());
 
     /// <summary>Turns the dispatcher until the task ends, or at most 10 seconds.</summary>
     protected static void RunDispatcherUntilTaskCompletes(Task task)

@@ -9,6 +9,8 @@ using Eltador.Common;
 using Eltador.License;
 using Eltador.License.Services;
 using Eltador.ViewModels;
+using Eltador.SceneModel;
+using Eltador.RendererApi;
 using Eltador.ViewModels.ViewManagement;
 using Eltador.Cad.Views;
 using Eltador.Settings;
@@ -116,6 +118,43 @@ public class RendererWindowTests
 
             await Eventually.TrueAsync(() => _cad.Calls.Count(c => c.StartsWith("reported ")) == 3, "three views were reported");
             Assert.Equal(["reported North", "reported South", "reported North"], _cad.Calls.Where(c => c.StartsWith("reported ")));
+        }
+        finally
+        {
+            await CloseAsync(window);
+        }
+    }
+
+    [AvaloniaFact]
+    public async Task ContextMenu_SelectsMatchingAssets_DeletesThem_AndShowsBimData()
+    {
+        var (session, container, window) = await OpenAsync();
+        await using var _ = session;
+        try
+        {
+            var chair = Guid.NewGuid();
+            var table = Guid.NewGuid();
+            // The exported scene, as the maker's view model hands it to the window.
+            var secondChair = new AssetSceneItem { Name = "Chair 2", VariantId = chair };
+            var scene = new EltadorScene(new Dictionary<ModelEntityId, SceneItem>
+            {
+                [new ModelEntityId(1, 1)] = new AssetSceneItem { Name = "Chair 1", VariantId = chair },
+                [new ModelEntityId(1, 2)] = secondChair,
+                [new ModelEntityId(1, 3)] = new AssetSceneItem { Name = "Table", VariantId = table },
+            }) { IsInteractionEnabled = true, MouseOverItem = secondChair };
+            window.ViewModel.Scene = scene;
+
+            session.Instance.SimulateContextMenuRequest(1, 2);
+            await Eventually.TrueAsync(() => { Dispatcher.UIThread.RunJobs(); return window.IsContextMenuItemInteractiveAsset; }, "the menu is on a chair");
+            RendererWindow.SelectMatchingAssetsCommand.Execute(null, window);
+            Assert.Equal(["Chair 1", "Chair 2"], scene.Assets.SelectedAssets!.Select(a => a.Name).Order());
+            Assert.True(RendererWindow.DeleteSelectedAssetsCommand.CanExecute(null, window));
+            RendererWindow.DeleteSelectedAssetsCommand.Execute(null, window);
+            Assert.Equal(["Table"], scene.Assets.Assets.Select(a => a.Name));
+
+            Assert.False(RendererWindow.HideSiteContextElementsCommand.CanExecute(null, window));
+            RendererWindow.ShowBimDataCommand.Execute(null, window);
+            await Eventually.TrueAsync(() => container.Resolve<IApplicationState>().GuiMode == GuiMode.Bim, "BIM data shows the BIM mode");
         }
         finally
         {
