@@ -1,8 +1,53 @@
-// Stand-in for the maker's UI library: the document panel.
+// Stand-in for the maker's UI library: the document panel. Lists the CAD's documents; choosing one
+// runs RendererAction and, when it agrees, has CAD export that document into the open rendering
+// session.
+using Avalonia.Controls;
+using Eltador.Cad.Documents;
+using Eltador.Cad.RenderingSync;
+
 namespace Eltador.Views;
 
-public class DocumentSelectWindow() : TextWindow("Documents")
+public class DocumentSelectWindow : TextWindow
 {
+    private readonly Func<ICadRenderingSession> _renderingSession;
+
+    public DocumentSelectWindow(ICadDocuments documents, Func<ICadRenderingSession> renderingSession) : base("Documents")
+    {
+        _renderingSession = renderingSession;
+        foreach (var document in documents.GetAllDocuments())
+        {
+            var button = new Button { Content = document.Name, IsEnabled = document.IsAccessible };
+            button.Click += async (_, _) => await ChooseAsync(document);
+            Lines.Children.Add(button);
+        }
+    }
+
     /// <summary>Runs before a document is chosen; false keeps the current one.</summary>
     public Func<Task<bool>> RendererAction { get; set; } = () => Task.FromResult(true);
+
+    private async Task ChooseAsync(ICadDocument document)
+    {
+        if (!await RendererAction())
+        {
+            return;
+        }
+
+        ICadRenderingSession? session;
+        try
+        {
+            session = _renderingSession();
+        }
+        catch (InvalidOperationException)
+        {
+            // No renderer is open, so there is no session to export the document into.
+            session = null;
+        }
+
+        if (session is not null)
+        {
+            await session.ExportDocumentAsync(document);
+        }
+
+        Close();
+    }
 }
