@@ -1,6 +1,7 @@
 // Stand-in for the maker's UI library: the document panel. Lists the CAD's documents; choosing one
 // runs RendererAction and, when it agrees, has CAD export that document into the open rendering
 // session.
+using Autofac.Core;
 using Avalonia.Controls;
 using Eltador.Cad.Documents;
 using Eltador.Cad.RenderingSync;
@@ -37,9 +38,10 @@ public class DocumentSelectWindow : TextWindow
         {
             session = _renderingSession();
         }
-        catch (InvalidOperationException)
+        catch (DependencyResolutionException exception) when (exception.InnerException is InvalidOperationException)
         {
-            // No renderer is open, so there is no session to export the document into.
+            // No renderer is open (the program's session registration throws), so there is no
+            // session to export the document into.
             session = null;
         }
 

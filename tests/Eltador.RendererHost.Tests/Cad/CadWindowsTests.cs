@@ -56,6 +56,26 @@ public class CadWindowsTests
     }
 
     [AvaloniaFact]
+    public async Task DocumentPanel_WithoutARenderer_OnlyRunsTheRendererActionAndCloses()
+    {
+        _cad.Open(new TestCad.Document("house"));
+        await using var session = new RendererSession();
+        // The program's session lookup, which finds no renderer window here.
+        await using var container = Build(session, configure: builder => builder.Register<Func<Eltador.Cad.RenderingSync.ICadRenderingSession>>(c =>
+        {
+            var scope = c.Resolve<ILifetimeScope>();
+            return () => scope.Resolve<Eltador.Cad.RenderingSync.ICadRenderingSession>();
+        }));
+        var asked = false;
+        var (window, closed) = Show<DocumentSelectWindow>(container, w => w.RendererAction = () => Task.FromResult(asked = true));
+
+        window.GetLogicalDescendants().OfType<Button>().Single().RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+        await closed.WaitAsync(TimeSpan.FromSeconds(10));
+        Assert.True(asked);
+        Assert.DoesNotContain("export house", _cad.Calls);
+    }
+
+    [AvaloniaFact]
     public async Task Feedback_SendsTheMessageWithTheProgramsDataAndLogs_ToTheFeedbackFolder()
     {
         // The feedback folder lies in the user's local data folder, which GetFolderPath gives only once it exists.
@@ -113,9 +133,9 @@ public class CadWindowsTests
         window.Close();
     }
 
-    private IContainer Build(RendererSession session, TestDirectories? directories = null)
+    private IContainer Build(RendererSession session, TestDirectories? directories = null, Action<ContainerBuilder>? configure = null)
     {
-        var container = RendererContainer.Build(session, _cad, directories ?? new TestDirectories(TestEnvironment.NewTempDirectory()));
+        var container = RendererContainer.Build(session, _cad, directories ?? new TestDirectories(TestEnvironment.NewTempDirectory()), configure);
         AvaloniaContext.Current = AvaloniaContext.FromScope(container);
         return container;
     }
