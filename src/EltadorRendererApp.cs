@@ -407,9 +407,11 @@ public class EltadorRendererApp : EltadorApp
                                                              await _avaloniaStartup.Task;
                                                              EltadorWindow window = CreateParkingWindow();
                                                              // The parking window exists only to own the file
-                                                             // picker. It is hidden and always closed in finally,
-                                                             // even if the picker throws.
-                                                             window.Hide();
+                                                             // picker. It is hidden (but stays shown on Linux, where
+                                                             // the managed picker needs a visible owner) and always
+                                                             // closed in finally, even if the picker throws.
+                                                             if (!OperatingSystem.IsLinux())
+                                                                 window.Hide();
 
                                                              IStorageFile? file;
                                                              try
