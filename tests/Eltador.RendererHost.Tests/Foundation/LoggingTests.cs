@@ -22,7 +22,7 @@ public class LoggingTests
             // The program's own start (EltadorRendererApp's static constructor, which other tests
             // reach) may have written a log file of this process too.
             file = Assert.Single(Directory.GetFiles(factory.Directory, $"Eltador.RendererHost_*_{Environment.ProcessId}.log"),
-                f => File.ReadAllText(f).Contains("Tests"));
+                f => File.ReadAllText(f).Contains("| INFO | Tests | visible line"));
             Assert.Equal(Path.Combine(ApplicationDirectories.Logs, "Eltador.RendererHost"), factory.Directory);
         }
 
