@@ -12,7 +12,7 @@ public sealed class LocalCloudFolder
     public LocalCloudFolder()
         : this(Environment.GetEnvironmentVariable(VariableName) is { Length: > 0 } path
             ? path
-            : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Eltador", "Cloud"))
+            : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "Eltador", "Cloud"))
     {
     }
 

@@ -78,8 +78,6 @@ public class CadWindowsTests
     [AvaloniaFact]
     public async Task Feedback_SendsTheMessageWithTheProgramsDataAndLogs_ToTheFeedbackFolder()
     {
-        // The feedback folder lies in the user's local data folder, which GetFolderPath gives only once it exists.
-        Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create);
         var directories = new TestDirectories(TestEnvironment.NewTempDirectory());
         var hostLogs = Directory.CreateDirectory(Path.Combine(directories.Logs, "Eltador.RendererHost")).FullName;
         File.WriteAllText(Path.Combine(hostLogs, "Eltador.RendererHost_1.log"), "started");

@@ -22,11 +22,22 @@ public class CadStartTests
         return directory.FullName;
     }
 
+    /// <summary>The user accepted the licence agreement before (tests begin behind that check).</summary>
+    private string AcceptLicence()
+    {
+        var localData = Directory.CreateDirectory(Path.Combine(_home, "Library", "Application Support", "Eltador")).FullName;
+        File.WriteAllText(Path.Combine(localData, "LicenseAccepted"), "accepted");
+        return localData;
+    }
+
     private Process StartCad()
     {
         var cadStandIn = Path.Combine(RepositoryRoot(), "stubs", "CadStandIn", "bin", "Debug", "net10.0", "CadStandIn.dll");
-        var start = new ProcessStartInfo("xvfb-run", ["-a", "dotnet", cadStandIn, "--program", Path.Combine(AppContext.BaseDirectory, "Eltador.RendererHost")])
+        // The stand-in first says which display it runs on, for the clicks of ClickAsync.
+        var start = new ProcessStartInfo("xvfb-run", ["-a", "-s", "-screen 0 1280x1024x24", "sh", "-c", "echo \"display $DISPLAY $XAUTHORITY\"; exec dotnet \"$0\" \"$@\"",
+            cadStandIn, "--program", Path.Combine(AppContext.BaseDirectory, "Eltador.RendererHost")])
         {
+            WorkingDirectory = _home,
             RedirectStandardInput = true,
             RedirectStandardOutput = true,
             RedirectStandardError = true,
@@ -69,9 +80,7 @@ public class CadStartTests
     [Fact]
     public async Task StartedByCad_ConnectsAndOpensTheWindowBehindTheLicence_AndShutsDownWhenCadCloses()
     {
-        // The user accepted the licence agreement before (tests begin behind that check).
-        var localData = Directory.CreateDirectory(Path.Combine(_home, "Library", "Application Support", "Eltador")).FullName;
-        File.WriteAllText(Path.Combine(localData, "LicenseAccepted"), "accepted");
+        AcceptLicence();
         using var cad = StartCad();
 
         await WaitForAsync("program: Environment.ExecuteNop");
@@ -96,8 +105,7 @@ public class CadStartTests
     [Fact]
     public async Task CadsRequests_OpenTheirWindows_AndAnswerCad()
     {
-        var localData = Directory.CreateDirectory(Path.Combine(_home, "Library", "Application Support", "Eltador")).FullName;
-        File.WriteAllText(Path.Combine(localData, "LicenseAccepted"), "accepted");
+        AcceptLicence();
         using var cad = StartCad();
         await WaitForAsync("program: Environment.ExecuteNop");
 
@@ -134,6 +142,40 @@ public class CadStartTests
         Assert.Contains("Open with the system's handler: https://store.eltador.com/?source=toolbar&host=sketchup", Log());
         Assert.Contains("viewpanel: done ", _cadOutput);
         Assert.Contains("screenshot: failed: Eltador has not finished loading.", _cadOutput);
+    }
+
+    /// <summary>The user clicks in the window of that title, at a point from its bottom-right corner.</summary>
+    private async Task ClickAsync(string title, int fromRight, int fromBottom)
+    {
+        string[] display;
+        lock (_cadOutput)
+        {
+            display = _cadOutput.First(l => l.StartsWith("display ", StringComparison.Ordinal)).Split(' ');
+        }
+
+        var script = $"w=$(xdotool search --sync --name '{title}' | head -1); sleep 2; eval $(xdotool getwindowgeometry --shell $w); " +
+                     $"xdotool mousemove --window $w $((WIDTH-{fromRight})) $((HEIGHT-{fromBottom})); xdotool click 1";
+        var xdotool = Process.Start(new ProcessStartInfo("sh", ["-c", script]) { Environment = { ["DISPLAY"] = display[1], ["XAUTHORITY"] = display[2] } })!;
+        await xdotool.WaitForExitAsync();
+    }
+
+    [Fact]
+    public async Task SaveNativeObject_AsksWhereInTheSavePicker_CallsCadsSave_AndRemembersTheFolder()
+    {
+        var localData = AcceptLicence();
+        using var cad = StartCad();
+        await WaitForAsync("program: Environment.ExecuteNop");
+
+        await cad.StandardInput.WriteLineAsync("savenative obj1");
+        // The picker opens in the program's working folder, with the object's name; the user
+        // clicks its OK button.
+        await ClickAsync("external document", 138, 23);
+        await WaitForAsync("savenative: done");
+        await cad.StandardInput.WriteLineAsync("quit");
+        await cad.WaitForExitAsync(new CancellationTokenSource(TimeSpan.FromSeconds(60)).Token);
+
+        Assert.Contains($"object obj1 saved as {Path.Combine(_home, "obj1.skp")} (1 saved so far)", _cadOutput);
+        Assert.Contains(_home, File.ReadAllText(Path.Combine(localData, "Eltador.config")));
     }
 
     [Fact]
