@@ -12,6 +12,6 @@ internal sealed class AllowingLicenseLogic : ObservableObject, ILicenseLogic
     public bool IsFeaturePanoramaAvailable => true;
     public bool IsFeatureWebStandaloneAvailable => true;
     public bool IsFeatureStartEltadorAvailable => true;
-    public bool IsTrial => false;
+    public bool IsTrial { get; init; }
     public bool IsFeatureVerasAvailable => true;
 }

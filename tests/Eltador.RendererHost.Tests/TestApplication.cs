@@ -7,13 +7,10 @@ using Eltador.RendererHost.Tests;
 namespace Eltador.RendererHost.Tests;
 
 /// <summary>
-/// Headless Avalonia application for the tests that need the UI thread.
+/// Headless Avalonia application for the tests that need the UI thread, on the theme's application base as the program is.
 /// </summary>
-public class TestApplication : Application
+public class TestApplication : Eltador.AvaloniaTheme.EltadorApp
 {
     public static AppBuilder BuildAvaloniaApp() =>
         AppBuilder.Configure<TestApplication>().UseHeadless(new AvaloniaHeadlessPlatformOptions());
-
-    /// <summary>The program's theme, which gives the controls their templates.</summary>
-    public override void Initialize() => Styles.Add(new Avalonia.Themes.Fluent.FluentTheme());
 }

@@ -31,11 +31,15 @@ public class EltadorApp : Application
 
     public static void SetIdealSize(Control control, Size? value) => control.SetValue(IdealSizeProperty, value);
 
+    private EltadorWindow? _mainWindow;
+
+    /// <summary>The desktop lifetime's main window; kept here too where there is no such lifetime (headless).</summary>
     public EltadorWindow? MainWindow
     {
-        get => (ApplicationLifetime as IClassicDesktopStyleApplicationLifetime)?.MainWindow as EltadorWindow;
+        get => (ApplicationLifetime as IClassicDesktopStyleApplicationLifetime)?.MainWindow as EltadorWindow ?? _mainWindow;
         set
         {
+            _mainWindow = value;
             if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
             {
                 desktop.MainWindow = value;

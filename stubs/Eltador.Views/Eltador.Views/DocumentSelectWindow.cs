@@ -1,20 +1,22 @@
 // Stand-in for the maker's UI library: the document panel. Lists the CAD's documents; choosing one
 // runs RendererAction and, when it agrees, has CAD export that document into the open rendering
-// session.
+// session; the export is handed to the export monitor, whose errors the renderer window shows.
 using Autofac.Core;
 using Avalonia.Controls;
 using Eltador.Cad.Documents;
 using Eltador.Cad.RenderingSync;
+using Eltador.ViewModels.Renderer;
 
 namespace Eltador.Views;
 
 public class DocumentSelectWindow : TextWindow
 {
     private readonly Func<ICadRenderingSession> _renderingSession;
+    private readonly IDocumentExportMonitor _exportMonitor;
 
-    public DocumentSelectWindow(ICadDocuments documents, Func<ICadRenderingSession> renderingSession) : base("Documents")
+    public DocumentSelectWindow(ICadDocuments documents, Func<ICadRenderingSession> renderingSession, IDocumentExportMonitor exportMonitor) : base("Documents")
     {
-        _renderingSession = renderingSession;
+        (_renderingSession, _exportMonitor) = (renderingSession, exportMonitor);
         foreach (var document in documents.GetAllDocuments())
         {
             var button = new Button { Content = document.Name, IsEnabled = document.IsAccessible };
@@ -47,7 +49,7 @@ public class DocumentSelectWindow : TextWindow
 
         if (session is not null)
         {
-            await session.ExportDocumentAsync(document);
+            _exportMonitor.RegisterDocumentExport(document, session.ExportDocumentAsync(document));
         }
 
         Close();

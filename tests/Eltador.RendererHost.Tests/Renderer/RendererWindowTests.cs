@@ -1,6 +1,8 @@
 using Autofac;
 using Avalonia.Controls;
 using Avalonia.Headless;
+using Avalonia.Interactivity;
+using Avalonia.LogicalTree;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
 using Avalonia.Threading;
@@ -14,6 +16,7 @@ using Eltador.RendererApi;
 using Eltador.ViewModels.ViewManagement;
 using Eltador.Cad.Views;
 using Eltador.Settings;
+using Eltador.AvaloniaTheme;
 using Eltador.Views;
 
 namespace Eltador.RendererHost.Tests.Renderer;
@@ -30,144 +33,154 @@ public class RendererWindowTests
     [AvaloniaFact]
     public async Task BehindTheLicence_TheWindowStartsTheRendererAndTheCadSession()
     {
-        var (session, container, window) = await OpenAsync();
-        await using var _ = session;
-        try
-        {
-            Assert.True(session.Logs.Contains("Renderer API", "Renderer started"));
-            Assert.Same(_cad, window.RenderingSession);
-            Assert.NotNull(window.FindControl<ToolbarPanel>("Toolbar"));
-        }
-        finally
-        {
-            await CloseAsync(window);
-        }
+        await using var open = await OpenAsync();
+        var (session, container, window) = open;
+        Assert.True(session.Logs.Contains("Renderer API", "Renderer started"));
+        Assert.Same(_cad, window.RenderingSession);
+        Assert.NotNull(window.FindControl<ToolbarPanel>("Toolbar"));
     }
 
     [AvaloniaFact]
     public async Task Keys_ToggleTheMiniMapAndTheModes_AndEscapeLeavesTheMode()
     {
-        var (session, container, window) = await OpenAsync();
-        await using var _ = session;
-        try
-        {
-            var state = container.Resolve<IApplicationState>();
+        await using var open = await OpenAsync();
+        var (session, container, window) = open;
+        var state = container.Resolve<IApplicationState>();
 
-            window.KeyPressQwerty(PhysicalKey.M, RawInputModifiers.None);
-            await Eventually.TrueAsync(() => session.WasSet("r_miniMap", "1"), "the mini map is on");
-            window.KeyPressQwerty(PhysicalKey.B, RawInputModifiers.None);
-            await Eventually.TrueAsync(() => state.GuiMode == GuiMode.Bim, "B enters the BIM mode");
-            window.KeyPressQwerty(PhysicalKey.B, RawInputModifiers.None);
-            await Eventually.TrueAsync(() => state.GuiMode == GuiMode.None, "B again leaves it");
-            window.KeyPressQwerty(PhysicalKey.V, RawInputModifiers.None);
-            await Eventually.TrueAsync(() => state.GuiMode == GuiMode.VideoEditor, "V enters the video editor");
-            window.KeyPressQwerty(PhysicalKey.Escape, RawInputModifiers.None);
-            await Eventually.TrueAsync(() => state.GuiMode == GuiMode.None, "Esc leaves the mode");
-        }
-        finally
-        {
-            await CloseAsync(window);
-        }
+        window.KeyPressQwerty(PhysicalKey.M, RawInputModifiers.None);
+        await Eventually.TrueAsync(() => session.WasSet("r_miniMap", "1"), "the mini map is on");
+        window.KeyPressQwerty(PhysicalKey.B, RawInputModifiers.None);
+        await Eventually.TrueAsync(() => state.GuiMode == GuiMode.Bim, "B enters the BIM mode");
+        window.KeyPressQwerty(PhysicalKey.B, RawInputModifiers.None);
+        await Eventually.TrueAsync(() => state.GuiMode == GuiMode.None, "B again leaves it");
+        window.KeyPressQwerty(PhysicalKey.V, RawInputModifiers.None);
+        await Eventually.TrueAsync(() => state.GuiMode == GuiMode.VideoEditor, "V enters the video editor");
+        window.KeyPressQwerty(PhysicalKey.Escape, RawInputModifiers.None);
+        await Eventually.TrueAsync(() => state.GuiMode == GuiMode.None, "Esc leaves the mode");
     }
 
     [AvaloniaFact]
     public async Task ToolbarTabsAndButtons_RunTheirCommands()
     {
-        var (session, container, window) = await OpenAsync();
-        await using var _ = session;
-        try
-        {
-            var toolbar = window.FindControl<ToolbarPanel>("Toolbar")!;
+        await using var open = await OpenAsync();
+        var (session, container, window) = open;
+        var toolbar = window.FindControl<ToolbarPanel>("Toolbar")!;
 
-            toolbar.ModeTabs.SelectedItem = toolbar.GuiModeViewManagement;
-            await Eventually.TrueAsync(() => container.Resolve<IApplicationState>().GuiMode == GuiMode.ViewManagement, "the tab enters its mode");
-            var overflowItem = ((MenuFlyout)toolbar.AppModeOverflowButton.Flyout!).Items.Cast<MenuItem>().First(i => GuiMode.VideoEditor.Equals(i.Tag));
-            overflowItem.Command!.Execute(null);
-            await Eventually.TrueAsync(() => container.Resolve<IApplicationState>().GuiMode == GuiMode.VideoEditor, "the menu item enters its mode");
-            foreach (var name in new[] { "SafeFrameButton", "ExpanderButton" })
-            {
-                var button = toolbar.FindControl<Button>(name)!;
-                button.Command?.Execute(button.CommandParameter);
-            }
-
-            await Eventually.TrueAsync(() => session.WasSet("g_safeFrame", "1"), "the safe frame is on");
-        }
-        finally
+        toolbar.ModeTabs.SelectedItem = toolbar.GuiModeViewManagement;
+        await Eventually.TrueAsync(() => container.Resolve<IApplicationState>().GuiMode == GuiMode.ViewManagement, "the tab enters its mode");
+        var overflowItem = ((MenuFlyout)toolbar.AppModeOverflowButton.Flyout!).Items.Cast<MenuItem>().First(i => GuiMode.VideoEditor.Equals(i.Tag));
+        overflowItem.Command!.Execute(null);
+        await Eventually.TrueAsync(() => container.Resolve<IApplicationState>().GuiMode == GuiMode.VideoEditor, "the menu item enters its mode");
+        foreach (var name in new[] { "SafeFrameButton", "ExpanderButton" })
         {
-            await CloseAsync(window);
+            var button = toolbar.FindControl<Button>(name)!;
+            button.Command?.Execute(button.CommandParameter);
         }
+
+        await Eventually.TrueAsync(() => session.WasSet("g_safeFrame", "1"), "the safe frame is on");
     }
 
     [AvaloniaFact]
     public async Task PageDownAndPageUp_StepThroughTheFavouriteViews()
     {
-        var (session, container, window) = await OpenAsync();
-        await using var _ = session;
-        try
-        {
-            var house = _cad.ActiveDocument!;
-            _cad.Views.AddRange(new[] { "North", "Garden", "South" }.Select(name => new TestCad.View(name, house, new Camera(), new SunPosition())));
-            _cad.FavouriteViews.UnionWith(["North", "South"]);
-            // The app makes the provider once the renderer runs; it reads the favourites then.
-            Assert.Equal(2, container.Resolve<IFavoriteViewProvider>().FavoriteViews.Count);
+        await using var open = await OpenAsync();
+        var (session, container, window) = open;
+        var house = _cad.ActiveDocument!;
+        _cad.Views.AddRange(new[] { "North", "Garden", "South" }.Select(name => new TestCad.View(name, house, new Camera(), new SunPosition())));
+        _cad.FavouriteViews.UnionWith(["North", "South"]);
+        // The app makes the provider once the renderer runs; it reads the favourites then.
+        Assert.Equal(2, container.Resolve<IFavoriteViewProvider>().FavoriteViews.Count);
 
-            foreach (var key in new[] { PhysicalKey.PageDown, PhysicalKey.PageDown, PhysicalKey.PageUp })
-            {
-                window.KeyPressQwerty(key, RawInputModifiers.None);
-            }
-
-            await Eventually.TrueAsync(() => _cad.Calls.Count(c => c.StartsWith("reported ")) == 3, "three views were reported");
-            Assert.Equal(["reported North", "reported South", "reported North"], _cad.Calls.Where(c => c.StartsWith("reported ")));
-        }
-        finally
+        foreach (var key in new[] { PhysicalKey.PageDown, PhysicalKey.PageDown, PhysicalKey.PageUp })
         {
-            await CloseAsync(window);
+            window.KeyPressQwerty(key, RawInputModifiers.None);
         }
+
+        await Eventually.TrueAsync(() => _cad.Calls.Count(c => c.StartsWith("reported ")) == 3, "three views were reported");
+        Assert.Equal(["reported North", "reported South", "reported North"], _cad.Calls.Where(c => c.StartsWith("reported ")));
     }
 
     [AvaloniaFact]
     public async Task ContextMenu_SelectsMatchingAssets_DeletesThem_AndShowsBimData()
     {
-        var (session, container, window) = await OpenAsync();
-        await using var _ = session;
-        try
+        await using var open = await OpenAsync();
+        var (session, container, window) = open;
+        var chair = Guid.NewGuid();
+        var table = Guid.NewGuid();
+        // The exported scene, as the maker's view model hands it to the window.
+        var secondChair = new AssetSceneItem { Name = "Chair 2", VariantId = chair };
+        var scene = new EltadorScene(new Dictionary<ModelEntityId, SceneItem>
         {
-            var chair = Guid.NewGuid();
-            var table = Guid.NewGuid();
-            // The exported scene, as the maker's view model hands it to the window.
-            var secondChair = new AssetSceneItem { Name = "Chair 2", VariantId = chair };
-            var scene = new EltadorScene(new Dictionary<ModelEntityId, SceneItem>
-            {
-                [new ModelEntityId(1, 1)] = new AssetSceneItem { Name = "Chair 1", VariantId = chair },
-                [new ModelEntityId(1, 2)] = secondChair,
-                [new ModelEntityId(1, 3)] = new AssetSceneItem { Name = "Table", VariantId = table },
-            }) { IsInteractionEnabled = true, MouseOverItem = secondChair };
-            window.ViewModel.Scene = scene;
+            [new ModelEntityId(1, 1)] = new AssetSceneItem { Name = "Chair 1", VariantId = chair },
+            [new ModelEntityId(1, 2)] = secondChair,
+            [new ModelEntityId(1, 3)] = new AssetSceneItem { Name = "Table", VariantId = table },
+        }) { IsInteractionEnabled = true, MouseOverItem = secondChair };
+        window.ViewModel.Scene = scene;
 
-            session.Instance.SimulateContextMenuRequest(1, 2);
-            await Eventually.TrueAsync(() => { Dispatcher.UIThread.RunJobs(); return window.IsContextMenuItemInteractiveAsset; }, "the menu is on a chair");
-            RendererWindow.SelectMatchingAssetsCommand.Execute(null, window);
-            Assert.Equal(["Chair 1", "Chair 2"], scene.Assets.SelectedAssets!.Select(a => a.Name).Order());
-            Assert.True(RendererWindow.DeleteSelectedAssetsCommand.CanExecute(null, window));
-            RendererWindow.DeleteSelectedAssetsCommand.Execute(null, window);
-            Assert.Equal(["Table"], scene.Assets.Assets.Select(a => a.Name));
+        session.Instance.SimulateContextMenuRequest(1, 2);
+        await Eventually.TrueAsync(() => { Dispatcher.UIThread.RunJobs(); return window.IsContextMenuItemInteractiveAsset; }, "the menu is on a chair");
+        RendererWindow.SelectMatchingAssetsCommand.Execute(null, window);
+        Assert.Equal(["Chair 1", "Chair 2"], scene.Assets.SelectedAssets!.Select(a => a.Name).Order());
+        Assert.True(RendererWindow.DeleteSelectedAssetsCommand.CanExecute(null, window));
+        RendererWindow.DeleteSelectedAssetsCommand.Execute(null, window);
+        Assert.Equal(["Table"], scene.Assets.Assets.Select(a => a.Name));
 
-            Assert.False(RendererWindow.HideSiteContextElementsCommand.CanExecute(null, window));
-            RendererWindow.ShowBimDataCommand.Execute(null, window);
-            await Eventually.TrueAsync(() => container.Resolve<IApplicationState>().GuiMode == GuiMode.Bim, "BIM data shows the BIM mode");
-        }
-        finally
-        {
-            await CloseAsync(window);
-        }
+        Assert.False(RendererWindow.HideSiteContextElementsCommand.CanExecute(null, window));
+        RendererWindow.ShowBimDataCommand.Execute(null, window);
+        await Eventually.TrueAsync(() => container.Resolve<IApplicationState>().GuiMode == GuiMode.Bim, "BIM data shows the BIM mode");
     }
 
-    private async Task<(RendererSession Session, IContainer Container, RendererWindow Window)> OpenAsync()
+    [AvaloniaFact]
+    public async Task TheRenderersBoundingBoxWarning_ShowsAWarningToastOverTheWindow()
+    {
+        await using var open = await OpenAsync();
+        var (session, container, window) = open;
+        session.Instance.SimulateBoundingBoxWarning(Eltador.RendererApi.EltadorAPI.BoundingBoxFlags.All, default, new GlmSharp.vec3(1e7f, 1e7f, 1e7f));
+
+        await Eventually.TrueAsync(() => { Dispatcher.UIThread.RunJobs(); return window.OwnedWindows.OfType<ToastOverlayWindow>().Any(); }, "the toast shows");
+        var toast = Assert.IsType<ToastControl>(window.OwnedWindows.OfType<ToastOverlayWindow>().Single().Toast);
+        Assert.Equal(Localization.Miscellaneous.Warning_Flickering_Title, toast.Title);
+    }
+
+    [AvaloniaFact]
+    public async Task AFailedDocumentExport_ShowsTheExportErrorDialogOverTheWindow()
+    {
+        await using var open = await OpenAsync();
+        var (session, container, window) = open;
+        // The program's main window, over which its dialogs open.
+        EltadorApp.Current!.MainWindow = window;
+        _cad.Open(new TestCad.Document("garden"));
+        _cad.FailingExports.Add("garden");
+        // The document panel as the app opens it on CAD's request; the user chooses the garden.
+        var panels = container.Resolve<SingleInstanceWindowManager<DocumentSelectWindow>>();
+        var panelClosed = panels.ShowAsync(null, w => w.RendererAction = window.PromptForUnsavedChangesAsync);
+        panels.Window!.GetLogicalDescendants().OfType<Button>().Single(b => Equals(b.Content, "garden")).RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+
+        await panelClosed;
+        await Eventually.TrueAsync(() => { Dispatcher.UIThread.RunJobs(); return window.OwnedWindows.OfType<DialogWindow>().Any(); }, "the error dialog shows");
+        Assert.Equal($"{Localization.Feedback.ExportError_Title} - garden", window.OwnedWindows.OfType<DialogWindow>().Single().Title);
+    }
+
+    [AvaloniaFact]
+    public async Task ClosingWithATrialLicence_OffersTheTrialSurveyFirst()
+    {
+        await using var open = await OpenAsync(new AllowingLicenseLogic { IsTrial = true });
+        var window = open.Window;
+        var closed = new TaskCompletionSource();
+        window.Closed += (_, _) => closed.TrySetResult();
+
+        window.Close();
+        await closed.Task.WaitAsync(TimeSpan.FromSeconds(10));
+
+        Assert.True(Eltador.Views.Feedback.TrialSurveyWindow.ShownDuringThisSession);
+    }
+
+    private async Task<OpenWindow> OpenAsync(ILicenseLogic? licence = null)
     {
         var session = new RendererSession();
         var container = RendererContainer.Build(session, _cad, new TestDirectories(TestEnvironment.NewTempDirectory()), builder =>
         {
-            builder.RegisterInstance(new AllowingLicenseLogic()).As<ILicenseLogic>();
+            builder.RegisterInstance(licence ?? new AllowingLicenseLogic()).As<ILicenseLogic>();
             builder.RegisterType<ActiveSessions>().As<IChaosSessionManager>().SingleInstance();
         });
         AvaloniaContext.Current = AvaloniaContext.FromScope(container);
@@ -181,16 +194,22 @@ public class RendererWindowTests
         // CAD's first view export makes the document the renderer's.
         container.Resolve<IViewportContextProvider>().Context = new ViewportContext(document, null);
         Dispatcher.UIThread.RunJobs();
-        return (session, container, window);
+        return new OpenWindow(session, container, window);
     }
 
-    /// <summary>Closes the window and waits until its renderer is gone, so the next test can start one.</summary>
-    private static async Task CloseAsync(RendererWindow window)
+    /// <summary>Disposing closes the window and waits until its renderer is gone, so the next test can start one.</summary>
+    private sealed record OpenWindow(RendererSession Session, IContainer Container, RendererWindow Window) : IAsyncDisposable
     {
-        window.Close();
-        if (window.EltadorRendererManager is { } manager)
+        public async ValueTask DisposeAsync()
         {
-            await manager.DisposeAsync();
+            EltadorApp.Current!.MainWindow = null;
+            Window.Close();
+            if (Window.EltadorRendererManager is { } manager)
+            {
+                await manager.DisposeAsync();
+            }
+
+            await Session.DisposeAsync();
         }
     }
 

@@ -96,7 +96,10 @@ internal sealed class TestCad : ICadDocuments, ICadRenderingSync, ICadRenderingS
     public Task<ICadRenderingSession> StartRenderingSessionAsync(CancellationToken cancellationToken) => Task.FromResult<ICadRenderingSession>(this);
     public Task<AssetOperationResult[]> ExecuteAssetOperationsAsync(IProgress<int>? progress, params ICadAssetOperation[] operations) =>
         Task.FromResult(operations.Select(_ => new AssetOperationResult(true)).ToArray());
-    public Task ExportDocumentAsync(ICadDocument document) => Record($"export {document.Name}");
+    public HashSet<string> FailingExports { get; } = [];
+    public Task ExportDocumentAsync(ICadDocument document) => FailingExports.Contains(document.Name)
+        ? Task.FromException(new IOException($"{document.Name} could not be exported."))
+        : Record($"export {document.Name}");
     public Task ExportViewportAsync() => Record("export viewport");
     public Task<IBimElement[]> GetAllBimElementsAsync() => Task.FromResult<IBimElement[]>([]);
     public Task StopLiveSyncAsync() => Record("stop live sync");
