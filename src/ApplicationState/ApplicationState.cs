@@ -159,7 +159,8 @@ public sealed class ApplicationState : IGuiApplicationState
                    GuiMode.None => true,
                    GuiMode.ExportWebStandalone => false,
                    var value when _applicationModeStates.TryGetValue(value, out var state) => state.IsAvailable,
-                   _ => throw new NotImplementedException()
+                   // The toolbar's mode commands ask for every mode on each change; one without a state cannot be set.
+                   _ => false
                };
     }
 

@@ -10,7 +10,10 @@ public class LoggingTests
     public void LoggerFactory_WritesTheLogFile_AtTheGlobalLevel()
     {
         string file;
-        using (var factory = new LoggerFactory("LogTest-" + Guid.NewGuid(), typeof(LoggerFactory).Assembly))
+        // Named after the test assembly, so the program's own log file of this process (which
+        // EltadorRendererApp's static constructor, reached by other tests, may write in the same
+        // second) is another file.
+        using (var factory = new LoggerFactory("LogTest-" + Guid.NewGuid(), typeof(LoggingTests).Assembly))
         {
             var logger = factory.CreateLogger("Tests");
             logger.LogInformation("visible line");
@@ -19,11 +22,8 @@ public class LoggingTests
             {
             }
 
-            // The program's own start (EltadorRendererApp's static constructor, which other tests
-            // reach) may have written a log file of this process too.
-            file = Assert.Single(Directory.GetFiles(factory.Directory, $"Eltador.RendererHost_*_{Environment.ProcessId}.log"),
-                f => File.ReadAllText(f).Contains("| INFO | Tests | visible line"));
-            Assert.Equal(Path.Combine(ApplicationDirectories.Logs, "Eltador.RendererHost"), factory.Directory);
+            file = Assert.Single(Directory.GetFiles(factory.Directory, $"Eltador.RendererHost.Tests_*_{Environment.ProcessId}.log"));
+            Assert.Equal(Path.Combine(ApplicationDirectories.Logs, "Eltador.RendererHost.Tests"), factory.Directory);
         }
 
         var text = File.ReadAllText(file);

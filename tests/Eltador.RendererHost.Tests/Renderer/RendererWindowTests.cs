@@ -15,6 +15,7 @@ using Eltador.SceneModel;
 using Eltador.RendererApi;
 using Eltador.ViewModels.ViewManagement;
 using Eltador.Cad.Views;
+using Eltador.ViewModels.Renderer;
 using Eltador.Settings;
 using Eltador.AvaloniaTheme;
 using Eltador.Views;
@@ -128,6 +129,21 @@ public class RendererWindowTests
         Assert.False(RendererWindow.HideSiteContextElementsCommand.CanExecute(null, window));
         RendererWindow.ShowBimDataCommand.Execute(null, window);
         await Eventually.TrueAsync(() => container.Resolve<IApplicationState>().GuiMode == GuiMode.Bim, "BIM data shows the BIM mode");
+    }
+
+    [AvaloniaFact]
+    public async Task ContextMenu_CreatesAnIssueAtTheClickedPoint_InTheCollaborationMode()
+    {
+        await using var open = await OpenAsync();
+        var (session, container, window) = open;
+        session.Instance.SimulateEntitySelection(1, 2, SelectionStatusChange.Selected, new GlmSharp.vec3(1, 2, 3));
+        await Eventually.TrueAsync(() => { Dispatcher.UIThread.RunJobs(); return container.Resolve<ISelectionState>().LastSelectionEvent is not null; }, "the pick arrived");
+
+        ApplicationCommands.New.Execute(null, window);
+
+        await Eventually.TrueAsync(() => container.Resolve<IApplicationState>().GuiMode == GuiMode.Collaboration, "the issues mode is on");
+        var panel = window.GetLogicalDescendants().OfType<Eltador.Views.Collaboration.CollaborationPanel>().Single();
+        Assert.Equal(new GlmSharp.vec3(1, 2, 3), panel.Issues.Single().Position);
     }
 
     [AvaloniaFact]
