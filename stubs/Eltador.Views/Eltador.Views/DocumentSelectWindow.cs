@@ -16,7 +16,8 @@ public class DocumentSelectWindow : TextWindow
 
     public DocumentSelectWindow(ICadDocuments documents, Func<ICadRenderingSession> renderingSession, IDocumentExportMonitor exportMonitor) : base("Documents")
     {
-        (_renderingSession, _exportMonitor) = (renderingSession, exportMonitor);
+        _renderingSession = renderingSession;
+        _exportMonitor = exportMonitor;
         foreach (var document in documents.GetAllDocuments())
         {
             var button = new Button { Content = document.Name, IsEnabled = document.IsAccessible };
