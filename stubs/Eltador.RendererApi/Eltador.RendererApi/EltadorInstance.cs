@@ -163,6 +163,17 @@ public class EltadorInstance : IEltadorInstance, IDisposable
         _renderer?.SimulateBoundingBoxWarning(eventFlag, center, size) ?? EltadorResult.NotRunning;
 
     /// <summary>
+    /// Simulates the GPU running out of memory: ray-traced lighting becomes unavailable, reported
+    /// from the renderer's own thread.
+    /// </summary>
+    public Task SimulateOutOfVideoMemory() => Task.Run(() =>
+    {
+        var unavailable = new RayTracedLightingStatusChangeEventArgs(RayTracedLightingStatusChange.Unavailable);
+        OnRayTracedSunShadowsStatusChanged?.Invoke(this, unavailable);
+        OnRayTracedArtificialLightsStatusChanged?.Invoke(this, unavailable);
+    });
+
+    /// <summary>
     /// Simulates a renderer error; when the error handlers handle it, the renderer is gone.
     /// </summary>
     public EltadorResult SimulateRendererError(string message, int errorCode) =>

@@ -10,7 +10,8 @@ public static class MessageBox
     public static DialogWindow Create(Window? owner, string title, object? content,
         Action<MessageBoxFooterBuilder> footerFactory, Control? leftContent = null)
     {
-        var window = new DialogWindow();
+        // A message box keeps its width and grows in height, so long text wraps inside it.
+        var window = new DialogWindow { Width = 480, SizeToContent = SizeToContent.Height };
         SetWindowContent(window, title, content, footerFactory, leftContent);
         return window;
     }

@@ -126,7 +126,6 @@ public class RendererWindowTests
         RendererWindow.DeleteSelectedAssetsCommand.Execute(null, window);
         Assert.Equal(["Table"], scene.Assets.Assets.Select(a => a.Name));
 
-        Assert.False(RendererWindow.HideSiteContextElementsCommand.CanExecute(null, window));
         RendererWindow.ShowBimDataCommand.Execute(null, window);
         await Eventually.TrueAsync(() => container.Resolve<IApplicationState>().GuiMode == GuiMode.Bim, "BIM data shows the BIM mode");
     }
@@ -144,6 +143,25 @@ public class RendererWindowTests
         await Eventually.TrueAsync(() => container.Resolve<IApplicationState>().GuiMode == GuiMode.Collaboration, "the issues mode is on");
         var panel = window.GetLogicalDescendants().OfType<Eltador.Views.Collaboration.CollaborationPanel>().Single();
         Assert.Equal(new GlmSharp.vec3(1, 2, 3), panel.Issues.Single().Position);
+    }
+
+    [AvaloniaFact]
+    public async Task HideSiteContextElements_RunsInTheSiteContextModesPanel_AndNowhereElse()
+    {
+        await using var open = await OpenAsync();
+        var (session, container, window) = open;
+        // The program's main window, with the exported scene that the site-context mode edits.
+        EltadorApp.Current!.MainWindow = window;
+        window.ViewModel.Scene = new EltadorScene(new Dictionary<ModelEntityId, SceneItem>());
+        Assert.False(RendererWindow.HideSiteContextElementsCommand.CanExecute(null, window));
+        var toolbar = window.FindControl<ToolbarPanel>("Toolbar")!;
+
+        toolbar.ModeTabs.SelectedItem = toolbar.GuiModeSiteContext;
+        Eltador.Views.SiteContext.SiteContextPanel? Panel() => window.GetLogicalDescendants().OfType<Eltador.Views.SiteContext.SiteContextPanel>().SingleOrDefault();
+        await Eventually.TrueAsync(() => Panel() is not null, "the tab enters the site-context mode with its panel");
+        RendererWindow.HideSiteContextElementsCommand.Execute(null, window);
+
+        Assert.Equal(1, Panel()!.HideRequests);
     }
 
     [AvaloniaFact]
@@ -175,6 +193,21 @@ public class RendererWindowTests
         await panelClosed;
         await Eventually.TrueAsync(() => { Dispatcher.UIThread.RunJobs(); return window.OwnedWindows.OfType<DialogWindow>().Any(); }, "the error dialog shows");
         Assert.Equal($"{Localization.Feedback.ExportError_Title} - garden", window.OwnedWindows.OfType<DialogWindow>().Single().Title);
+    }
+
+    [AvaloniaFact]
+    public async Task RunningOutOfVideoMemory_ShowsTheMemoryDialogOverTheWindow()
+    {
+        await using var open = await OpenAsync();
+        var (session, container, window) = open;
+        EltadorApp.Current!.MainWindow = window;
+
+        await session.Instance.SimulateOutOfVideoMemory();
+
+        // Both lights report it; the second message replaces the first in the same dialog.
+        string? Message() => window.OwnedWindows.OfType<DialogWindow>().SingleOrDefault()?.GetLogicalDescendants().OfType<FlowingText>().SingleOrDefault()?.Inlines!.OfType<Avalonia.Controls.Documents.Run>().First().Text;
+        await Eventually.TrueAsync(() => Message()?.StartsWith(Localization.GeneralSettings.Rendering_RayTracedArtificialLightsError_Body) == true, "the memory dialog shows");
+        Assert.Equal(Localization.GeneralSettings.Rendering_RayTracedSunShadowsError_Title, window.OwnedWindows.OfType<DialogWindow>().Single().Title);
     }
 
     [AvaloniaFact]
