@@ -17,7 +17,7 @@ public class DialogWindow : EltadorWindow
     protected override void OnOpened(EventArgs e)
     {
         base.OnOpened(e);
-        var text = this.GetLogicalDescendants().OfType<TextBlock>().Where(t => t.FindLogicalAncestorOfType<Button>() is null).Select(t => t.Text).LastOrDefault(t => !string.IsNullOrEmpty(t));
+        var text = this.GetLogicalDescendants().OfType<TextBlock>().Where(t => t.FindLogicalAncestorOfType<Button>() is null).Select(t => t is FlowingText flowing ? flowing.BaseText : t.Text).LastOrDefault(t => !string.IsNullOrEmpty(t));
         Console.WriteLine($"dialog: {Title}: {text}");
     }
 }

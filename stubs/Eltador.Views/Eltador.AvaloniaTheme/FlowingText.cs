@@ -6,10 +6,16 @@ namespace Eltador.AvaloniaTheme;
 
 public class FlowingText : TextBlock
 {
+    private string _baseText = string.Empty;
+
     public string BaseText
     {
-        get => Text ?? string.Empty;
-        set => Inlines!.Insert(0, new Run(value + " "));
+        get => _baseText;
+        set
+        {
+            _baseText = value;
+            Inlines!.Insert(0, new Run(value + " "));
+        }
     }
 
     public InlineCollection Items => Inlines!;

@@ -205,8 +205,8 @@ public class RendererWindowTests
         await session.Instance.SimulateOutOfVideoMemory();
 
         // Both lights report it; the second message replaces the first in the same dialog.
-        string? Message() => window.OwnedWindows.OfType<DialogWindow>().SingleOrDefault()?.GetLogicalDescendants().OfType<FlowingText>().SingleOrDefault()?.Inlines!.OfType<Avalonia.Controls.Documents.Run>().First().Text;
-        await Eventually.TrueAsync(() => Message()?.StartsWith(Localization.GeneralSettings.Rendering_RayTracedArtificialLightsError_Body) == true, "the memory dialog shows");
+        string? Message() => window.OwnedWindows.OfType<DialogWindow>().SingleOrDefault()?.GetLogicalDescendants().OfType<FlowingText>().SingleOrDefault()?.BaseText;
+        await Eventually.TrueAsync(() => Message() == Localization.GeneralSettings.Rendering_RayTracedArtificialLightsError_Body, "the memory dialog shows");
         Assert.Equal(Localization.GeneralSettings.Rendering_RayTracedSunShadowsError_Title, window.OwnedWindows.OfType<DialogWindow>().Single().Title);
     }
 
