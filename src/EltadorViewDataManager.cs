@@ -11,7 +11,7 @@ namespace Eltador.RendererHost;
 /// <summary>
 /// Reads what the program keeps with each CAD view from the view's document: one JSON object in
 /// the document's embedded data under <see cref="EmbeddedDataKey"/>, by view name, holding the
-/// linked settings preset name, the linked light preset and the stored sun.
+/// linked settings preset name, the linked light preset, the stored sun and the favourite flag.
 /// </summary>
 public class EltadorViewDataManager : IEltadorViewDataManager
 {
@@ -19,13 +19,17 @@ public class EltadorViewDataManager : IEltadorViewDataManager
 
     private static readonly JsonSerializerOptions JsonOptions = new(JsonSerializerDefaults.Web);
     private readonly ICadEmbeddedData _embeddedData;
+    private readonly VisualSettingsManager _visualSettingsManager;
     private readonly ILogger _logger;
 
-    public EltadorViewDataManager(ICadEmbeddedData embeddedData, ILogger logger)
+    public EltadorViewDataManager(ICadEmbeddedData embeddedData, VisualSettingsManager visualSettingsManager, ILogger logger)
     {
         _embeddedData = embeddedData;
+        _visualSettingsManager = visualSettingsManager;
         _logger = logger;
     }
+
+    public bool IsFavoriteView(ICadView view) => ReadViewData(view)?.IsFavorite == true;
 
     public bool TryGetSunPosition(ICadView view, out ViewSunPosition sunPosition)
     {
@@ -37,6 +41,16 @@ public class EltadorViewDataManager : IEltadorViewDataManager
     {
         presetName = ReadViewData(view)?.SettingsPresetName!;
         return !string.IsNullOrEmpty(presetName);
+    }
+
+    /// <summary>
+    /// The stored settings of the visual preset the view links to; none when the view links no
+    /// preset or the preset is not known.
+    /// </summary>
+    public bool TryGetLinkedSettings(ICadView view, out SettingsData? settingsData)
+    {
+        settingsData = null;
+        return TryGetLinkedSettingsName(view, out var presetName) && _visualSettingsManager.TryGetPresetSettings(presetName, out settingsData);
     }
 
     public bool TryGetLinkedLightPreset(ICadView view, out LightPresetReference presetReference)
@@ -70,5 +84,5 @@ public class EltadorViewDataManager : IEltadorViewDataManager
         }
     }
 
-    private record ViewData(string? SettingsPresetName, LightPresetReference? LightPreset, ViewSunPosition? SunPosition);
+    private record ViewData(string? SettingsPresetName, LightPresetReference? LightPreset, ViewSunPosition? SunPosition, bool IsFavorite);
 }

@@ -26,6 +26,7 @@ namespace Eltador.RendererHost
         private bool _isFeatureStartEltadorAvailable;
         private bool _isTrial;
         private bool _isFeatureVerasAvailable;
+        private bool _isFeatureAiEnhancerAvailable;
         private readonly Eltador.License.IEltadorLicense _license;
 
         public LicenseLogic(IEltadorInstance eltadorInstance, Eltador.License.IEltadorLicense license)
@@ -100,6 +101,12 @@ namespace Eltador.RendererHost
             get => _isFeatureVerasAvailable;
             private set => SetProperty(ref _isFeatureVerasAvailable, value);
         }
+
+        public bool IsFeatureAiEnhancerAvailable
+        {
+            get => _isFeatureAiEnhancerAvailable;
+            private set => SetProperty(ref _isFeatureAiEnhancerAvailable, value);
+        }
         
         /// <summary>
         /// Until license initialization has completed, every flag is forced to false, so the UI
@@ -112,7 +119,7 @@ namespace Eltador.RendererHost
 
             if (task.Status != TaskStatus.RanToCompletion)
             {
-                IsBuyEltadorButtonVisible =IsFeatureExeExportAvailable= IsFeatureScreenshotAvailable = IsFeatureVideoAvailable = IsFeaturePanoramaAvailable = IsFeatureWebStandaloneAvailable = IsFeatureStartEltadorAvailable = IsTrial = IsFeatureVerasAvailable = false;
+                IsBuyEltadorButtonVisible =IsFeatureExeExportAvailable= IsFeatureScreenshotAvailable = IsFeatureVideoAvailable = IsFeaturePanoramaAvailable = IsFeatureWebStandaloneAvailable = IsFeatureStartEltadorAvailable = IsTrial = IsFeatureVerasAvailable = IsFeatureAiEnhancerAvailable = false;
                 // Re-runs once initialization succeeds; a faulted or cancelled task leaves all
                 // flags false. The continuation may run off the UI thread.
                 task.ContinueWith(t => Update(), TaskContinuationOptions.OnlyOnRanToCompletion);
@@ -128,6 +135,7 @@ namespace Eltador.RendererHost
             IsFeatureStartEltadorAvailable = _license.IsStartEltadorAvailable();
             IsTrial = _license.Type() == LicenseType.Trial;
             IsFeatureVerasAvailable = _license.IsVerasAvailable();
+            IsFeatureAiEnhancerAvailable = _license.IsAiEnhancerAvailable();
         }
 
         private void SendToEltador()

@@ -14,4 +14,5 @@ internal sealed class AllowingLicenseLogic : ObservableObject, ILicenseLogic
     public bool IsFeatureStartEltadorAvailable => true;
     public bool IsTrial { get; init; }
     public bool IsFeatureVerasAvailable => true;
+    public bool IsFeatureAiEnhancerAvailable => true;
 }

@@ -32,7 +32,10 @@ public sealed class CadLink : IDisposable
         _writer = new StreamWriter(stream, new UTF8Encoding(false)) { AutoFlush = true };
     }
 
-    /// <summary>Sends a request and returns the other end's result; its error is thrown.</summary>
+    /// <summary>
+    /// Sends a request and returns the other end's result; its error is thrown. The answer is read
+    /// off the caller's thread, so a caller may wait for it.
+    /// </summary>
     public async Task<JsonNode?> CallAsync(string call, JsonObject? args = null)
     {
         long id = Interlocked.Increment(ref _lastId);
@@ -40,7 +43,7 @@ public sealed class CadLink : IDisposable
         _pending[id] = reply;
         try
         {
-            await SendAsync(new JsonObject { ["id"] = id, ["call"] = call, ["args"] = args ?? new JsonObject() });
+            await SendAsync(new JsonObject { ["id"] = id, ["call"] = call, ["args"] = args ?? new JsonObject() }).ConfigureAwait(false);
         }
         catch
         {
@@ -48,7 +51,7 @@ public sealed class CadLink : IDisposable
             throw;
         }
 
-        return await reply.Task;
+        return await reply.Task.ConfigureAwait(false);
     }
 
     /// <summary>
@@ -61,7 +64,7 @@ public sealed class CadLink : IDisposable
         Task handling = HandleRequestsAsync(handleRequest);
         try
         {
-            while (await _reader.ReadLineAsync() is { } line)
+            while (await _reader.ReadLineAsync().ConfigureAwait(false) is { } line)
             {
                 if (string.IsNullOrWhiteSpace(line))
                     continue;
@@ -137,10 +140,10 @@ public sealed class CadLink : IDisposable
     private async Task SendAsync(JsonObject message)
     {
         string line = message.ToJsonString();
-        await _writeLock.WaitAsync();
+        await _writeLock.WaitAsync().ConfigureAwait(false);
         try
         {
-            await _writer.WriteLineAsync(line);
+            await _writer.WriteLineAsync(line).ConfigureAwait(false);
         }
         finally
         {

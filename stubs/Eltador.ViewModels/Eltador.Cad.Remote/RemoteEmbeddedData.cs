@@ -8,5 +8,5 @@ namespace Eltador.Cad.Remote;
 internal sealed class RemoteEmbeddedData(CadLink link) : ICadEmbeddedData
 {
     public async Task<string?> GetDataAsync(ICadDocument document, string key) =>
-        (string?)await link.CallAsync("EmbeddedData.GetData", new JsonObject { ["document"] = CadWire.DocumentId(document), ["key"] = key });
+        (string?)await link.CallAsync("EmbeddedData.GetData", new JsonObject { ["document"] = CadWire.DocumentId(document), ["key"] = key }).ConfigureAwait(false);
 }

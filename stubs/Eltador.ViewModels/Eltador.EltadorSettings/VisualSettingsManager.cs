@@ -8,6 +8,9 @@ public class VisualSettingsManager(ISettingsDataProvider settingsDataProvider)
 
     public string? ActivePresetName { get; private set; }
 
+    /// <summary>The stored settings of the preset of that name; false when no such preset is kept.</summary>
+    public bool TryGetPresetSettings(string presetName, out SettingsData? settings) => _presets.TryGetValue(presetName, out settings);
+
     public Task SetActivePresetByNameAsync(string presetName)
     {
         var settings = settingsDataProvider.CurrentSettingsData;

@@ -21,4 +21,5 @@ public sealed class EltadorLicense : IEltadorLicense
     public bool IsFeatureWebStandaloneAvailable() => false;
     public bool IsStartEltadorAvailable() => false;
     public bool IsVerasAvailable() => false;
+    public bool IsAiEnhancerAvailable() => false;
 }

@@ -23,4 +23,5 @@ public interface IEltadorLicense
     bool IsFeatureWebStandaloneAvailable();
     bool IsStartEltadorAvailable();
     bool IsVerasAvailable();
+    bool IsAiEnhancerAvailable();
 }

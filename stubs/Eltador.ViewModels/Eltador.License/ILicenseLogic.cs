@@ -14,7 +14,5 @@ public interface ILicenseLogic : INotifyPropertyChanged
     bool IsFeatureStartEltadorAvailable { get; }
     bool IsTrial { get; }
     bool IsFeatureVerasAvailable { get; }
-
-    /// <summary>The licence library's stand-in holds no licence that includes the AI enhancer.</summary>
-    bool IsFeatureAiEnhancerAvailable => false;
+    bool IsFeatureAiEnhancerAvailable { get; }
 }

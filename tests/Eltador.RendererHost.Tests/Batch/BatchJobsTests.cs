@@ -3,6 +3,7 @@ using Avalonia;
 using Avalonia.Headless.XUnit;
 using Eltador.AvaloniaTheme;
 using Eltador.Cad.Views;
+using Eltador.EltadorSettings;
 using Eltador.Integration;
 using Eltador.Progress;
 using Eltador.RendererApi;
@@ -14,6 +15,7 @@ using GlmSharp;
 using SkiaSharp;
 
 using Eltador.RendererHost.Tests.Commands;
+using Setting = Eltador.EltadorSettings.Setting;
 
 namespace Eltador.RendererHost.Tests.Batch;
 
@@ -55,6 +57,30 @@ public class BatchJobsTests
         var mono = Size(Path.Combine(Panoramas, "North_mono.png"));
         var stereo = Size(Path.Combine(Panoramas, "South_stereo.png"));
         Assert.Equal((mono.Width / 2, mono.Width), (mono.Height, stereo.Height));
+    }
+
+    [AvaloniaFact]
+    public async Task ViewBatch_RendersAViewWithItsLinkedPresetsSettings_ThenPutsBackTheUsers()
+    {
+        var (session, container) = await BatchContainer.StartAsync(_cad, _directories);
+        await using var _ = session;
+        using var __ = container;
+        var bloom = container.Resolve<ISettingsDataProvider>().CurrentSettingsData.GetSetting<Setting.BloomIntensity>().Value;
+        bloom.Value = 80;
+        await container.Resolve<VisualSettingsManager>().SetActivePresetByNameAsync("Dusk");
+        bloom.Value = 20;
+        _cad.EmbeddedData[EltadorViewDataManager.EmbeddedDataKey] = """{"North":{"settingsPresetName":"Dusk"},"South":{"settingsPresetName":"Unknown"}}""";
+        lock (session.Logs.Lines)
+        {
+            session.Logs.Lines.Clear();
+        }
+
+        await container.Resolve<ViewBatchRenderer>().RenderViewsAsync(new EltadorWindow(), [View("North", 1), View("South", 2)], BatchRenderingType.PanoramaMono);
+
+        Assert.True(File.Exists(Path.Combine(Panoramas, "North_mono.png")) && File.Exists(Path.Combine(Panoramas, "South_mono.png")));
+        var bloomSet = session.Logs.Lines.Where(l => l.Text.StartsWith("r_bloomIntensity = ")).Select(l => l.Text).ToList();
+        Assert.Equal(["r_bloomIntensity = 0.8", "r_bloomIntensity = 0.2"], bloomSet);
+        Assert.Equal(20, bloom.Value);
     }
 
     [AvaloniaFact]

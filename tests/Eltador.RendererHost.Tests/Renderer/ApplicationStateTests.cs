@@ -92,12 +92,12 @@ public class ApplicationStateTests
     {
         using var instance = new RendererHostEltadorInstance(new RecordingLoggerFactory());
         var refused = new LicenseLogic(instance, new EltadorLicense());
-        Assert.False(refused.IsFeatureScreenshotAvailable || refused.IsFeatureStartEltadorAvailable || refused.IsTrial);
+        Assert.False(refused.IsFeatureScreenshotAvailable || refused.IsFeatureStartEltadorAvailable || refused.IsTrial || refused.IsFeatureAiEnhancerAvailable);
         Assert.Equal(Eltador.Support.RendererLicenseStatus.GENERIC_ERROR, LicenseLogic.GetRendererLicenseStatus(new EltadorLicense()));
 
         var trial = new TestLicense(LicenseType.Trial, LicenseError.NoError);
         var logic = new LicenseLogic(instance, trial);
-        Assert.True(logic.IsFeatureScreenshotAvailable && logic.IsTrial);
+        Assert.True(logic.IsFeatureScreenshotAvailable && logic.IsTrial && logic.IsFeatureAiEnhancerAvailable);
         Assert.Equal(Eltador.Support.RendererLicenseStatus.TRIAL, LicenseLogic.GetRendererLicenseStatus(trial));
 
         trial.Type = LicenseType.Floating;
@@ -129,6 +129,7 @@ public class ApplicationStateTests
         public bool IsFeatureWebStandaloneAvailable() => true;
         public bool IsStartEltadorAvailable() => true;
         public bool IsVerasAvailable() => true;
+        public bool IsAiEnhancerAvailable() => true;
         public License.Dto.LicenseData? SelectedLicense => null;
     }
 }

@@ -3,7 +3,6 @@ using Autofac.Core;
 using Eltador.Cad.Documents;
 using Eltador.Cad.RenderingSync;
 using Eltador.Cad.Views;
-using Eltador.EltadorSettings;
 using Eltador.FileSystem;
 using Eltador.Hmd;
 using Eltador.Integration;
@@ -59,7 +58,7 @@ internal static class RendererContainer
         // The test's renderer session, folders and CAD host in place of the program's.
         builder.RegisterInstance(session.Instance).As<IEltadorInstance>().As<IEltadorApiInstanceProvider>();
         builder.RegisterInstance(directories).As<IApplicationDirectories>();
-        builder.RegisterInstance(cad).As<ICadDocuments>().As<ICadRenderingSync>().As<ICadEnvironment>().As<IEltadorViewDataManager>()
+        builder.RegisterInstance(cad).As<ICadDocuments>().As<ICadRenderingSync>().As<ICadEnvironment>()
             .As<Eltador.Cad.ICadStoredRenderings>().As<ICadViews>().As<Eltador.Cad.EmbeddedData.ICadEmbeddedData>();
         builder.Register<Func<ICadRenderingSession>>(_ => () => cad);
         builder.Register(_ => new EltadorScene(new Dictionary<ModelEntityId, Eltador.SceneModel.SceneItem>()));

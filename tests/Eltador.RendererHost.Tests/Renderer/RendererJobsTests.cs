@@ -50,8 +50,8 @@ public class RendererJobsTests
         var sun = new SunPosition { Latitude = 10, Longitude = 20, DateTime = new DateTime(2026, 3, 1, 9, 30, 0) };
         var view = new TestCad.View("North", house, new Camera { Position = new vec3(5, 6, 7) }, sun);
         var presetId = Guid.NewGuid();
-        _cad.LinkedPresets["North"] = "Dusk";
-        _cad.LinkedLightPresets["North"] = new LightPresetReference(presetId, "Evening");
+        _cad.EmbeddedData[EltadorViewDataManager.EmbeddedDataKey] =
+            $$"""{"North":{"settingsPresetName":"Dusk","lightPreset":{"id":"{{presetId}}","name":"Evening"} } }""";
         _cad.Calls.Clear();
 
         await container.Resolve<IViewExportManager>().ExportViewAsyncAndAwaitCameraTransitionAsync(view);

@@ -88,7 +88,7 @@ public class RendererWindowTests
         var (session, container, window) = open;
         var house = _cad.ActiveDocument!;
         _cad.Views.AddRange(new[] { "North", "Garden", "South" }.Select(name => new TestCad.View(name, house, new Camera(), new SunPosition())));
-        _cad.FavouriteViews.UnionWith(["North", "South"]);
+        _cad.EmbeddedData[EltadorViewDataManager.EmbeddedDataKey] = """{"North":{"isFavorite":true},"South":{"isFavorite":true}}""";
         // The app makes the provider once the renderer runs; it reads the favourites then.
         Assert.Equal(2, container.Resolve<IFavoriteViewProvider>().FavoriteViews.Count);
 

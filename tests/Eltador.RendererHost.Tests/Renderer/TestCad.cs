@@ -5,7 +5,6 @@ using Eltador.Cad.Materials;
 using Eltador.Cad.Documents;
 using Eltador.Cad.RenderingSync;
 using Eltador.Cad.Views;
-using Eltador.EltadorSettings;
 
 namespace Eltador.RendererHost.Tests.Renderer;
 
@@ -13,12 +12,11 @@ namespace Eltador.RendererHost.Tests.Renderer;
 /// The CAD host's side, as the CAD link hands it to the program: documents, views and the rendering
 /// session, recording what the program asks of them.
 /// </summary>
-internal sealed class TestCad : ICadDocuments, ICadRenderingSync, ICadRenderingSession, ICadEnvironment, IEltadorViewDataManager, ICadStoredRenderings, ICadViews, Eltador.Cad.EmbeddedData.ICadEmbeddedData
+internal sealed class TestCad : ICadDocuments, ICadRenderingSync, ICadRenderingSession, ICadEnvironment, ICadStoredRenderings, ICadViews, Eltador.Cad.EmbeddedData.ICadEmbeddedData
 {
     public List<string> Calls { get; } = [];
-    public Dictionary<string, string> LinkedPresets { get; } = new();
-    public Dictionary<string, LightPresetReference> LinkedLightPresets { get; } = new();
-    public Dictionary<string, ViewSunPosition> StoredSuns { get; } = new();
+    /// <summary>The documents' embedded data by key.</summary>
+    public Dictionary<string, string> EmbeddedData { get; } = new();
 
     public event EventHandler<DocumentOpenedEventArgs>? DocumentOpened;
     public event EventHandler<DocumentClosedEventArgs>? DocumentClosed;
@@ -42,12 +40,10 @@ internal sealed class TestCad : ICadDocuments, ICadRenderingSync, ICadRenderingS
     public event EventHandler<OpenViewPanelRequestedEventArgs>? OpenViewPanelRequested;
 
     public List<ICadView> Views { get; } = [];
-    public HashSet<string> FavouriteViews { get; } = [];
 
     public Task<IReadOnlyList<ICadView>> GetViewsAsync() => Task.FromResult<IReadOnlyList<ICadView>>([.. Views]);
-    public bool IsFavoriteView(ICadView view) => FavouriteViews.Contains(view.Name);
 
-    public Task<string?> GetDataAsync(ICadDocument document, string key) => Task.FromResult<string?>(null);
+    public Task<string?> GetDataAsync(ICadDocument document, string key) => Task.FromResult(EmbeddedData.GetValueOrDefault(key));
 
     public event EventHandler<TakeScreenshotRequestEventArgs>? TakeScreenshotRequested;
 
@@ -106,11 +102,6 @@ internal sealed class TestCad : ICadDocuments, ICadRenderingSync, ICadRenderingS
     public Task OverwriteMaterialAsync(ICadMaterial material, Material data) => Record($"overwrite {material.Name}");
     public Task SetLiveUpdatesRestrictionAsync(LiveUpdatesRestriction liveUpdatesRestriction) => Record($"live updates {liveUpdatesRestriction}");
     public Task SetExportTargetAsync(ExportTarget exportTarget) => Record($"export target {exportTarget}");
-
-    public bool TryGetSunPosition(ICadView view, out ViewSunPosition sunPosition) => StoredSuns.TryGetValue(view.Name, out sunPosition!);
-    public bool TryGetLinkedSettingsName(ICadView view, out string presetName) => LinkedPresets.TryGetValue(view.Name, out presetName!);
-    public bool TryGetLinkedLightPreset(ICadView view, out LightPresetReference presetReference) =>
-        LinkedLightPresets.TryGetValue(view.Name, out presetReference!);
 
     private Task Record(string call)
     {
