@@ -32,11 +32,14 @@ public class RendererWindowTests
     private readonly TestCad _cad = new();
 
     [AvaloniaFact]
-    public async Task BehindTheLicence_TheWindowStartsTheRendererAndTheCadSession()
+    public async Task BehindTheLicence_TheWindowStartsTheRendererWithItsResources_AndTheCadSession()
     {
         await using var open = await OpenAsync();
         var (session, container, window) = open;
         Assert.True(session.Logs.Contains("Renderer API", "Renderer started"));
+        var unloadedImage = Path.Combine(container.Resolve<IApplicationDirectories>().RendererWriteable, "Data", "Textures", "Eltador", "DocumentUnloadedState.png");
+        Assert.True(File.Exists(unloadedImage));
+        Assert.True(session.WasSet("g_documentUnloadedStateImage", $"\"{unloadedImage}\""));
         Assert.Same(_cad, window.RenderingSession);
         Assert.NotNull(window.FindControl<ToolbarPanel>("Toolbar"));
     }
