@@ -20,14 +20,4 @@ public class VisualSettingsWindow : EltadorWindow
 
         Content = new ScrollViewer { Content = list };
     }
-
-    public void ActivateAndRestore()
-    {
-        if (WindowState == WindowState.Minimized)
-        {
-            WindowState = WindowState.Normal;
-        }
-
-        Activate();
-    }
 }

@@ -19,6 +19,12 @@ using Eltador.ViewModels.Renderer;
 using Eltador.Settings;
 using Eltador.AvaloniaTheme;
 using Eltador.Views;
+using Eltador.Accounts.Services;
+using Eltador.Endpoints;
+using Eltador.Views.CloudCollaboration;
+using Eltador.Views.Settings.RendererWindow;
+using Eltador.Views.Settings.Visual;
+using Eltador.Views.Veras;
 
 namespace Eltador.RendererHost.Tests.Renderer;
 
@@ -82,6 +88,74 @@ public class RendererWindowTests
         }
 
         await Eventually.TrueAsync(() => session.WasSet("g_safeFrame", "1"), "the safe frame is on");
+    }
+
+    [AvaloniaFact]
+    public async Task AIEnhancerButton_RendersTheExr_WhichItsUploadDialogUploads()
+    {
+        await using var open = await OpenAsync();
+        var window = open.Window;
+        EltadorApp.Current!.MainWindow = window;
+        await open.Container.Resolve<IChaosAccountManager>().LoginAsync();
+        var opened = new List<Window>();
+        using var _ = Window.WindowOpenedEvent.AddClassHandler(typeof(Window), (sender, _) => opened.Add((Window)sender!));
+
+        Press(window, "AIEnhancerButton");
+
+        Button? Upload() => opened.OfType<CloudCollaborationExportDialog>().SingleOrDefault()?.GetLogicalDescendants().OfType<Button>().SingleOrDefault(b => b.IsEnabled);
+        await Eventually.TrueAsync(() => { Dispatcher.UIThread.RunJobs(); return Upload() is not null; }, "the upload dialog has the EXR");
+        var exr = opened.OfType<CloudCollaborationExportDialog>().Single().GetLogicalDescendants().OfType<TextBlock>().First(t => t.Text?.EndsWith(".exr") == true).Text!;
+        Upload()!.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+        await Eventually.TrueAsync(() => File.Exists(Path.Combine(new LocalCloudFolder().GetFolder("ai", "uploads"), exr)), "the EXR is uploaded");
+    }
+
+    [AvaloniaFact]
+    public async Task OpenVerasButton_AsksToSignIn_ThenOpensTheAiWindow_WhichGetsTheLayeredImages()
+    {
+        await using var open = await OpenAsync();
+        var window = open.Window;
+        EltadorApp.Current!.MainWindow = window;
+        var opened = new List<Window>();
+        using var _ = Window.WindowOpenedEvent.AddClassHandler(typeof(Window), (sender, _) => opened.Add((Window)sender!));
+
+        Press(window, "OpenVerasButton");
+
+        DialogWindow? Prompt() => window.OwnedWindows.OfType<DialogWindow>().SingleOrDefault(d => d.Title == Localization.Authentication.LoginRequired_Title_Text);
+        await Eventually.TrueAsync(() => { Dispatcher.UIThread.RunJobs(); return Prompt() is not null; }, "the sign-in prompt shows");
+        Assert.Empty(opened.OfType<VerasWindow>());
+        Prompt()!.GetLogicalDescendants().OfType<HyperlinkButton>().Single().Command!.Execute(null);
+        await Eventually.TrueAsync(() => { Dispatcher.UIThread.RunJobs(); return opened.OfType<VerasWindow>().Any(); }, "the AI window opens once signed in");
+        var aiSession = (VerasCommunicationSession)opened.OfType<VerasWindow>().Single().Session;
+        aiSession.Request("imageWithLayers");
+        await Eventually.TrueAsync(() => aiSession.Images.Count == 1, "the layered images are sent");
+        var images = aiSession.Images.Single();
+        Assert.All(new[] { images.Image, images.EdgeMap, images.DepthMap, images.AlphaMap, images.ObjectMap, images.MaterialMap },
+            layer => Assert.NotNull(SkiaSharp.SKBitmap.Decode(Convert.FromBase64String(layer!))));
+    }
+
+    [AvaloniaFact]
+    public async Task SettingsButtons_OpenTheirWindowOnce_AndASecondPressBringsItForward()
+    {
+        await using var open = await OpenAsync();
+        var window = open.Window;
+
+        foreach (var (button, type) in new[] { ("GuiVisualSettings", typeof(VisualSettingsWindow)), ("GuiEltadorWindowSettings", typeof(EltadorWindowSettings)) })
+        {
+            Press(window, button);
+            var settingsWindow = Assert.Single(window.OwnedWindows, type.IsInstanceOfType);
+            settingsWindow.WindowState = WindowState.Minimized;
+            Press(window, button);
+            Dispatcher.UIThread.RunJobs();
+            Assert.Same(settingsWindow, Assert.Single(window.OwnedWindows, type.IsInstanceOfType));
+            Assert.Equal(WindowState.Normal, settingsWindow.WindowState);
+        }
+    }
+
+    private static void Press(RendererWindow window, string buttonName)
+    {
+        var button = window.FindControl<ToolbarPanel>("Toolbar")!.FindControl<Button>(buttonName)!;
+        Assert.True(button.IsEffectivelyEnabled && button.Command!.CanExecute(button.CommandParameter), $"{buttonName} is enabled");
+        button.Command.Execute(button.CommandParameter);
     }
 
     [AvaloniaFact]
