@@ -1,5 +1,5 @@
-// Stand-in for the maker's account service (sign-in): always signed in as the local user, with a
-// token made from the user's name. No server is called.
+// Stand-in for the maker's account service (sign-in): signed out until it is initialized or asked to
+// sign in, then signed in as the local user, with a token made from the user's name. No server is called.
 namespace Eltador.Accounts.Services;
 
 public class ChaosAccountManager : IChaosAccountManager
