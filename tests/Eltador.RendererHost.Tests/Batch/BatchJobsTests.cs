@@ -78,7 +78,12 @@ public class BatchJobsTests
         await container.Resolve<ViewBatchRenderer>().RenderViewsAsync(new EltadorWindow(), [View("North", 1), View("South", 2)], BatchRenderingType.PanoramaMono);
 
         Assert.True(File.Exists(Path.Combine(Panoramas, "North_mono.png")) && File.Exists(Path.Combine(Panoramas, "South_mono.png")));
-        var bloomSet = session.Logs.Lines.Where(l => l.Text.StartsWith("r_bloomIntensity = ")).Select(l => l.Text).ToList();
+        List<string> bloomSet;
+        lock (session.Logs.Lines)
+        {
+            bloomSet = session.Logs.Lines.Where(l => l.Text.StartsWith("r_bloomIntensity = ")).Select(l => l.Text).ToList();
+        }
+
         Assert.Equal(["r_bloomIntensity = 0.8", "r_bloomIntensity = 0.2"], bloomSet);
         Assert.Equal(20, bloom.Value);
     }
