@@ -75,7 +75,7 @@ namespace Eltador.RendererHost.AIEnhancer
 
             // The name is stamped to the second, so two runs within one second share a name;
             // CombineImagesAsync deletes an existing target before building.
-            var exrFileName = Path.Combine(_exrTempDirectory, $"Eltador_{_dateTimeProvider.UtcNow.ToLocalTime():yyyy-MM-dd-hh-mm-ss}.exr");
+            var exrFileName = Path.Combine(_exrTempDirectory, $"Eltador_{_dateTimeProvider.UtcNow.ToLocalTime():yyyy-MM-dd-HH-mm-ss}.exr");
 
             var progressTitle = Eltador.Localization.AIEnhancer.Rendering_Progress_Title;
 
