@@ -134,7 +134,13 @@ public sealed class ApplicationState : IGuiApplicationState
         var showDialogAsync = dialogWindow.ShowDialog<DialogResult?>(window);
         _currentDialog = (dialogWindow, showDialogAsync);
         // Clears the slot once the dialog ends, whether it completed, faulted or was cancelled.
-        _ = showDialogAsync.ContinueWith(_ => _currentDialog = null);
+        _ = showDialogAsync.ContinueWith(_ =>
+        {
+            if (_currentDialog?.Window == dialogWindow)
+            {
+                _currentDialog = null;
+            }
+        }, CancellationToken.None, TaskContinuationOptions.ExecuteSynchronously, TaskScheduler.FromCurrentSynchronizationContext());
 
         var result = await showDialogAsync;
         return result ?? DialogResult.Close;
