@@ -39,7 +39,7 @@ public sealed class BimModeState : BaseApplicationModeState
         _viewExportManager = viewExportManager;
 
         // On instance stop the mode is reset without the disable hook, so the BimMode live-update
-        // blocking reason added on enable is not removed there.
+        // blocking reason added on enable is removed in the stop handler.
         _instance.AddStoppedWeakEventHandler(EltadorInstance_OnStopped, this);
 
         // Only the listed property names re-raise IsAvailable.
@@ -91,6 +91,7 @@ public sealed class BimModeState : BaseApplicationModeState
 
     private void EltadorInstance_OnStopped(object? sender, EventArgs e)
     {
+        _liveUpdatesState.RemoveBlockingReason(LiveUpdateBlockingReason.BimMode);
         ResetState();
         // Raised explicitly because IsAvailable depends on instance state that the subscribed
         // observers do not report.
