@@ -108,7 +108,7 @@ public sealed class SiteContextModeState : BaseApplicationModeState
         var scene = EltadorRendererApp.Current?.MainWindow?.ViewModel.Scene;
         if (scene is not null)
         {
-            scene.SiteContext.IsEditingEnabled = false;
+            scene.SiteContext.IsEditingEnabled = interactive;
             return true;
         }
 
