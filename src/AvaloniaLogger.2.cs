@@ -76,10 +76,10 @@ public class AvaloniaLogger : ILogSink
     {
         // Replace property template elements with the provided property values.
         var index = 0;
-        // Each placeholder takes the next value in order, so the template must not hold more
-        // placeholders than there are values.
+        // Each placeholder takes the next value in order; placeholders beyond the supplied
+        // values are left as they are.
         var message = MessageVariablePattern.Replace(messageTemplate,
-            _ => $"'{propertyValues[index++]}'");
+            m => index < propertyValues.Length ? $"'{propertyValues[index++]}'" : m.Value);
 
         // Include the name of the source type, if a source is specified.
         if (source != null)
