@@ -304,9 +304,11 @@ public sealed class ChaosNotifications : ObservableObject, IChaosNotifications
                 cancellationToken
             ).ConfigureAwait(false);
         }
-        catch (Exception e) when (e is not OperationCanceledException)
+        catch (Exception e)
         {
-            _logger.LogException(e, "Failed to report product startup");
+            if (e is not OperationCanceledException)
+                _logger.LogException(e, "Failed to report product startup");
+            await manager.DisposeAsync().ConfigureAwait(false);
             throw;
         }
 
@@ -320,12 +322,12 @@ public sealed class ChaosNotifications : ObservableObject, IChaosNotifications
         NotificationManager? manager;
         try
         {
-            // Waits for the prior operation. If it faulted for any reason other than cancellation,
-            // the fault is dropped and null is returned, which resets _managerTask so a later
-            // connect starts fresh.
+            // Waits for the prior operation. If it faulted or was canceled, other than by this
+            // call's token, the fault is dropped and null is returned, which resets _managerTask
+            // so a later connect starts fresh.
             manager = await _managerTask.WaitAsync(cancellationToken).ConfigureAwait(continueOnCapturedContext: false);
         }
-        catch (Exception e) when (e is not OperationCanceledException)
+        catch (Exception e) when (e is not OperationCanceledException || !cancellationToken.IsCancellationRequested)
         {
             return null;
         }
@@ -381,7 +383,13 @@ public sealed class ChaosNotifications : ObservableObject, IChaosNotifications
         // aborts any other call still waiting.
         using (var cts = new CancellationTokenSource(ShutdownTimeout))
         {
-            await DisconnectImplAsync(cts.Token);
+            try
+            {
+                await DisconnectImplAsync(cts.Token);
+            }
+            catch (OperationCanceledException)
+            {
+            }
         }
 
         _disposeCts.Cancel();
