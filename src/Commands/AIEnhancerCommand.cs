@@ -175,6 +175,7 @@ namespace Eltador.RendererHost.Commands
                 // from settings.
                 if (!IsResolutionWithinBounds(exrResolution))
                 {
+                    _exrFile = null;
                     return;
                 }
 
