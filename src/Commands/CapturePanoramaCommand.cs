@@ -206,7 +206,15 @@ public abstract class CapturePanoramaCommand : EltadorUiCommand
             // blocking reason on every path.
             _liveUpdatesState.AddBlockingReason(LiveUpdateBlockingReason.PanoramaCapture);
             _panoramaCaptureState.IsStereo = _isStereo;
-            _panoramaCaptureState.Start();
+            try
+            {
+                _panoramaCaptureState.Start();
+            }
+            catch
+            {
+                _liveUpdatesState.RemoveBlockingReason(LiveUpdateBlockingReason.PanoramaCapture);
+                throw;
+            }
             try
             {
                 captureApi.ConfigurePanorama(_isStereo);
