@@ -60,7 +60,7 @@ namespace Eltador.RendererHost.Commands
             // Availability events for other modes are ignored, so each command only re-queries its
             // own mode.
             if (e.Mode == Mode)
-                IsEnabled = _applicationState.CanEnterGuiMode(Mode);
+                IsEnabled = IsActive || _applicationState.CanEnterGuiMode(Mode);
         }
 
         private void OnGuiModeChanged(object sender, GuiModeChangedEventArgs e)
