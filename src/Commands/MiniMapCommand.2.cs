@@ -32,7 +32,7 @@ public sealed class MiniMapCommand : EltadorUiCommand
 	public MiniMapCommand(Visual owner, ILogger logger, Func<IEltadorUiCommand, ICommandState> commandStateFactory, MiniMapState miniMapState, IEltadorCameraProjectionState cameraProjectionState, IAutoQaPerformanceLogger autoQaPerformanceLogger)
 		: base(owner, logger, autoQaPerformanceLogger)
 	{
-		_commandState = commandStateFactory(this).RequiresApiCaptureState(check: true).IsLockedInVR(check: true);
+		_commandState = commandStateFactory(this).RequiresApiCaptureState(requiresApiCaptureState: true).IsLockedInVR(isLockedInVR: true);
 		_commandState.CommandStateChanged += OnSetAvailability;
 		_miniMapState = miniMapState;
 		_cameraProjectionState = cameraProjectionState;
