@@ -205,6 +205,11 @@ public partial class OpenVerasCommand : AuthenticatedEltadorUiCommand
 			using (frameBitmap)
 			{
 				using SKData? encodedData = frameBitmap.Encode(SKEncodedImageFormat.Jpeg, 100);
+				if (encodedData == null)
+				{
+					await CancelImageAsync();
+					return;
+				}
 				VerasUpdateImageRequest updateImageRequest = new VerasUpdateImageRequest
 				{
 					Image = Convert.ToBase64String(encodedData.ToArray()),
