@@ -273,6 +273,11 @@ public sealed class StandaloneExportCommand : EltadorUiCommand
             // Error is only because of the icons files, the export will finish succussfully
             return;
         }
+        catch (OperationCanceledException) when (cts.IsCancellationRequested)
+        {
+            // Cancelled by the user while waiting for update suppression
+            return;
+        }
         catch (Exception ex)
         {
             throw new CommandExecutionException(nameof(StandaloneExportCommand),
