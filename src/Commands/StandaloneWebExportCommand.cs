@@ -302,8 +302,8 @@ public sealed class StandaloneWebExportCommand : AuthenticatedEltadorUiCommand
                 // Files with the .ewf extension count twice. For example, a 100 MB .ewf file adds
                 // 200 MB to the estimate.
                 int worstCaseDecompressedScalar = isFileCompressed ? 2 : 1;
-                // The int sum overflows above about 2.1 GB.
-                estimatedMemorySize += (int)entryFileStream.Length * worstCaseDecompressedScalar;
+                // The int sum is capped at about 2.1 GB.
+                estimatedMemorySize = (int)Math.Min(int.MaxValue, (long)estimatedMemorySize + entryFileStream.Length * worstCaseDecompressedScalar);
             }
         }
 
