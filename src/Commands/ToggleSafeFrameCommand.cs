@@ -37,10 +37,11 @@ public sealed class ToggleSafeFrameCommand : EltadorUiCommand
 
         Title = Commands.ToggleSafeFrame_Title;
 
-        // No initial SetAvailability call is made, so the state updates only after one of these
-        // events or a command-state change fires.
+        // The state is set once here and updates again when one of these events or a
+        // command-state change fires.
         PropertyChangedWeakEventManager.AddHandler(_safeFrameManager, OnSetAvailability, this, nameof(SafeFrameManager.IsSafeFrameActive));
         PropertyChangedWeakEventManager.AddHandler(_screenshotResolutionSetting, OnSetAvailability, this);
+        SetAvailability();
     }
 
     private void SetAvailability()
