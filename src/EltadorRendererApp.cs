@@ -464,8 +464,9 @@ public class EltadorRendererApp : EltadorApp
         // The continuation runs on the UI scheduler and returns a Task; Unwrap makes CAD wait for
         // the whole panel display, not just for its scheduling.
         e.AddAwaitedTask(_avaloniaStartup.Task.ContinueWith(
-                                                            async _ =>
+                                                            async t =>
                                                             {
+                                                                await t;
                                                                 var windowManager = RendererHostLifetimeScope.Resolve<SingleInstanceWindowManager<ViewListWindow>>();
                                                                 using ILifetimeScope scope = RendererHostLifetimeScope.BeginLifetimeScope(nameof(Views_OpenViewPanelRequested),
                                                                                                                                           builder => builder.RegisterInstance(e));
