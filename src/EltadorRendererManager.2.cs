@@ -98,9 +98,18 @@ public class EltadorRendererManager : IAsyncDisposable
 			throw new InvalidOperationException($"Eltador instance #{current.Id} is already running.");
 		}
 
-		Dispatcher.UIThread.VerifyAccess();
-		await instance.StartAsync(featureFlagProvider, apiInstance, windowHandle, windowRect, initParams, onClose, onRendererError, windowCallbacks, cancellationToken)
-			.ConfigureAwait(false);
+		try
+		{
+			Dispatcher.UIThread.VerifyAccess();
+			await instance.StartAsync(featureFlagProvider, apiInstance, windowHandle, windowRect, initParams, onClose, onRendererError, windowCallbacks, cancellationToken)
+				.ConfigureAwait(false);
+		}
+		catch
+		{
+			await instance.DisposeAsync().ConfigureAwait(false);
+			Interlocked.CompareExchange(ref s_currentManager, null, instance);
+			throw;
+		}
 
 		return instance;
 	}
@@ -206,7 +215,7 @@ public class EltadorRendererManager : IAsyncDisposable
 			Exception? exception = null;
 			try
 			{
-				await initTcs.Task.ConfigureAwait(false);
+				await initTcs.Task.WaitAsync(cancellationToken).ConfigureAwait(false);
 			}
 			catch (Exception e)
 			{
@@ -289,6 +298,11 @@ public class EltadorRendererManager : IAsyncDisposable
 		var signalled = await Task
 			.Run(() => WaitHandle.WaitAny([cancellationToken.WaitHandle, eltador._exitWait]))
 			.ConfigureAwait(false);
+		if (signalled != 0)
+		{
+			// Pass the exit signal on so that any other waiter is woken as well.
+			eltador._exitWait.Set();
+		}
 		return signalled != 0;
 	}
 
@@ -316,18 +330,23 @@ public class EltadorRendererManager : IAsyncDisposable
 			return;
 		}
 		
-		var eltador = Interlocked.Exchange(ref this._eltador, 0);
-		if (eltador != 0)
+		try
 		{
-			Verify(EltadorNativeWindowApi.EltadorEmbeddedWindow_Uninitialize(ref eltador));
+			var eltador = Interlocked.Exchange(ref this._eltador, 0);
+			if (eltador != 0)
+			{
+				Verify(EltadorNativeWindowApi.EltadorEmbeddedWindow_Uninitialize(ref eltador));
+			}
 		}
+		finally
+		{
+			// Clears the static slot only if it still points at this manager, so a newer manager is
+			// never unregistered.
+			Interlocked.CompareExchange(ref s_currentManager, null, this);
 
-		// Clears the static slot only if it still points at this manager, so a newer manager is
-		// never unregistered.
-		Interlocked.CompareExchange(ref s_currentManager, null, this);
-
-		_exitWait.Set();
-		GC.KeepAlive(delegates);
+			_exitWait.Set();
+			GC.KeepAlive(delegates);
+		}
 	}
 
 	public void SetWindowRect(PixelRect pixelRect)

@@ -281,7 +281,7 @@ namespace Eltador.RendererHost
                 Exception? initException = null;
                 try
                 {
-                    await initTcs.Task.ConfigureAwait(false);
+                    await initTcs.Task.WaitAsync(cancellationToken).ConfigureAwait(false);
                 }
                 catch (Exception e)
                 {
@@ -296,8 +296,7 @@ namespace Eltador.RendererHost
                         await DisposeAsync().ConfigureAwait(false);
                     }
 
-                    // A requested cancellation is reported in place of the init error; the token
-                    // is consulted only here.
+                    // A requested cancellation is reported in place of the init error.
                     cancellationToken.ThrowIfCancellationRequested();
 
                     // Rethrows the original exception and keeps its stack trace.
@@ -418,11 +417,17 @@ namespace Eltador.RendererHost
 
             // Wait on a background thread to allow foreground work to continue.
 
-            return await Task.Run(() =>
+            var exited = await Task.Run(() =>
                                   WaitHandle.WaitAny(
                                       new[] {cancellationToken.WaitHandle, eltador._exitWait}) ==
                                   1)
                              .ConfigureAwait(false);
+            if (exited)
+            {
+                // Pass the exit signal on so that any other waiter is woken as well.
+                eltador._exitWait.Set();
+            }
+            return exited;
         }
 
         /// <summary>
@@ -452,16 +457,21 @@ namespace Eltador.RendererHost
 
             // Swapping the handle to zero first makes IsRunning false before uninitialization
             // begins.
-            var eltador = Interlocked.Exchange(ref _eltador, 0);
-            if (eltador != 0)
+            try
             {
-                Verify(EltadorEmbeddedWindow_Uninitialize(ref eltador));
+                var eltador = Interlocked.Exchange(ref _eltador, 0);
+                if (eltador != 0)
+                {
+                    Verify(EltadorEmbeddedWindow_Uninitialize(ref eltador));
+                }
             }
+            finally
+            {
+                Interlocked.CompareExchange(ref _currentManager, null, this);
+                _exitWait.Set();
 
-            Interlocked.CompareExchange(ref _currentManager, null, this);
-            _exitWait.Set();
-
-            GC.KeepAlive(delegates);
+                GC.KeepAlive(delegates);
+            }
         }
 
         /// <summary>
