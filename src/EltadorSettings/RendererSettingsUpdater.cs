@@ -98,6 +98,7 @@ public class RendererSettingsUpdater : RendererSettingsUpdaterBase, IRendererSet
             if (_eltadorInstance.IsRunning)
             {
                 SetBloomIntensity();
+                SetDofStrength();
             }
         };
 
