@@ -35,6 +35,7 @@ public class EltadorStartupErrorReporterApp : EltadorApp
     private static int _cadPort;
     private static Exception? _unloggedException;
     private DialogWindow? _errorDialog;
+    private bool _errorDialogPending;
     private ICadEnvironment? _cadEnvironment;
     private ICad? _cad;
 
@@ -133,6 +134,13 @@ public class EltadorStartupErrorReporterApp : EltadorApp
             _errorDialog?.ActivateAndRestore();
             return;
         }
+
+        // A dialog is already being prepared; do not build a second one.
+        if (_errorDialogPending)
+        {
+            return;
+        }
+        _errorDialogPending = true;
         
         // Requests can arrive from the CAD connection before the UI framework is up.
         await _avaloniaStartupTcs.Task;
@@ -218,6 +226,7 @@ public class EltadorStartupErrorReporterApp : EltadorApp
         await _errorDialog.ShowAsCadDialogAsync();
         // Cleared after closing so the next request builds a fresh dialog.
         _errorDialog = null;
+        _errorDialogPending = false;
     }
     
     /// <summary>
