@@ -111,7 +111,7 @@ namespace Eltador.RendererHost
 			startInfo.CreateNoWindow = true;
 			startInfo.RedirectStandardOutput = true;
 			startInfo.RedirectStandardError = true;
-			Process gpuQueryProcess = Process.Start(startInfo)!;
+			using Process gpuQueryProcess = Process.Start(startInfo)!;
 			MemoryStream stdOutStream = new();
 			StringBuilder logBuilder = new();
 			logBuilder.AppendLine("GPU Query renderer log:");
