@@ -126,7 +126,7 @@ public class ChaosUlaLogFileCollector : ChaosAppLogFileCollector
                     {
                         // Lines run newest first, so the first entry older than the maximum age
                         // ends this file; older files are still read.
-                        if (DateTime.Now - ts > SmartLogFileFilter.MaxFileAge)
+                        if (DateTime.UtcNow - ts.ToUniversalTime() > SmartLogFileFilter.MaxFileAge)
                             break;
 
                         // Lines are taken newest first, so inserting at the front restores
