@@ -42,7 +42,7 @@ public class MaterialPreviewSubprocessProvider : IMaterialPreviewSceneProvider
 
         public StdErrLogger()
         {
-            _stdErrWriter = new StreamWriter(Console.OpenStandardError());
+            _stdErrWriter = new StreamWriter(Console.OpenStandardError()) { AutoFlush = true };
         }
 
         void IRendererLogger.Log(RendererLogLevel level, string text)
@@ -89,7 +89,7 @@ public class MaterialPreviewSubprocessProvider : IMaterialPreviewSceneProvider
         /// Only the manager is disposed here; it holds the process and the GC handle, so neither
         /// outlives the scene.
         /// </summary>
-        ~SubprocessScene() => _subprocessManager.Dispose();
+        ~SubprocessScene() => _subprocessManager?.Dispose();
 
         public async Task<SKBitmap> GenerateMaterialPreviewAsync(Material material, CancellationToken cancellationToken = default)
         {
@@ -141,20 +141,30 @@ public class MaterialPreviewSubprocessProvider : IMaterialPreviewSceneProvider
                     // A 100x80 Rgba8888 image needs 100*80*4 = 32000 bytes, and exactly that many
                     // must arrive or the image is rejected.
                     var data = SKData.Create(imageInfo.BytesSize);
-                    using (var dataStream = data.AsStream())
+                    try
                     {
-                        await pipe.CopyToAsync(dataStream, cancellationToken);
+                        using (var dataStream = data.AsStream())
+                        {
+                            await pipe.CopyToAsync(dataStream, cancellationToken);
 
-                        // CopyToAsync ends when the subprocess closes its end, so a short count
-                        // means it stopped mid-image, for example after cancelling on disconnect.
-                        if (dataStream.Position != imageInfo.BytesSize)
-                            throw new IOException("Did not receive full image from subprocess.");
+                            // CopyToAsync ends when the subprocess closes its end, so a short count
+                            // means it stopped mid-image, for example after cancelling on disconnect.
+                            if (dataStream.Position != imageInfo.BytesSize)
+                                throw new IOException("Did not receive full image from subprocess.");
+                        }
+                    }
+                    catch
+                    {
+                        data.Dispose();
+                        throw;
                     }
 
                     return data;
                 }, cancellationToken).ConfigureAwait(false);
 
-                return SKBitmap.FromImage(SKImage.FromPixels(imageInfo, data));
+                using (data)
+                using (var image = SKImage.FromPixels(imageInfo, data))
+                    return SKBitmap.FromImage(image);
             }
             catch
             {
