@@ -458,9 +458,6 @@ namespace Eltador.RendererHost
                 builder.RegisterType<RhinoWinPluginLogFileCollector>().As<ILogFileCollector>().SingleInstance();
                 builder.RegisterType<SketchupWinPluginLogFileCollector>().As<ILogFileCollector>().SingleInstance();
                 builder.RegisterType<VectorworksWinPluginLogFileCollector>().As<ILogFileCollector>().SingleInstance();
-                // StandaloneHostLogFileCollector is registered above as well, so on Windows a
-                // collection resolve contains it twice.
-                builder.RegisterType<StandaloneHostLogFileCollector>().As<ILogFileCollector>().SingleInstance();
                 builder.RegisterType<WindowsEventLogFileCollector>().As<ILogFileCollector>().SingleInstance();
             }
             else if (OperatingSystem.IsMacOS() || OperatingSystem.IsLinux())
