@@ -42,6 +42,7 @@ public class EltadorCameraProjectionState : ObservableObject, IEltadorCameraProj
 		this._settingsProvider.SettingsDataChanged += delegate
 		{
 			BindToProjectionSettings();
+			UpdateProjectionState();
 		};
 		BindToProjectionSettings();
 		UpdateProjectionState();
