@@ -68,10 +68,13 @@ public class RendererActiveDocumentObserver : ObservableObject, IRendererActiveD
 
     private void OnDocumentClosed(object? sender, DocumentClosedEventArgs e)
     {
-        if (_source == e.Document)
+        Dispatcher.UIThread.Post(() =>
         {
-            Dispatcher.UIThread.Post(() => Source = null);
-        }
+            if (_source == e.Document)
+            {
+                Source = null;
+            }
+        });
     }
 
     private void ViewportContextProviderOnPropertyChanged(object? sender, PropertyChangedEventArgs e)
