@@ -365,7 +365,8 @@ public partial class RendererWindow : EltadorStoredStateWindow, IWeakSubscriptio
 
         // Failed-model keys belong to the previous scene; clearing them lets errors from the new
         // scene be reported again.
-        _knownFailedModelKeys.Clear();
+        lock (_knownFailedModelKeys)
+            _knownFailedModelKeys.Clear();
     }
 
     private void OnViewModelExportProgressChanged(object? sender, PropertyChangedEventArgs e)
@@ -1669,9 +1670,9 @@ public partial class RendererWindow : EltadorStoredStateWindow, IWeakSubscriptio
     {
         var topLevel = TopLevel.GetTopLevel((ContextMenu) sender);
 
-        // Disposing, not cancelling, the previous source; the running load exits through the
-        // Interlocked swap and the token check.
-        _contextMenuLoadCts?.Dispose();
+        // Cancelling the previous source; the running load exits through the token check and
+        // leaves the header to the newer opening.
+        _contextMenuLoadCts?.Cancel();
 
         if (ViewModel.Scene is { IsInteractionEnabled: true })
         {
@@ -1705,7 +1706,8 @@ public partial class RendererWindow : EltadorStoredStateWindow, IWeakSubscriptio
             }
             catch
             {
-                SelectAssetsOfSameKindMenuItem.Header = Miscellaneous.Generic_LoadingFailed_Name;
+                if (!cts.IsCancellationRequested)
+                    SelectAssetsOfSameKindMenuItem.Header = Miscellaneous.Generic_LoadingFailed_Name;
             }
             finally
             {
