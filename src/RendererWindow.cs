@@ -1687,16 +1687,17 @@ namespace Eltador.RendererHost
         }
 
         /// <summary>
-        /// wasOld comes from the reported idle span itself. For example, 3 minutes gives true and
-        /// triggers a re-check of queued toasts, while 10 seconds only updates the timestamp.
+        /// wasOld comes from the previously detected input time. For example, stale earlier input
+        /// followed by fresh input triggers a re-check of queued toasts, while otherwise only the
+        /// timestamp is updated.
         /// </summary>
         private void OnLastInputChanged(TimeSpan timeSinceLastInput)
         {
-            var wasOld = timeSinceLastInput > ToastDisplayInputTimeout;
+            var wasOld = DateTimeOffset.Now - _lastDetectedInputTime >= ToastDisplayInputTimeout;
 
             _lastDetectedInputTime = DateTimeOffset.Now - timeSinceLastInput;
 
-            if (wasOld)
+            if (wasOld && timeSinceLastInput < ToastDisplayInputTimeout)
             {
                 OnCanShowNewToastChanged(this, EventArgs.Empty);
             }
@@ -1720,7 +1721,7 @@ namespace Eltador.RendererHost
                 {
                     // Idle time is the current tick count minus the tick of the last input; for
                     // example, 1,000,000 − 880,000 = 120,000 ms, exactly the two-minute timeout.
-                    OnLastInputChanged(TimeSpan.FromMilliseconds((long)GetTickCount64() - lastInputInfo.time));
+                    OnLastInputChanged(TimeSpan.FromMilliseconds((long)unchecked((uint)GetTickCount64() - (uint)lastInputInfo.time)));
                 }
             }
             else if (OperatingSystem.IsMacOS())
@@ -2119,8 +2120,8 @@ namespace Eltador.RendererHost
         {
             var topLevel = TopLevel.GetTopLevel((Control)sender!)!;
 
-            // Disposes any lookup source left over from a previous opening.
-            _contextMenuLoadCts?.Dispose();
+            // Cancels any lookup still running from a previous opening.
+            _contextMenuLoadCts?.Cancel();
             if (ViewModel.Scene is { IsInteractionEnabled: true })
             {
                 _contextMenuItem = ViewModel.Scene.MouseOverItem;
@@ -2145,6 +2146,9 @@ namespace Eltador.RendererHost
                     var variantStaticData = await ViewModel.Scene.Assets.GetStaticDataAsync(assetItem.VariantId, assetItem.Source, false, _contextMenuLoadCts.Token);
                     cts.Token.ThrowIfCancellationRequested();
                     SelectAssetsOfSameKindMenuItem.Header = string.Format(Localization.Assets.Edit_SelectAllAssetsOfTheSameKind_Button, variantStaticData.GetName(assetItem.VariantId));
+                }
+                catch (OperationCanceledException) when (cts.IsCancellationRequested)
+                {
                 }
                 catch
                 {
