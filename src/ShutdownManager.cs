@@ -25,7 +25,8 @@ public class ShutdownManager(ILogger logger) : IShutdownManager
 
     public bool IsShutdownRequested { get; private set; }
 
-    public CancellationToken ShutdownCancellationToken => _shutdownCts.Token;
+    public CancellationToken ShutdownCancellationToken =>
+        IsShutdownRequested ? new CancellationToken(true) : _shutdownCts.Token;
 
     public IDisposable BeginKeepAliveScope(object? scopeInfo)
     {
