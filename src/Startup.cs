@@ -136,6 +136,7 @@ public static class Startup
         }
         else
         {
+            File.Delete(tempFile);
             return false;
         }
 
@@ -159,6 +160,7 @@ public static class Startup
                 stderrStream.WriteLine(line);
         }
         
+        File.Delete(tempFile);
         return true;
     }
 
