@@ -107,7 +107,17 @@ public sealed partial class WindowsSystemInformationProvider : ISystemInformatio
         try
         {
             using var searcher = new ManagementObjectSearcher(@"root\CIMV2", query);
-            return searcher.Get().Cast<ManagementBaseObject>().Select(selector).ToArray();
+            using var results = searcher.Get();
+            var objects = results.Cast<ManagementBaseObject>().ToArray();
+            try
+            {
+                return objects.Select(selector).ToArray();
+            }
+            finally
+            {
+                foreach (var obj in objects)
+                    obj.Dispose();
+            }
         }
         catch (Exception e)
         {
