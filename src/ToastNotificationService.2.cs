@@ -95,12 +95,12 @@ namespace Eltador.RendererHost
             Window.WindowOpenedEvent.AddClassHandler<Window>(OnWindowOpened);
             // On renderer stop, queued toasts are dropped and any visible toast is closed
             // immediately.
-            eltador.EltadorStopped += (s, e) =>
+            eltador.EltadorStopped += (s, e) => Dispatcher.UIThread.Post(() =>
             {
                 _logger.LogInformation("Eltador stopped - clearing toast queue.");
                 _pendingToasts.Clear();
                 CloseCurrentToast();
-            };
+            });
         }
         #endregion
 
@@ -207,10 +207,9 @@ namespace Eltador.RendererHost
             _logger.LogDebug("Closing current toast.");
             if (_isShowing)
             {
-                // Clears the showing flag and lets the next toast start before the old window is
-                // torn down.
-                OnToastClosed();
+                // Tears down the old window first so the next toast can open its own overlay.
                 OnCloseCurrentToastRequested();
+                OnToastClosed();
             }
         }
 
@@ -333,6 +332,8 @@ namespace Eltador.RendererHost
             // switch.
             if(_isShowing && _activeToastWindow is RendererToastOverlayWindow)
                 CloseCurrentToast();
+            else
+                TryShowNext();
             
         }
         #endregion
@@ -371,11 +372,15 @@ namespace Eltador.RendererHost
                 toastControl.Margin = options.Margin;
             }
             
+            var window = _activeToastWindow;
             toastControl.Closed += (_, _) =>
             {
                 try
                 {
-                    _activeToastWindow?.Close();
+                    window.Close();
+                    // A forced close has already cleared the field and reported the close.
+                    if (_activeToastWindow != window)
+                        return;
                     _activeToastWindow = null;
                     // The window is cleared before OnClosed so the next toast can open its own
                     // overlay.
@@ -412,16 +417,17 @@ namespace Eltador.RendererHost
             if (_activeToastWindow is not null)
             {
                 _logger.LogInformation("Active toast window found, closing.");
-                if (_activeToastWindow.Toast is ToastControl toast)
+                var window = _activeToastWindow;
+                // Cleared right away so a following toast is not rejected while the close
+                // finishes; the close handler then only closes its own window.
+                _activeToastWindow = null;
+                if (window.Toast is ToastControl toast)
                 {
                     // Closes instantly so the overlay is gone before the new mode or shutdown
                     // proceeds.
                     toast.CloseAnimation = ToastControl.CloseAnimations.None;
                     toast.CloseAsync();
                 }
-                // Cleared right away so a following toast is not rejected while the close
-                // finishes.
-                _activeToastWindow = null;
                 
             }
             else

@@ -109,14 +109,14 @@ namespace Eltador.RendererHost
 
             // The queue is cleared first so that the TryShowNext run inside CloseCurrentToast
             // finds nothing to show.
-            eltador.EltadorStopped += (s, e) =>
+            eltador.EltadorStopped += (s, e) => Dispatcher.UIThread.Post(() =>
             {
                 LoggerExtensionMethods.LogInformation(_logger, "Eltador stopped - clearing toast queue.");
                 // Clear all pending toasts and close current toast
                 _pendingToasts.Clear();
                 // Close animation must happen in Toast window Dispatcher -> CloseCurrentToast will handle it.
                 CloseCurrentToast();
-            };
+            });
         }
 
         private void OnChaosToastOpened(object sender, ToastDisplayEventArgs e)
@@ -219,16 +219,17 @@ namespace Eltador.RendererHost
         }
 
         /// <summary>
-        /// Does nothing when no toast is shown. Otherwise the flag is cleared and the next entry
-        /// tried first, and only then is the window close requested on the UI thread.
+        /// Does nothing when no toast is shown. Otherwise the window close is requested on the UI
+        /// thread first, so the next toast can open its own overlay, and then the flag is cleared
+        /// and the next entry tried.
         /// </summary>
         private void CloseCurrentToast()
         {
             LoggerExtensionMethods.LogDebug(_logger, "Closing current toast.");
             if (IsShowing)
             {
-                OnToastClosed();
                 OnCloseCurrentToastRequested();
+                OnToastClosed();
             }
         }
 
@@ -341,6 +342,10 @@ namespace Eltador.RendererHost
             {
                 CloseCurrentToast();
             }
+            else
+            {
+                TryShowNext();
+            }
         }
 
         private void OnShowToast(EltadorWindow targetWindow, ToastNotification toast)
@@ -374,11 +379,15 @@ namespace Eltador.RendererHost
 
             // The field is cleared before OnClosed runs, because OnClosed leads to TryShowNext and
             // OnShowToast, which would skip the next toast while the field was still set.
+            var window = _activeToastWindow;
             toastControl.Closed += (_, _) =>
             {
                 try
                 {
-                    _activeToastWindow?.Close();
+                    window.Close();
+                    // A forced close has already cleared the field and reported the close.
+                    if (_activeToastWindow != window)
+                        return;
                     _activeToastWindow = null;
                     toast.OnClosed();
                 }
@@ -419,17 +428,17 @@ namespace Eltador.RendererHost
             if (_activeToastWindow != null)
             {
                 LoggerExtensionMethods.LogInformation(_logger, "Active toast window found, closing.");
-                if (_activeToastWindow.Toast is ToastControl toastControl)
+                var window = _activeToastWindow;
+                // Cleared without waiting for CloseAsync, so a following toast is not rejected
+                // while the close finishes; the Closed handler then only closes its own window.
+                _activeToastWindow = null;
+                if (window.Toast is ToastControl toastControl)
                 {
                     // With no close animation, the toast is dismissed without the usual animated
                     // exit.
                     toastControl.CloseAnimation = ToastControl.CloseAnimations.None;
                     toastControl.CloseAsync();
                 }
-
-                // Cleared without waiting for CloseAsync, so the Closed handler's null-conditional
-                // Close then sees null.
-                _activeToastWindow = null;
             }
             else
             {
