@@ -132,7 +132,7 @@ public class LocalPanoramaProvider : ILocalPanoramaProvider
             return false;
         }
 
-        var image = SkiaSharp.SKBitmap.Decode(data.ImageContent);
+        using var image = SkiaSharp.SKBitmap.Decode(data.ImageContent);
         data.Width = image.Width;
         data.Height = image.Height;
 
@@ -178,12 +178,12 @@ public class LocalPanoramaProvider : ILocalPanoramaProvider
 
         if (includeThumbnail)
         {
-            // Short-circuit: once resolution changed, UpdateThumbnail is not called on this read.
-            requiresUpdate = requiresUpdate || UpdateThumbnail(data);
+            // UpdateThumbnail is called even when resolution already changed on this read.
+            requiresUpdate = UpdateThumbnail(data) || requiresUpdate;
         }
 
         // Writes the file back so the decode and thumbnail work is not repeated on the next read.
-        if (requiresUpdate)
+        if (requiresUpdate && includeThumbnail)
         {
             using var writeStream = new MemoryStream();
             XmlSerializer.Serialize(writeStream, data);
