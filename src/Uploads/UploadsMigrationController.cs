@@ -83,13 +83,13 @@ public sealed class UploadsMigrationController : IUploadsMigrationController
         {
             var migrationTask = migrationFunction(items);
 
-            // Progress advances once per category, not per item: six calls, each adding one on
-            // successful completion, are reported against AllMigrationItemsCount, so the bar may
-            // stop short of that total. The continuation is skipped when the category task faults
+            // Progress advances once per category: each call adds that category's item count on
+            // successful completion and is reported against AllMigrationItemsCount. The
+            // continuation is skipped when the category task faults
             // or is cancelled.
             migrationTask.ContinueWith(
                 _ => progressInfo.SetProgress(
-                    Interlocked.Increment(ref baseItemCount),
+                    Interlocked.Add(ref baseItemCount, items.Count()),
                     migrationData.AllMigrationItemsCount,
                     UploadManagement.Migration_Progress_Title, null),
                 ct,
