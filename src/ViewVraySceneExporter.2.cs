@@ -203,7 +203,7 @@ namespace Eltador.RendererHost
         /// </summary>
         private LightPreset? GetLightPreset(VRSceneExportInfo exportInfo)
         {
-            if (_embeddedEltadorViewsProviderFactory.CreateForDocument(exportInfo.View.Document).TryGetViewData(exportInfo.ViewName, out var viewData))
+            if (_embeddedEltadorViewsProviderFactory.CreateForDocument(exportInfo.View.Document).TryGetViewData(exportInfo.View.Name, out var viewData))
             {
                 var presetProvider = _embeddedLightPresetsProviderFactory.CreateForDocument(exportInfo.View.Document);
 

@@ -193,10 +193,10 @@ namespace Eltador.RendererHost
 
         private LightPreset GetLightPreset(VRSceneExportInfo exportInfo)
         {
-            // Looks up embedded view data by the exported view name, which carries the document
-            // prefix when the views come from several documents. Returns null when the view has no
+            // Looks up embedded view data by the view's own name within its document, without the
+            // document prefix the exported name may carry. Returns null when the view has no
             // embedded data, no light preset id, or no stored payload for that id.
-            if (_embeddedEltadorViewsProviderFactory.CreateForDocument(exportInfo.View.Document).TryGetViewData(exportInfo.ViewName, out var eltadorViewData))
+            if (_embeddedEltadorViewsProviderFactory.CreateForDocument(exportInfo.View.Document).TryGetViewData(exportInfo.View.Name, out var eltadorViewData))
             {
                 var lightPresetsDataProvider = _embeddedLightPresetsProviderFactory.CreateForDocument(exportInfo.View.Document);
                 if (eltadorViewData.LightPresetData is { } lightPresetData && lightPresetsDataProvider.TryGetPayload(lightPresetData.Id, out var lightPresetEmbeddedData))
