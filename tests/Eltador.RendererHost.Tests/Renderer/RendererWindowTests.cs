@@ -205,6 +205,13 @@ public class RendererWindowTests
 
         RendererWindow.ShowBimDataCommand.Execute(null, window);
         await Eventually.TrueAsync(() => container.Resolve<IApplicationState>().GuiMode == GuiMode.Bim, "BIM data shows the BIM mode");
+
+        // The renderer stopping in that mode resets it, and lifts its block on live updates.
+        var liveUpdates = container.Resolve<Eltador.ViewModels.WorldTransfer.ILiveUpdatesState>();
+        Assert.True(liveUpdates.IsBlockingReason(Eltador.ViewModels.WorldTransfer.LiveUpdateBlockingReason.BimMode));
+        await window.EltadorRendererManager!.DisposeAsync();
+        await Eventually.TrueAsync(() => { Dispatcher.UIThread.RunJobs(); return container.Resolve<IApplicationState>().GuiMode == GuiMode.None; }, "the stop leaves the BIM mode");
+        Assert.False(liveUpdates.IsBlockingReason(Eltador.ViewModels.WorldTransfer.LiveUpdateBlockingReason.BimMode));
     }
 
     [AvaloniaFact]
@@ -236,6 +243,7 @@ public class RendererWindowTests
         toolbar.ModeTabs.SelectedItem = toolbar.GuiModeSiteContext;
         Eltador.Views.SiteContext.SiteContextPanel? Panel() => window.GetLogicalDescendants().OfType<Eltador.Views.SiteContext.SiteContextPanel>().SingleOrDefault();
         await Eventually.TrueAsync(() => Panel() is not null, "the tab enters the site-context mode with its panel");
+        Assert.True(window.ViewModel.Scene.SiteContext.IsEditingEnabled);
         RendererWindow.HideSiteContextElementsCommand.Execute(null, window);
 
         Assert.Equal(1, Panel()!.HideRequests);
