@@ -1721,7 +1721,7 @@ namespace Eltador.RendererHost
                 {
                     // Idle time is the current tick count minus the tick of the last input; for
                     // example, 1,000,000 − 880,000 = 120,000 ms, exactly the two-minute timeout.
-                    OnLastInputChanged(TimeSpan.FromMilliseconds((long)unchecked((uint)GetTickCount64() - (uint)lastInputInfo.time)));
+                    OnLastInputChanged(TimeSpan.FromMilliseconds((long)unchecked((uint)GetTickCount64() - lastInputInfo.time)));
                 }
             }
             else if (OperatingSystem.IsMacOS())
