@@ -303,7 +303,7 @@ public sealed class StandaloneWebExportCommand : AuthenticatedEltadorUiCommand
                 // 200 MB to the estimate.
                 int worstCaseDecompressedScalar = isFileCompressed ? 2 : 1;
                 // The int sum is capped at about 2.1 GB.
-                estimatedMemorySize = (int)Math.Min(int.MaxValue, (long)estimatedMemorySize + entryFileStream.Length * worstCaseDecompressedScalar);
+                estimatedMemorySize = (int)Math.Min(int.MaxValue, estimatedMemorySize + entryFileStream.Length * worstCaseDecompressedScalar);
             }
         }
 
