@@ -22,7 +22,7 @@ public class EltadorRendererManager : IAsyncDisposable
 	private static int s_nextId;
 	private static object? _nativeDelegates;
 
-	private readonly AutoResetEvent _exitWait = new AutoResetEvent(false);
+	private readonly ManualResetEvent _exitWait = new ManualResetEvent(false);
 
 	private nint _eltador;
 	private Task? _destroyTask;
@@ -298,11 +298,6 @@ public class EltadorRendererManager : IAsyncDisposable
 		var signalled = await Task
 			.Run(() => WaitHandle.WaitAny([cancellationToken.WaitHandle, eltador._exitWait]))
 			.ConfigureAwait(false);
-		if (signalled != 0)
-		{
-			// Pass the exit signal on so that any other waiter is woken as well.
-			eltador._exitWait.Set();
-		}
 		return signalled != 0;
 	}
 

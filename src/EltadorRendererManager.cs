@@ -55,7 +55,7 @@ namespace Eltador.RendererHost
         /// Reset when the renderer starts and set by DestroyRenderer; WaitForRendererExitAsync
         /// blocks on it.
         /// </summary>
-        private readonly AutoResetEvent _exitWait = new(false);
+        private readonly ManualResetEvent _exitWait = new(false);
 
         /// <summary>
         /// Created once by DisposeAsync, so every later dispose call returns the same task.
@@ -417,17 +417,11 @@ namespace Eltador.RendererHost
 
             // Wait on a background thread to allow foreground work to continue.
 
-            var exited = await Task.Run(() =>
+            return await Task.Run(() =>
                                   WaitHandle.WaitAny(
                                       new[] {cancellationToken.WaitHandle, eltador._exitWait}) ==
                                   1)
                              .ConfigureAwait(false);
-            if (exited)
-            {
-                // Pass the exit signal on so that any other waiter is woken as well.
-                eltador._exitWait.Set();
-            }
-            return exited;
         }
 
         /// <summary>
