@@ -53,6 +53,8 @@ namespace Eltador.RendererHost.Commands
                 OnGuiModeChanged,
                 this,
                 h => _applicationState.GuiModeChanged -= h);
+            IsActive = _applicationState.GuiMode == Mode;
+            IsEnabled = IsActive || _applicationState.CanEnterGuiMode(Mode);
         }
 
         private void OnGuiModeAvailabilityChanged(object sender, GuiModeAvailabilityChangedEventArgs e)

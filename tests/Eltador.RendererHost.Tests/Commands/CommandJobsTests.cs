@@ -129,12 +129,15 @@ public class CommandJobsTests
         await using var _ = session;
         using var __ = container;
         var command = Command<ChangeApplicationModeCommand>(container, new TypedParameter(typeof(GuiMode), GuiMode.VideoEditor));
+        Assert.True(command.IsEnabled);
 
         await command.ExecuteAsync(null!);
 
         Assert.Equal(GuiMode.VideoEditor, container.Resolve<IApplicationState>().GuiMode);
         Assert.True(command.IsActive);
         Assert.Equal("Video editor", command.Title);
+        var commandMadeInTheMode = Command<ChangeApplicationModeCommand>(container, new TypedParameter(typeof(GuiMode), GuiMode.VideoEditor));
+        Assert.True(commandMadeInTheMode.IsActive && commandMadeInTheMode.IsEnabled);
     }
 
     [AvaloniaFact]
