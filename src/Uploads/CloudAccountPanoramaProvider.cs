@@ -314,6 +314,9 @@ namespace Eltador.RendererHost.Uploads
         {
             return new PanoramaResponse
             {
+                // The older service's panorama id is what local links, the link check and the
+                // thumbnail lookup key older-service entries on.
+                AccountViewGuid = legacy.PanoramaGuid,
                 Camera = new Chaos.CloudCollaboration.Adapter.Dto.PanoramaCamera
                 {
                     Pitch = legacy.Camera.Pitch,

@@ -64,6 +64,15 @@ public class UploadsTests
         Assert.NotNull(SKBitmap.Decode(panorama.ThumbnailContent));
         var image = SKBitmap.Decode(await provider.GetPanoramaImageAsync(panorama.AccountPanoramaGuid));
         Assert.Equal((64, 32), (image.Width, image.Height));
+
+        await container.Resolve<IPanoramaClient>().MigrateAsync(new Eltador.Panorama.Dto.MigrationRequest { ProjectName = "Shed", Title = "Shed", Thubmnail = Jpeg(8, 4) }, default);
+        await provider.AdjustForUploadedPanoramasAsync(panoramas);
+        await provider.DownloadThumbnailsAsync(panoramas, e => thumbnails.Add(e.FileName));
+
+        var older = panoramas["Shed"];
+        Assert.True(older.IsLegacyPanorama);
+        Assert.NotEqual(Guid.Empty, older.AccountPanoramaGuid);
+        Assert.Contains("Shed", thumbnails);
     }
 
     [Fact]
