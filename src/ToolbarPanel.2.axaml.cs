@@ -128,7 +128,7 @@ namespace Eltador.RendererHost
                 // Support is withheld only when both conditions match: the host CAD is that one
                 // enum value and its semantic version string begins with the shown prefix; any
                 // other host or version passes.
-                if (cadEnvironment.HostCad != HostCad.RhinoV8 || !cadEnvironment.CadVersionInformation.ToSemanticString().StartsWith("7."))
+                if (cadEnvironment.HostCad != HostCad.Rhino || !cadEnvironment.CadVersionInformation.ToSemanticString().StartsWith("7."))
                 {
                     IsEnvisionLiveLinkSupported = true;
                 }
