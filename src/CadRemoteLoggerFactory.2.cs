@@ -40,7 +40,7 @@ public class CadRemoteLoggerFactory(ILoggerFactory nativeFactory) : ILoggerFacto
             }
             else if (level is not LogLevel.Error)
             {
-            level = LogLevel.Fatal;
+            level = level is LogLevel.Info or LogLevel.Debug ? LogLevel.Debug : LogLevel.Info;
         }
 
         _nativeLogger.Log(level, text);
