@@ -2,9 +2,13 @@ using Eltador.Core;
 using Eltador.FileSystem;
 using Eltador.Logging.Collection;
 using Eltador.RendererHost.LogCollection;
+using Eltador.RendererHost.Tests.Renderer;
 
 namespace Eltador.RendererHost.Tests.Foundation;
 
+// The unified login collector writes one merged file per process, which the feedback test's
+// collectors write too, so the two do not run at once.
+[Collection(RendererCollection.Name)]
 public class LogCollectorTests
 {
     private readonly NativeFileSystemProvider _fileSystem = new();

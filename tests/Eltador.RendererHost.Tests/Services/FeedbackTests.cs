@@ -17,6 +17,7 @@ using Eltador.ViewModels;
 
 namespace Eltador.RendererHost.Tests.Services;
 
+[Collection(RendererCollection.Name)]
 public class FeedbackTests
 {
     /// <summary>
